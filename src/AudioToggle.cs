@@ -1,0 +1,72 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using MelriLor;
+
+[RequireComponent(typeof(Toggle))]
+public class AudioToggle : MonoBehaviour
+{
+    public enum AudioSelection
+    {
+        Sound,
+        Music
+    }
+
+    public AudioSelection Audio;
+	// Use this for initialization
+	private void OnEnable()
+    {
+        bool toggle = false;
+
+        if (Audio == AudioSelection.Sound)
+        {
+            toggle = SoundManager.Instance.IsSoundEnabled();
+        }
+
+        if (Audio == AudioSelection.Music)
+        {
+            toggle = MusicManager.Instance.IsMusicEnabled();
+        }
+
+        var temp = this.GetComponent<Toggle>();
+        temp.isOn = toggle;
+        temp.onValueChanged.AddListener(Toggle);
+        temp.OnDeselect(new BaseEventData(EventSystem.current));
+    }
+
+    private void OnDisable()
+    {
+        var temp = this.GetComponent<Toggle>();
+        temp.onValueChanged.RemoveListener(Toggle);
+    }
+
+
+    // Update is called once per frame
+	private void Update()
+    {
+        if (Audio == AudioSelection.Music)
+        {
+            var temp = this.GetComponent<Toggle>();
+            if (temp != null)
+            {
+                temp.interactable = !MusicManager.Instance.PausedForDeviceMusic;
+            }
+        }
+    }
+
+   
+
+    public void Toggle(bool on)
+    {
+        if (Audio == AudioSelection.Sound)
+        {
+            SoundManager.Instance.ToggleSoundSetting();
+            
+        }
+
+        if (Audio == AudioSelection.Music)
+        {
+            MusicManager.Instance.ToggleMusicSetting();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Purchase popup type with nothing beyond PurchasePopups.
+/// </summary>
+public class PurchasePopupMulti : PurchasePopups {
+}

@@ -1,0 +1,7 @@
+using System;
+using UnityEngine;
+
+[Obsolete ("Use PressureGauge instead")]
+public class SpinWheel : MonoBehaviour
+{
+}
