@@ -1,0 +1,5 @@
+// Stand-in for the game's server (PCubed): an HTTP server on 127.0.0.1.
+public static class Program
+{
+    public static void Main(string[] args) { }
+}
