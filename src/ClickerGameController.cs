@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
 using MiniJsonEL;
-using UnityEngine.SocialPlatforms.GameCenter;
 using Achievements;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;

@@ -639,7 +639,7 @@ public class CurrencyGenerator : IListItem
 
 				Manager.UpdateNumGeneratorsUnlocked();
 				InvestorManager.Instance.CalculateNewInvestors();
-				controller.SaveData(save: false);
+				controller.SaveData(false);
                 ClickerAnalytics.Instance.RecordTap();
             }
 		}
@@ -662,7 +662,7 @@ public class CurrencyGenerator : IListItem
 
 			Achievements.AchievementManager.Instance.OnRoomStateChanged();
 			controller.SaveableActions++;
-			controller.SaveData(save: false);
+			controller.SaveData(false);
             ClickerAnalytics.Instance.RecordTap();
 		}
 	}

@@ -96,7 +96,7 @@ public class CurrencyGeneratorList
 			{
 				IsPurchased = true;
 				controller.SaveableActions++;
-				controller.SaveData(save: false);
+				controller.SaveData(false);
 				
 				controller.ForceBuyMulitplierUpdate();
 				

@@ -1,10 +1,8 @@
-using Com.MelriLor.DCIdle;
 using MelriLor.Analytics;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -270,10 +268,10 @@ public class DoomsdayScreenController : MonoBehaviour
         // Stop any playing sounds
         if (CurrentDoomsdayTemplate != null)
         {
-            var soundEffect = CurrentDoomsdayTemplate.GetComponentInChildren<AnimSoundEvent>(true);
+            var soundEffect = CurrentDoomsdayTemplate.GetComponentInChildren<AnimationSoundEvent>(true);
             if (soundEffect != null)
             {
-                SoundManager.Instance.StopSound(soundEffect.Sound);
+                SoundManager.Instance.StopSound(soundEffect.sound);
             }
         }
 
@@ -348,10 +346,10 @@ public class DoomsdayScreenController : MonoBehaviour
                 SharePanel.Populate(apocalypse);
             }
 
-            var soundEffect = CurrentDoomsdayTemplate.GetComponentInChildren<AnimSoundEvent>(true);
+            var soundEffect = CurrentDoomsdayTemplate.GetComponentInChildren<AnimationSoundEvent>(true);
             if (soundEffect != null)
             {
-                AudioClip clip = SoundManager.Instance.GetSoundClip(soundEffect.Sound);
+                AudioClip clip = SoundManager.Instance.GetSoundClip(soundEffect.sound);
                 if (clip != null)
                 {
                     SoundManager.Instance.PlaySound(clip, 0.3f, true, false);

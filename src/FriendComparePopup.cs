@@ -1,7 +1,6 @@
 using System;
 using MelriLor.Core;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public class FriendComparePopup : SingletonInstance<FriendComparePopup>

@@ -1,4 +1,3 @@
-using Com.MelriLor.DCIdle;
 using UnityEngine;
 
 public class GoToIAPStore : MonoBehaviour

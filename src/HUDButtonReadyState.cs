@@ -1,4 +1,3 @@
-using Com.MelriLor.DCIdle;
 using MelriLor.Core;
 using MelriLor.Store;
 using System.Collections.Generic;

@@ -869,7 +869,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
                 {
                     GameObject unlockEffectObject = GameObject.Instantiate(LevelUpObjectManager.Instance.unlockEffect);
                     _unlockEffect = unlockEffectObject.GetComponentInChildren<RoomPurchaseEffect>();
-                    _unlockEffect.Trigger(effectLocator.transform, this);
+                    _unlockEffect.Trigger(effectLocator.transform, this, false);
                     
                 }
 

@@ -331,7 +331,7 @@ public class MusicManager : MonoBehaviour
 				}
 				break;
 		    case MusicTrackType.SpaceBaseNoFriends:
-		        if (state == ClickerGameController.GameState.SpaceBase)
+		        if (ClickerGameController.Instance.MainState == ClickerGameController.GameMainState.SpaceBase)
 		        {
 		            PlayMusic(MusicTrackType.SpaceBaseNoFriendsInstrumental);
 		        }
@@ -349,7 +349,7 @@ public class MusicManager : MonoBehaviour
 		        }
 		        break;
             case MusicTrackType.SpaceBaseHaveFriends:
-                if (state == ClickerGameController.GameState.SpaceBase)
+                if (ClickerGameController.Instance.MainState == ClickerGameController.GameMainState.SpaceBase)
                 {
                     PlayMusic(MusicTrackType.SpaceBaseHaveFriendsInstrumental);
                 }

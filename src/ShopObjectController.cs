@@ -193,7 +193,7 @@ public class ShopObjectController : MonoBehaviour, IListItem
     {
         // Affordability is checked against the item's own currency. For any other cash type,
         // IsPurchaseable keeps its last value.
-        if (_cashType == ClickerConstants.CashType.Cash)
+        if (_cashType == ClickerConstants.CashType.Money)
         {
             IsPurchaseable = ClickerGameController.Instance.CurrentCashTotal >= _price;
         }
@@ -292,7 +292,7 @@ public class ShopObjectController : MonoBehaviour, IListItem
     {
         ClickerGameController cgc = ClickerGameController.Instance;
         
-        if (_cashType == ClickerConstants.CashType.Cash)
+        if (_cashType == ClickerConstants.CashType.Money)
         {
             cgc.RemoveCash(_price);
         }

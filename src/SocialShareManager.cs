@@ -1,5 +1,4 @@
 using MelriLor.Core;
-using MelriLor.YaaaPluginNew;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -8,7 +8,6 @@ using MelriLor.Core.Storage;
 using MelriLor.Core;
 using MelriLor.PCubed;
 using MelriLor.Notifications;
-using MelriLor.Gestures;
 
 public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Welnorel.Events;
 using UnityEngine;
-using UnityEngine.Analytics;
 
 public sealed class UpgradesManager : MonoBehaviour
 {

@@ -1,9 +1,5 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Welnorel.MiniJSON;
-using AssemblyCSharp;
-using TMPro;
 
 [RequireComponent (typeof(Popup))]
 public class WelcomeBackController : MonoBehaviour {
