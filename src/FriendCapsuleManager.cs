@@ -280,7 +280,7 @@ public class FriendCapsuleManager : MonoBehaviour
 
 	private void NetworkStateChanged(NetworkState.Status status)
 	{
-		if(status == NetworkState.Status.OFFLINE)
+		if(status == NetworkState.Status.Offline)
 		{
 			for(int i=0;i<m_friendCapsules.Length;i++)
 			{
@@ -296,7 +296,7 @@ public class FriendCapsuleManager : MonoBehaviour
 
 	public void DetermineCapsuleStatus()
 	{
-		if(NetworkState.CurrentState == NetworkState.Status.OFFLINE || !OddballSocialManager.Instance.FacebookLoggedIn)
+		if(NetworkState.CurrentState == NetworkState.Status.Offline || !OddballSocialManager.Instance.FacebookLoggedIn)
         return;
 
 		for(int i=0;i<m_friendCapsules.Length;i++)
@@ -338,7 +338,7 @@ public class FriendCapsuleManager : MonoBehaviour
 		Log.Debug("FB: FriendCapsuleManager - On Tank Clicked : " + id);
 		int index = -1;
 		int.TryParse(id, out index);
-		if(m_friendCapsules[index].PCubedID == -1 || NetworkState.CurrentState == MelriLor.Core.NetworkState.Status.OFFLINE)
+		if(m_friendCapsules[index].PCubedID == -1 || NetworkState.CurrentState == MelriLor.Core.NetworkState.Status.Offline)
 			return;
 
 		if(m_friendCapsules[index].NextRecharge <= System.DateTime.Now)

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Facebook.MiniJSON;
+using MiniJsonEL;
 using MelriLor;
 using MelriLor.Core;
 using MelriLor.PCubed;

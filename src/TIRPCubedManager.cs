@@ -95,7 +95,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
     {
         //Wait 1 second for the pcubed connection to be set up
         //This is required on device as network reachability isn't instant
-        if (NetworkState.CurrentState == NetworkState.State.NoInternet)
+        if (NetworkState.CurrentState == NetworkState.Status.Offline)
         {
             yield return new WaitForSeconds(1.0f);
         }
@@ -111,7 +111,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
             //Wait until A) we are connected or B) it's time to run another connection check
             float timeForNextCheck = Time.realtimeSinceStartup + m_secondsBetweenOnlineCheck;
 
-            if (NetworkState.CurrentState == NetworkState.State.NoInternet)
+            if (NetworkState.CurrentState == NetworkState.Status.Offline)
             {
                 yield return new WaitForEndOfFrame();
             }

@@ -40,7 +40,7 @@ namespace MelriLor.Core
 			// counts a session.
 			if (m_projectConfig == null) m_projectConfig = Resources.Load("ProjectConfig") as ProjectConfig;
 
-            m_parameters = new ParametersPlaform_Android();
+            m_parameters = UnityEngine.Application.platform == RuntimePlatform.Android ? new ParametersPlaform_Android() : new ParametersPlatform_Stub();
 
 			// Increment the session count and subscribe to application pause events to recognise new sessions
 			SessionCount++;

@@ -48,7 +48,7 @@ namespace MelriLor.PCubed
 
         public void SendRequest(Request r)
         {
-            string json = JSON.Serialise (BuildRequestDataDict(r));
+            string json = MiniJsonEL.Json.Serialize(BuildRequestDataDict(r));
             string url = m_connectionConfig.ServerURL + r.URL;
 
             WWW newWWW = new WWW (url, System.Text.Encoding.UTF8.GetBytes(json), s_headers);
@@ -133,7 +133,7 @@ namespace MelriLor.PCubed
         /// </summary>
         private string CreateHash(Dictionary<string, object> message)
         {
-            string messageString = JSON.Serialise(message);
+            string messageString = MiniJsonEL.Json.Serialize(message);
             byte[] messageBytes = System.Text.Encoding.Default.GetBytes(messageString);
 
             //Hash!
@@ -182,7 +182,7 @@ namespace MelriLor.PCubed
                 else if (!hasError)
                 {
                     // A body that is not a JSON object leaves dataTree null and the status None.
-                    dataTree = JSON.Deserialise(download.text) as IDictionary<string, object>;
+                    dataTree = MiniJsonEL.Json.Deserialize(download.text) as IDictionary<string, object>;
                     if (dataTree != null && dataTree.ContainsKey("error"))
                     {
                         responseStatus = new RequestStatus(dataTree["error"] as IDictionary<string, object>);

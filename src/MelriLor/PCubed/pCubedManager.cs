@@ -221,7 +221,7 @@ namespace MelriLor.PCubed
             //See if we have had a connection config injected by IPlugins
             //Current version of the CoreManager can mean we're starting this connection two frames in to the application lifetime
             //Which means that we have to manually inject in this fashion - cos the CoreManager might not always have got our startup call!
-            ConnectionConfig injectedConfig = ConfigManager.Instance.GetConfig<ConnectionConfig>();
+            ConnectionConfig injectedConfig = ProjectConfig.Instance.GetConfig<ConnectionConfig>();
             // A config from ConfigManager takes priority over the one assigned in the inspector.
             Connect (injectedConfig != null ? injectedConfig : m_connectionConfig );
         }
@@ -235,7 +235,7 @@ namespace MelriLor.PCubed
             }
             // Calling this while already ready does nothing apart from the assert and the log
             // line.
-            MelriLor.Core.Debug.Assert (!IsReady);
+            UnityEngine.Debug.Assert (!IsReady);
             UnityEngine.Debug.Log (string.Format("Connecting with ConnectionConfig:{0}", newConfig.name));
 
             if (!IsReady)
