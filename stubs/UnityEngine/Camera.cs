@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: Camera (a component with no rendering).
+namespace UnityEngine
+{
+    public sealed class Camera : Behaviour
+    {
+        public static Camera main => FindObjectOfType<Camera>();
+    }
+}

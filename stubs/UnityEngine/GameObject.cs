@@ -1,0 +1,164 @@
+// Stand-in for the Unity engine: GameObject, Component and Behaviour (components, activation, lookups).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        [NonSerialized] internal readonly List<Component> m_components = new List<Component>();
+        [NonSerialized] internal bool m_activeSelf = true;
+        [NonSerialized] internal bool m_built;
+        [NonSerialized] Transform m_transform;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, false, true) { }
+        public GameObject(string name, params Type[] components) : this(name, components.Any(t => typeof(RectTransform).IsAssignableFrom(t)), true)
+        {
+            foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+        internal GameObject(string name, bool rect, bool built)
+        {
+            this.name = name;
+            m_built = built;
+            m_transform = rect ? new RectTransform() : new Transform();
+            Attach(m_transform);
+            Host.Register(this);
+        }
+
+        public Transform transform => m_transform;
+        public GameObject gameObject => this;
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public bool CompareTag(string t) => tag == t;
+        public bool activeSelf => m_activeSelf;
+        public bool activeInHierarchy => m_activeSelf && !m_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        internal void Attach(Component c)
+        {
+            c.m_gameObject = this;
+            if (c is Transform t) m_transform = t;
+            m_components.Add(c);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (req != null && GetComponent(req) == null) AddComponent(req);
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.name = name;
+            Attach(c);
+            if (activeInHierarchy) Host.Awaken(c);
+            return c;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(Type type) => m_components.FirstOrDefault(c => !c.m_destroyed && type.IsInstanceOfType(c));
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public T[] GetComponents<T>() => m_components.Where(c => !c.m_destroyed).OfType<T>().ToArray();
+        public Component[] GetComponents(Type type) => m_components.Where(c => !c.m_destroyed && type.IsInstanceOfType(c)).ToArray();
+
+        IEnumerable<GameObject> Subtree(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var child in transform.m_children.ToList())
+                foreach (var g in child.gameObject.Subtree(includeInactive)) yield return g;
+        }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => Subtree(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Subtree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
+        public Component GetComponentInParent(Type type)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent(type); if (c != null) return c; }
+            return null;
+        }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            for (Transform t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+            return list.ToArray();
+        }
+
+        public void SetActive(bool value)
+        {
+            if (m_activeSelf == value) return;
+            bool wasActive = activeInHierarchy;
+            m_activeSelf = value;
+            if (!wasActive && activeInHierarchy) Host.Activate(this);
+            else if (wasActive && !activeInHierarchy) Host.Deactivate(this);
+        }
+
+        /// <summary>The first active GameObject whose name (or path, names joined by '/') matches.</summary>
+        public static GameObject Find(string name)
+        {
+            string path = name.TrimStart('/');
+            foreach (var go in Host.LiveObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                string p = Host.PathOf(go);
+                if (p == path || (!name.StartsWith("/") && p.EndsWith("/" + path))) return go;
+            }
+            return null;
+        }
+
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool found = false;
+            foreach (var c in m_components.OfType<MonoBehaviour>().ToList()) found |= Host.SendTo(c, methodName, value);
+            if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (var g in Subtree(false).ToList()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+    public class Component : Object
+    {
+        [NonSerialized] internal GameObject m_gameObject;
+        public GameObject gameObject => m_gameObject;
+        public Transform transform => m_gameObject?.transform;
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string t) => gameObject.tag == t;
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, parameter, options);
+    }
+
+    public class Behaviour : Component
+    {
+        bool m_enabled = true;
+        public bool enabled
+        {
+            get => m_enabled;
+            set
+            {
+                if (m_enabled == value) return;
+                m_enabled = value;
+                if (gameObject != null && gameObject.activeInHierarchy && !m_destroyed) Host.EnabledChanged(this);
+            }
+        }
+        public bool isActiveAndEnabled => m_enabled && !m_destroyed && gameObject != null && gameObject.activeInHierarchy;
+    }
+}
