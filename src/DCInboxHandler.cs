@@ -56,7 +56,7 @@ public class DCInboxHandler : MonoBehaviour
 		}
 	}
 	
-	void OnApplicationPaused(bool paused)
+	void OnApplicationPause(bool paused)
 	{
 		// Check for new messages on app resume
 		if(!paused && m_userService.IsCurrentUserAuthenticated)
@@ -134,8 +134,8 @@ public class DCInboxHandler : MonoBehaviour
 		int premiumCurrency = 0;
 		double softCurrency = 0;
 		
-		Helpers.TryGetTypedValue(message.Data, "title", "0.0", out title);
-		Helpers.TryGetTypedValue(message.Data, "text", "0.0", out body);
+		Helpers.TryGetTypedValue(message.Data, "title", string.Empty, out title);
+		Helpers.TryGetTypedValue(message.Data, "text", string.Empty, out body);
 		string mutantsString = string.Empty;
 		Helpers.TryGetTypedValue(message.Data, "Mutants", "0.0", out mutantsString);
 		Helpers.TryGetTypedValue(message.Data, "PC", 0, out premiumCurrency);

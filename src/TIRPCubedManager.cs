@@ -138,7 +138,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
         {
             return;
         }
-        CoreObjectManager.ServerConnection.SetLanguageAcceptHeader(AppIntegration.SystemLanguageHeaderMappings.GetHeaderStringFromSystemLanguage(Application.systemLanguage));
+        CoreObjectManager.ServerConnection.SetLanguageAcceptHeader(MelriLor.PCubed.AppIntegration.SystemLanguageHeaderMappings.GetHeaderStringFromSystemLanguage(Application.systemLanguage));
 
         User user = GetStoredUser();
         m_currentMachine = CreateAutoLogin(OnUserAuthTaskCompleted);
@@ -238,7 +238,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
             {
                 //in case this user DOES have an anon guid comp, add it in (for lookup later)
                 UserAuthService firstGuid = storedUser.AllAuthServices.Find(uas => uas.Type == "guid");
-                if (firstGuid != null)
+                if (firstGuid == null)
                 {
                     string anonToken = (string)KeyValueStorage.GetValue(c_profileKeyPCubedAnonToken, string.Empty);
                     storedUser.AllAuthServices.Add(new UserAuthService()
@@ -257,7 +257,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
 
     private void WriteUserCredentials(User user)
     {
-        UserAuthService primaryAuthService = user.PrimaryAuthService;
+        UserAuthService primaryAuthService = user != null ? user.PrimaryAuthService : null;
 
         if (user != null)
         {

@@ -211,7 +211,7 @@ namespace MelriLor.PCubed
 
         public void ForceDisconnect()
         {
-            m_connectAutomatically = !m_connectAutomatically;
+            m_connectAutomatically = false;
             m_networkReachability = NetworkState.Status.Offline;
             IsReady = false;
         }
