@@ -243,6 +243,7 @@ public class AdBoostController : MonoBehaviour
 		SpinButton.gameObject.SetActive(false);
 		WatchAdButton.gameObject.SetActive(false);
 		SpinAvailable = false;
+		AdBoostManager.Instance.HasSpunWheelOnce = true;
 		IsSpinning = true;
 
 		ClickerAnalytics.Instance.RecordWheelSpin();

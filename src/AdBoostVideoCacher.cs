@@ -72,7 +72,7 @@ public class AdBoostVideoCacher : MelriLor.Core.Singleton<AdBoostVideoCacher>
     private void OnVideoReady(bool ready)
     {
         Log.Debug("AdBoostVideoCacher::OnVideoReady " + ready);
-        m_caching = false;
+        m_caching = !ready;
 
         if (!ready)
         {
@@ -83,7 +83,7 @@ public class AdBoostVideoCacher : MelriLor.Core.Singleton<AdBoostVideoCacher>
                 OnVideoAttemptsMaxxedEvent.Invoke();
             }
 
-            StartCoroutine(PreCacheVideo());
+            m_cachingRoutine = StartCoroutine(PreCacheVideo());
         }
         else
         {

@@ -13,7 +13,7 @@ public class CasinoUISelector : MonoBehaviour
     public DCButton NextButton;
     public DCButton RocketButton;
 
-    void OnStart()
+    void Start()
     {
         TutorialManager.Instance.OnTutorialEnded += OnTutorialEnded;
     }

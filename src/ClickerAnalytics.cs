@@ -1018,7 +1018,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		int currentPos = FindMachinePosition (currentLevelupObject);
 		
-		// Zero means no room items were scanned.
+		// Zero means the room was not found.
 		if (currentPos > 0)
 		{
 			AnalyticEvent analyticsEvent = new AnalyticEvent ("funnel.room");
@@ -1086,8 +1086,8 @@ public class ClickerAnalytics : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Returns a 1-based position counted across every list in order. Returns 0 when nothing is
-	/// scanned. When the object is absent, it returns the total item count instead.
+	/// Returns a 1-based position counted across every list in order, or 0 when the object is
+	/// not found.
 	/// </summary>
 	private int FindMachinePosition(LevelupObjectController currentLevelupObject)
 	{
@@ -1127,7 +1127,7 @@ public class ClickerAnalytics : MonoBehaviour
 			}
 		}
 		
-		return currentPosition;
+		return foundIt ? currentPosition : 0;
 	}
 
 	public void ReportPermissions (bool internalPopupDecision, bool systemPopupDecision)

@@ -504,7 +504,7 @@ public class CloudSaveManager_Android : CloudSaveManager
 		Texture2D texture = new Texture2D (width, height);
 
 		// Read screen contents into the texture
-		texture.ReadPixels( new Rect( 0, 0, Screen.width, Screen.width / width * height), 0, 0, false );
+		texture.ReadPixels( new Rect( 0, 0, Screen.width, (float)Screen.width / width * height), 0, 0, false );
 
 		// Encode texture into PNG
 		return texture.EncodeToPNG();

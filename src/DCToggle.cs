@@ -83,7 +83,7 @@ public class DCToggle : Toggle
 		else
 		{
 			// Animation is no longer ready.
-			StartCoroutine(ResetAnimation(wasActive));
+			StartCoroutine("ResetAnimation", wasActive);
 		}
 	}
 	

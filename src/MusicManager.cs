@@ -211,7 +211,7 @@ public class MusicManager : MonoBehaviour
 		{
 			float percentage = elapsedTime / duration;
 			currentEvent.Volume = Mathf.Lerp(initialVolume, targetVolume, percentage);
-			elapsedTime += Time.fixedDeltaTime;
+			elapsedTime += Time.deltaTime;
 			yield return null;
 		}
 

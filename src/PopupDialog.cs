@@ -16,6 +16,7 @@ public class PopupDialog : MonoBehaviour
     public GameObject OKButton;
     public GameObject girlImage;
     public ClickerButtonSound yesButtonSound;
+    public UnityEngine.UI.Text titleText, messageText, message2Text;
 
     /// <summary>
     /// Holds the callback for the dialog now showing. Showing another dialog replaces it, and
@@ -46,6 +47,7 @@ public class PopupDialog : MonoBehaviour
     {
         if (dialogScreen != null)
         {
+            ShowTexts(title, message, message2);
             if (girlImage != null)
                 girlImage.SetActive(showGirl);
 
@@ -64,6 +66,7 @@ public class PopupDialog : MonoBehaviour
     {
 		if (dialogScreen != null)
 		{
+			ShowTexts(title, message, message2);
 			if (girlImage != null)
 				girlImage.SetActive(showGirl);
 
@@ -82,6 +85,16 @@ public class PopupDialog : MonoBehaviour
 			dialogScreen.SetActive(true);
 			OnClickOk = response;
 		}
+    }
+
+    void ShowTexts(string title, string message, string message2)
+    {
+        if (titleText != null)
+            titleText.text = title;
+        if (messageText != null)
+            messageText.text = message;
+        if (message2Text != null)
+            message2Text.text = message2 ?? string.Empty;
     }
 
     public bool IsDialogShowing()

@@ -76,6 +76,7 @@ public class SocialSharePanel : MonoBehaviour
 	public void Share()
 	{
 
+		SocialShareManager.Instance.SetSharedApocalypseIndex(m_apocalypseIndex);
 		SocialShareManager.Instance.DoSocialScreenshot(m_apocalypseData,m_environmentData, m_doomsdayText,m_mutantText);
 		bool p = RequestAndroidPermissions.CheckPermissions( new []{"android.permission.WRITE_EXTERNAL_STORAGE"});
 		if(!p)

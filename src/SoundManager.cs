@@ -252,8 +252,8 @@ public class SoundManager : MonoBehaviour
 	}
 
 	public void ClearSounds() {
-		if(musicSource != null) {
-			soundSource.Clear ();
+		if(soundSource != null) {
+			soundSource.ForEach (item => item.Stop ());
 		}
 	}
 

@@ -231,7 +231,7 @@ public class TutorialManager : MonoBehaviour
 			var tut = Tutorials [i];
 			if (tut.Type == type && !tut.InProgress && !tut.Complete && tut.ArePrerequisitesComplete(this))
 			{
-				StartCoroutine(StartTutorialDelayed(tut));
+				StartCoroutine("StartTutorialDelayed", tut);
 				return true;
 			}
 		}
