@@ -48,11 +48,24 @@ namespace UnityEngine
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
+            if (type == typeof(RectTransform) && !(m_transform is RectTransform)) return ReplaceTransform();
             var c = (Component)Activator.CreateInstance(type, true);
-            c.name = name;
             Attach(c);
             if (activeInHierarchy) Host.Awaken(c);
             return c;
+        }
+
+        RectTransform ReplaceTransform()
+        {
+            var old = m_transform;
+            var rt = new RectTransform { localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+            m_components[m_components.IndexOf(old)] = rt;
+            rt.m_gameObject = this;
+            m_transform = rt;
+            if (old.m_parent != null) { int i = old.GetSiblingIndex(); old.m_parent.m_children[i] = rt; rt.m_parent = old.m_parent; }
+            foreach (var child in old.m_children) { child.m_parent = rt; rt.m_children.Add(child); }
+            old.m_destroyed = true;
+            return rt;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));

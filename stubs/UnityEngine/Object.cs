@@ -15,7 +15,11 @@ namespace UnityEngine
         [NonSerialized] internal bool m_destroyQueued;
         [NonSerialized] string m_name = "";
 
-        public string name { get => m_name; set => m_name = value ?? ""; }
+        public string name
+        {
+            get => this is Component c && c.gameObject is GameObject go ? go.name : m_name;
+            set { if (this is Component c && c.gameObject is GameObject go) go.name = value; else m_name = value ?? ""; }
+        }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -78,9 +82,10 @@ namespace UnityEngine
             if (rootGo == null)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                var m = new Dictionary<Object, Object>();
-                CopyFields(original, copy, m);
+                (original as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+                CopyFields(original, copy, new Dictionary<Object, Object>());
                 copy.name = original.name + "(Clone)";
+                (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return copy;
             }
             var map = new Dictionary<Object, Object>();
@@ -88,7 +93,12 @@ namespace UnityEngine
             GameObject cloneRoot = Build(rootGo, null, map, created);
             cloneRoot.name = rootGo.name + "(Clone)";
             foreach (var pair in map.ToList())
-                if (pair.Key is Component src) CopyFields(src, pair.Value, map);
+                if (pair.Key is Component src)
+                {
+                    (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+                    CopyFields(src, pair.Value, map);
+                    (pair.Value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+                }
             if (parent != null) cloneRoot.transform.SetParent(parent, worldStays);
             if (place.HasValue) { cloneRoot.transform.position = place.Value.pos; cloneRoot.transform.rotation = place.Value.rot; }
             foreach (var go in created) go.m_built = true;
@@ -109,7 +119,6 @@ namespace UnityEngine
             {
                 if (c is Transform) continue;
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                copy.name = go.name;
                 go.Attach(copy);
                 map[c] = copy;
             }

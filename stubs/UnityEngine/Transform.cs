@@ -132,4 +132,10 @@ namespace UnityEngine
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
     }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>Screen pixels of a world point: the stand-in's canvases are screen-space, one unit a pixel.</summary>
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
+    }
 }
