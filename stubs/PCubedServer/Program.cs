@@ -48,7 +48,7 @@ public static class Program
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls("http://127.0.0.1:" + port);
         WebApplication app = builder.Build();
-        app.MapGet("/config/{version}/{file}", (HttpContext context, string file) => server.Payload(context, file));
+        app.MapGet("/config/{version}/{file}", (string file) => server.Payload(file));
         app.MapPost("/{**path}", (HttpContext context) => server.Handle(context));
         app.StartAsync().GetAwaiter().GetResult();
         return new Running(app);
@@ -123,7 +123,7 @@ sealed class GameServer
     /// <summary>
     /// The GameData asset bundle: a zip holding game_data.json (the engine stand-in's bundle format).
     /// </summary>
-    public IResult Payload(HttpContext context, string file)
+    public IResult Payload(string file)
     {
         return file == "GameData.unity3d" ? Results.Bytes(GameDataBundle(), "application/octet-stream") : Results.NotFound();
     }
