@@ -683,8 +683,8 @@ public sealed class ClickerGameController : MonoBehaviour {
 
 	public bool RemoveCash(double value) {
 		if(CurrentCashTotal >= value ) {
-			CurrentCashTotal += value;
-			CurrentCashLerpTotal += value;
+			CurrentCashTotal -= value;
+			CurrentCashLerpTotal -= value;
 			return true;
 		}
 		return false;
@@ -698,7 +698,7 @@ public sealed class ClickerGameController : MonoBehaviour {
 
 	public bool RemoveGold(double value) {
 		if (CurrentGoldTotal >= value) {
-			CurrentGoldTotal += value;
+			CurrentGoldTotal -= value;
 			if (CurrentGoldTotal < 0)
 			{
 				CurrentGoldTotal = 0;

@@ -327,7 +327,7 @@ public class CurrencyGenerator : IListItem
 		Dictionary<string, object> levelUpObject = new Dictionary<string, object>();
 		
 		levelUpObject.Add("IsPurchased", IsPurchased);
-		levelUpObject.Add("CurrentCount", CurrentCount);
+		levelUpObject.Add("CurrentCount", m_currentCount);
 		levelUpObject.Add("CurrentBasePrice", CurrentBasePrice);
 		levelUpObject.Add("CurrentValue", CurrentValue);
 		if (GeneratorList != null)

@@ -20,11 +20,6 @@ public abstract class ObfuscatedValue
     [SerializeField]
     public Type m_type;
 
-    /// <summary>
-    /// Holds an unmasked copy of the bytes, taken once at construction. Get reads from this stream,
-    /// not from m_value.
-    /// </summary>
-    private System.IO.MemoryStream m_memoryStream;
     private System.IO.BinaryReader m_reader;
 
     /// <summary>
@@ -133,15 +128,10 @@ public abstract class ObfuscatedValue
         }
     }
 
-    /// <summary>
-    /// The stream wraps the decoded bytes, so the reader sees the plain value.
-    /// </summary>
     public ObfuscatedValue(Type type, byte[] value)
     {
         m_type = type;
         m_value = new XorObfuscatedValue(value);
-        m_memoryStream = new MemoryStream(m_value.Value);
-        m_reader = new BinaryReader(m_memoryStream);
     }
 
     public Type GetContainedType()
@@ -150,13 +140,12 @@ public abstract class ObfuscatedValue
     }
 
     /// <summary>
-    /// Returns the value boxed as m_type, or null for a type not listed. Each read advances the
-    /// stream, so without the rewind a second call would read past the end.
+    /// Returns the value boxed as m_type, or null for a type not listed. It reads the bytes
+    /// unmasked afresh, so a Set is seen; a char is read back as the UTF-16 BitConverter wrote.
     /// </summary>
     protected object Get()
     {
-        // Step back to the start of stream to return a value.
-        m_reader.BaseStream.Seek(0, SeekOrigin.Begin);
+        m_reader = new BinaryReader(new MemoryStream(m_value.Value), System.Text.Encoding.Unicode);
 
         if (m_type == typeof(bool)) return m_reader.ReadBoolean();
         if (m_type == typeof(byte)) return m_reader.ReadByte();
@@ -240,7 +229,7 @@ public class ObfuscatedByte : ObfuscatedValue
     /// BitConverter has no byte overload, so the value widens to short and two bytes are stored.
     /// ReadByte reads only the first of them.
     /// </summary>
-    public ObfuscatedByte(byte v) : base(typeof(byte), BitConverter.GetBytes(v)) { }
+    public ObfuscatedByte(byte v) : base(typeof(byte), BitConverter.GetBytes((short)v)) { }
 
     public override string ToString()
     {

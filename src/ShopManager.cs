@@ -49,6 +49,7 @@ public class ShopManager : MonoBehaviour {
 		}
 		private set {
 			m_coinClonerMultiplier = Mathd.Max(value, 1f); // if it goes below one bad things happen
+			if (onMultiplierChanged != null) onMultiplierChanged();
 		}
 	}
 	public int NumCoinCloners {
