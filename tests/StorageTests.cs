@@ -46,6 +46,20 @@ public class StorageTests
     }
 
     [Fact]
+    public void PausingOrQuittingTheAppWritesTheProfile()
+    {
+        KeyValueStorage.SetValue("SavedState", "paused");
+        Host.SetFocus(false);
+        NextRun();
+        Assert.Equal("paused", (string)KeyValueStorage.GetValue("SavedState", string.Empty));
+
+        KeyValueStorage.SetValue("SavedState", "quit");
+        Host.Quit();
+        NextRun();
+        Assert.Equal("quit", (string)KeyValueStorage.GetValue("SavedState", string.Empty));
+    }
+
+    [Fact]
     public void SavedProfileSurvivesJsonAndStorage()
     {
         // The shape ClickerGameController.SaveData builds, stored under "SavedState" as it does.

@@ -11,7 +11,9 @@ namespace MelriLor
     {
         private static Action<bool> s_applicationPaused;
 
-        private static PauseListener s_listener;
+        private static Action s_applicationQuitting;
+
+        private static LifecycleListener s_listener;
 
         /// <summary>
         /// Raised with true when the app is paused and false when it resumes. The first subscriber
@@ -19,20 +21,17 @@ namespace MelriLor
         /// </summary>
         public static event Action<bool> ApplicationPaused
         {
-            add
-            {
-                if (s_listener == null)
-                {
-                    GameObject listenerObject = new GameObject("MelriLor.Application");
-                    UnityEngine.Object.DontDestroyOnLoad(listenerObject);
-                    s_listener = listenerObject.AddComponent<PauseListener>();
-                }
-                s_applicationPaused += value;
-            }
-            remove
-            {
-                s_applicationPaused -= value;
-            }
+            add { EnsureListener(); s_applicationPaused += value; }
+            remove { s_applicationPaused -= value; }
+        }
+
+        /// <summary>
+        /// Raised when the app quits.
+        /// </summary>
+        internal static event Action ApplicationQuitting
+        {
+            add { EnsureListener(); s_applicationQuitting += value; }
+            remove { s_applicationQuitting -= value; }
         }
 
         public static SystemLanguage systemLanguage
@@ -40,13 +39,31 @@ namespace MelriLor
             get { return UnityEngine.Application.systemLanguage; }
         }
 
-        private class PauseListener : MonoBehaviour
+        private static void EnsureListener()
+        {
+            if (s_listener == null)
+            {
+                GameObject listenerObject = new GameObject("MelriLor.Application");
+                UnityEngine.Object.DontDestroyOnLoad(listenerObject);
+                s_listener = listenerObject.AddComponent<LifecycleListener>();
+            }
+        }
+
+        private class LifecycleListener : MonoBehaviour
         {
             private void OnApplicationPause(bool paused)
             {
                 if (s_applicationPaused != null)
                 {
                     s_applicationPaused(paused);
+                }
+            }
+
+            private void OnApplicationQuit()
+            {
+                if (s_applicationQuitting != null)
+                {
+                    s_applicationQuitting();
                 }
             }
         }

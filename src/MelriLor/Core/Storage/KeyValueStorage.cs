@@ -8,7 +8,7 @@ namespace MelriLor.Core.Storage
     /// <summary>
     /// The device's profile of keyed values, kept as JSON in one file in the data folder. It is
     /// read on first use (a file that cannot be read starts an empty profile) and changes stay in
-    /// memory until Flush or TempForceSave writes the whole profile.
+    /// memory until Flush or TempForceSave writes the whole profile, or the app is paused or quits.
     /// </summary>
     public static class KeyValueStorage
     {
@@ -32,6 +32,10 @@ namespace MelriLor.Core.Storage
             {
                 if (s_values == null)
                 {
+                    Application.ApplicationPaused -= OnApplicationPaused;
+                    Application.ApplicationPaused += OnApplicationPaused;
+                    Application.ApplicationQuitting -= Flush;
+                    Application.ApplicationQuitting += Flush;
                     s_values = new Dictionary<string, Value>();
                     if (File.Exists(FilePath) && Json.Deserialize(File.ReadAllText(FilePath)) is Dictionary<string, object> stored)
                     {
@@ -112,6 +116,14 @@ namespace MelriLor.Core.Storage
         public static void TempForceSave()
         {
             Flush();
+        }
+
+        private static void OnApplicationPaused(bool paused)
+        {
+            if (paused)
+            {
+                Flush();
+            }
         }
 
         private static object ToJson(Value value)
