@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using static SceneKit;
+
+/// <summary>
+/// The main screen: the scrolling screens (the space base, then one sector per location with
+/// its rooms, made by the sector's SectorBuilder from the room template) and the arrows.
+/// </summary>
+public sealed partial class MainScene
+{
+	const int LocationCount = 3;
+	const int RoomsPerLocation = 5;
+
+	readonly List<Sector> m_sectors = new List<Sector>();
+	readonly List<CasinoController> m_casinos = new List<CasinoController>();
+	CasinoUISelector m_selector;
+	ItemScrollAnimation m_screens;
+
+	void BuildMain(Transform game)
+	{
+		var main = Add<MainScreenAnimation>(game, "Main");
+		m_ui.MainScreenAnimation = main;
+		main.Curve = EaseCurve();
+		main.MaxTime = 0.3f;
+		main.Distance = -1080f;
+
+		m_screens = Add<ItemScrollAnimation>(main.transform, "Screens");
+		main.Content = m_screens.gameObject;
+		m_screens.GetComponent<StaticLinearLayout>().Spacing = 1080f;
+		m_screens.DefaultIndex = 1;
+		m_screens.MaxTime = 0.4f;
+		m_screens.Curve = EaseCurve();
+		m_screens.OnAnimationComplete = new UnityEngine.Events.UnityEvent();
+		var slide = m_screens.gameObject.AddComponent<Animation>();
+		slide.AddClip(AnimClip("screen_left_to_right", 0.2f, (0.1f, "SwapScreens")), "screen_left_to_right");
+		slide.AddClip(AnimClip("screen_right_to_left", 0.2f, (0.1f, "SwapScreens")), "screen_right_to_left");
+		m_screens.ScreenAnimation = slide;
+
+		var space = Node(m_screens.transform, "SpaceBase", false);
+		Label(space.transform, "Title", "Space Base");
+
+		Room roomTemplate = BuildRoomTemplate();
+		for (int i = 0; i < LocationCount; i++)
+		{
+			BuildLocation(m_screens.transform, "Location" + (i + 1), roomTemplate, i == 0);
+		}
+
+		m_selector = Add<CasinoUISelector>(main.transform, "Arrows");
+		m_selector.ScrollingContent = m_screens;
+		m_selector.PreviousButton = Btn<DCButton>(m_selector.transform, "Prev", m_selector.ShiftLeft);
+		m_selector.NextButton = Btn<DCButton>(m_selector.transform, "Next", m_selector.ShiftRight);
+		m_selector.RocketButton = Btn<DCButton>(m_selector.transform, "Rocket", m_selector.ShiftLeft);
+	}
+
+	void BuildLocation(Transform screens, string name, Room roomTemplate, bool shown)
+	{
+		var go = Node(screens, name, shown);
+		var sector = go.AddComponent<Sector>();
+		var builder = go.AddComponent<SectorBuilder>();
+		var casino = go.AddComponent<CasinoController>();
+		sector.Builder = builder;
+		sector.CasinoController = casino;
+
+		casino.Names = new[] { Label(go.transform, "Name") };
+		var rooms = Node(go.transform, "Rooms");
+		rooms.AddComponent<SproingyScrollRect>();
+		casino.PurchasedContainer = rooms;
+
+		var forSale = Node(go.transform, "ForSale", false);
+		casino.PurchasableVisibleContainer = forSale;
+		casino.Description = Label(forSale.transform, "Info");
+		casino.Costs = new[] { Label(forSale.transform, "Cost") };
+		casino.PurchaseButton = Btn(forSale.transform, "Buy", casino.OnCasinoPurchase);
+		casino.PurchasableInvisibleContainer = Node(go.transform, "Hidden", false);
+
+		sector.PresentLocator = Node(go.transform, "Presents").transform;
+		sector.PresentParticlesContainer = Node(go.transform, "PresentFx").transform;
+		sector.IviLocator = Node(go.transform, "DroneSpot").transform;
+
+		builder.RoomTemplate = roomTemplate;
+		builder.RoomContainer = rooms.transform;
+		builder.NumRooms = RoomsPerLocation;
+		BuildRooms(builder, rooms);
+
+		m_sectors.Add(sector);
+		m_casinos.Add(casino);
+	}
+
+	/// <summary>
+	/// The builder finds its sector with GetComponentInParent, which sees active objects only, so
+	/// the sector stands alone (active) while it builds; its room container stays off meanwhile,
+	/// so the new rooms wake with the rest of the scene.
+	/// </summary>
+	static void BuildRooms(SectorBuilder builder, GameObject rooms)
+	{
+		Transform sector = builder.transform;
+		Transform parent = sector.parent;
+		int index = sector.GetSiblingIndex();
+		bool active = sector.gameObject.activeSelf;
+		rooms.SetActive(false);
+		sector.gameObject.SetActive(true);
+		sector.SetParent(null, false);
+		builder.Build();
+		sector.SetParent(parent, false);
+		sector.SetSiblingIndex(index);
+		sector.gameObject.SetActive(active);
+		rooms.SetActive(true);
+	}
+
+	Room BuildRoomTemplate()
+	{
+		var go = Node(m_prefabs, "Room");
+		var room = go.AddComponent<Room>();
+		var loc = go.AddComponent<LevelupObjectController>();
+		room.Controller = loc;
+		room.AnimatorUI = go.AddComponent<Animator>();
+		room.AnimatorUI.runtimeAnimatorController = RoomController();
+
+		loc.titleLabels = new[] { Label(go.transform, "Name") };
+		room.Locator = Node(go.transform, "Locator").transform;
+		var props = Add<RoomProps>(room.Locator, "Props");
+		props.Props = new[]
+		{
+			new RoomProps.Prop { Object = Label(props.transform, "Bronze", "Bronze").gameObject, ActiveOnBronze = true },
+			new RoomProps.Prop { Object = Label(props.transform, "Silver", "Silver").gameObject, ActiveOnSilver = true },
+			new RoomProps.Prop { Object = Label(props.transform, "Gold", "Gold").gameObject, ActiveOnGold = true },
+			new RoomProps.Prop { Object = Label(props.transform, "Platinum", "Platinum").gameObject, ActiveOnPlatinum = true },
+		};
+
+		loc.unpurchasedBuyItems = Btn(go.transform, "Buy", loc.OnPurchaseCell);
+		loc.unpurchasedView = loc.unpurchasedBuyItems.gameObject;
+		loc.unpurchasedCostLabel = new[] { Label(loc.unpurchasedView.transform, "Cost") };
+
+		var owned = Node(go.transform, "Owned", false);
+		loc.purchasedView = owned;
+		loc.purchasedCountLabel = Label(owned.transform, "Count");
+		loc.purchasedValueLabel = Label(owned.transform, "Profit");
+		loc.timerLabel = Label(owned.transform, "Timer");
+		loc.timerSliders = new[] { Add<Image>(owned.transform, "Bar") };
+		loc.expSlider = Add<Image>(owned.transform, "XP");
+		var stars = Node(owned.transform, "Stars");
+		loc.stars = new GameObject[3];
+		for (int i = 0; i < loc.stars.Length; i++)
+		{
+			loc.stars[i] = Label(stars.transform, "Star" + (i + 1), "*").gameObject;
+			Node(loc.stars[i].transform, "PipUpgradeVFXLocator");
+		}
+		loc.starEffectTemplate = Node(m_prefabs, "StarEffect");
+		loc.speedIncreaseObject = Label(owned.transform, "SpeedUp", "Speed x2!").gameObject;
+		loc.speedIncreaseObject.SetActive(false);
+		loc.purchasedBuyMoreItems = Btn(owned.transform, "More", loc.OnPurchaseMore);
+		loc.purchasedPriceLabel = new[] { Label(loc.purchasedBuyMoreItems.transform, "Price") };
+		loc.effectLocator = Node(go.transform, "Fx");
+		return room;
+	}
+
+	static RuntimeAnimatorController RoomController()
+	{
+		var c = new RuntimeAnimatorController { name = "RoomUI" };
+		var idle = c.AddState("idle", 1f, loop: true);
+		var upgrade = c.AddState("upgrade_rarity", 0.5f);
+		var pip = c.AddState("upgrade_pip", 0.3f);
+		c.AddTransition(null, upgrade, "UpgradeRarity");
+		c.AddTransition(null, pip, "UpgradePip");
+		c.AddTransition(upgrade, idle);
+		c.AddTransition(pip, idle);
+		return c;
+	}
+}
