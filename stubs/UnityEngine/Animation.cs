@@ -94,15 +94,12 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
         public float time { get; set; }
-        public float speed { get; set; } = 1f;
         public float length => clip.length;
-        public float normalizedTime { get => length > 0 ? time / length : 0f; set => time = value * length; }
         public WrapMode wrapMode { get; set; }
-        public bool enabled { get => playing; set => playing = value; }
     }
 
     /// <summary>The legacy Animation component: plays named clips for their length and fires their events.</summary>
-    public sealed class Animation : Behaviour, IEnumerable
+    public sealed class Animation : Behaviour
     {
         readonly List<AnimationState> m_States = new List<AnimationState>();
         AnimationClip m_Clip;
@@ -117,9 +114,7 @@ namespace UnityEngine
         }
 
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
-        public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
         public bool isPlaying => m_States.Exists(s => s.playing);
-        public bool IsPlaying(string name) => this[name]?.playing ?? false;
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -172,7 +167,7 @@ namespace UnityEngine
             foreach (var s in m_States.ToArray())
             {
                 if (!s.playing) continue;
-                float from = s.time, to = from + Time.deltaTime * s.speed;
+                float from = s.time, to = from + Time.deltaTime;
                 bool loop = s.wrapMode == WrapMode.Loop;
                 if (!loop && to > s.length && s.wrapMode != WrapMode.ClampForever) to = Math.Max(from, s.length) + 1e-4f;
                 s.time = to;

@@ -26,8 +26,8 @@ namespace UnityEngine
 
     /// <summary>
     /// A controller: named states per layer (the first of a layer is its default), each with a clip (length, events)
-    /// and StateMachineBehaviours; transitions from a state or from any state (from = null) on a trigger, a bool or
-    /// int parameter value, and/or on exit time. Example:
+    /// and StateMachineBehaviours; transitions from a state or from any state (from = null) on a trigger or a bool
+    /// parameter value, and/or on exit time. Example:
     /// <code>var idle = c.AddState("idle", 1f, loop: true); var boom = c.AddState("boom", 2f);
     /// boom.clip.AddEvent(new AnimationEvent { time = 1.5f, functionName = "OnBoom" });
     /// c.AddTransition(idle, boom, "press"); c.AddTransition(boom, idle);  // back when the clip ends</code>
@@ -84,8 +84,6 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
         [NonSerialized] readonly HashSet<string> m_Triggers = new HashSet<string>();
 
-        public float speed { get; set; } = 1f;
-
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get => m_Controller;
@@ -118,8 +116,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { if (Playing(name)) m_Triggers.Add(name); }
         public void ResetTrigger(string name) { if (Playing(name)) m_Triggers.Remove(name); }
         public void SetBool(string name, bool value) { if (Playing(name)) m_Params[name] = value; }
-        public bool GetBool(string name) => m_Params.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetInteger(string name, int value) { if (Playing(name)) m_Params[name] = value; }
 
         public void Play(string stateName, int layer = -1)
         {
@@ -156,7 +152,7 @@ namespace UnityEngine
                 var l = layers[i];
                 if (l.pending != null) Enter(l, i, l.pending);
                 if (l.current == null) continue;
-                float from = l.time, to = from + Time.deltaTime * speed;
+                float from = l.time, to = from + Time.deltaTime;
                 l.time = to;
                 AnimationEvent.FireBetween(gameObject, l.current.clip, from, to, l.current.clip.isLooping);
                 if (l.pending != null || l.current == null) continue;
@@ -188,7 +184,7 @@ namespace UnityEngine
                     if (t.param != null)
                     {
                         bool trigger = t.value == null && m_Triggers.Contains(t.param);
-                        object v = m_Params.TryGetValue(t.param, out var set) ? set : t.value is int ? 0 : (object)false;
+                        object v = m_Params.TryGetValue(t.param, out var set) ? set : false;
                         if (!(trigger || (t.value ?? true).Equals(v))) continue;
                         if (anyState && t.to == l.current && !trigger) continue;
                         if (trigger) m_Triggers.Remove(t.param);

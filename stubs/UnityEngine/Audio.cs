@@ -5,12 +5,10 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+        public float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
+            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
 
     public sealed class AudioSource : Behaviour

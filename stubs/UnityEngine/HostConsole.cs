@@ -113,7 +113,7 @@ namespace UnityEngine
                 selectable != null && !selectable.IsInteractable() ? "it is not interactable" : null;
             if (why != null) { message = "refused: " + path + ": " + why; return false; }
 
-            var data = new PointerEventData(EventSystem.current) { pointerPress = target };
+            var data = new PointerEventData(EventSystem.current);
             Send<IPointerDownHandler>(Handler<IPointerDownHandler>(go), h => h.OnPointerDown(data));
             Send<IPointerUpHandler>(Handler<IPointerUpHandler>(go), h => h.OnPointerUp(data));
             Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));

@@ -48,7 +48,6 @@ namespace UnityEngine
         /// <summary>The platform Social forwards to; an outside stand-in (Play Games) may set its own.</summary>
         public static ISocialPlatform Active { get; set; } = new LocalPlatform();
         public static ILocalUser localUser => Active.localUser;
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
         public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
     }
 }

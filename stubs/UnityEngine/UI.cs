@@ -9,9 +9,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public RectTransform rectTransform => transform as RectTransform;
         public virtual void SetMaterialDirty() { }
         public virtual void SetVerticesDirty() { }
         public virtual void SetAllDirty() { SetMaterialDirty(); SetVerticesDirty(); }
@@ -38,7 +36,7 @@ namespace UnityEngine.UI
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
@@ -85,7 +83,6 @@ namespace UnityEngine.UI
             DoStateTransition(currentSelectionState, false);
         }
 
-        public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) => DoStateTransition(currentSelectionState, false);
     }
 
@@ -192,20 +189,10 @@ namespace UnityEngine.UI
         }
     }
 
-    // No layout runs here: the normalized position is kept as set.
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    // No layout runs here: the position is kept as set.
+    public class ScrollRect : UIBehaviour
     {
         public RectTransform content { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
-        public Vector2 velocity { get; set; }
-        public Vector2 normalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }
-        public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
-
-        public virtual void OnBeginDrag(PointerEventData eventData) => velocity = Vector2.zero;
-        public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void StopMovement() => velocity = Vector2.zero;
+        public float verticalNormalizedPosition { get; set; } = 1f;
     }
 }
