@@ -64,6 +64,11 @@ public class StorageTests
     {
         // The shape ClickerGameController.SaveData builds, stored under "SavedState" as it does.
         DateTime now = DateTime.Now;
+        var rooms = new Dictionary<string, object>();
+        var bought = new GameObject("bought").AddComponent<CasinoObjectController>();
+        bought.ObjectId = "Casino1";
+        bought.IsPurchased = true;
+        bought.ToDictionary(rooms);
         var profile = new Dictionary<string, object>
         {
             { "CurrentCashTotal", 1.2345678901234567E+35 }, { "CurrentGoldTotal", 250.5 }, { "LifeTimeResets", 3 },
@@ -71,18 +76,19 @@ public class StorageTests
             { "TutorialData", new Dictionary<string, object> {
                 { "Tutorials", new Dictionary<string, object> { { "FirstRoom", new Dictionary<string, object> { { "Complete", true } } } } },
                 { "Unlockables", new List<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Friday } } } },
-            { "CasinoData", new Dictionary<string, object> { { "CasinoObjectsData", new List<object> { new Dictionary<string, object> { { "Count", 7 }, { "Bonus", 0.25f } } } } } },
+            { "CasinoData", new Dictionary<string, object> { { "Casinos", rooms }, { "Bonus", new List<object> { 0.25f, 2 } } } },
             { "ProfileGUID", "a \"quoted\"\n\u00e9 name" },
         };
         KeyValueStorage.SetValue("SavedState", Json.Serialize(profile));
         KeyValueStorage.TempForceSave();
         NextRun();
 
+        // Read back as ClickerGameController.LoadProfileFromJSON and the managers' FromDictionary do.
         var saved = Json.Deserialize((string)KeyValueStorage.GetValue("SavedState", string.Empty)) as Dictionary<string, object>;
-        Assert.Equal(1.2345678901234567E+35, Convert.ToDouble(saved["CurrentCashTotal"]));
-        Assert.Equal(250.5, Convert.ToDouble(saved["CurrentGoldTotal"]));
+        Assert.Equal(1.2345678901234567E+35, JSONTools.ReadDouble(saved["CurrentCashTotal"]));
+        Assert.Equal(250.5, JSONTools.ReadDouble(saved["CurrentGoldTotal"]));
         Assert.IsType<long>(saved["LifeTimeResets"]);
-        Assert.Equal(3, Convert.ToInt32(saved["LifeTimeResets"]));
+        Assert.Equal(3, JSONTools.ReadInt(saved["LifeTimeResets"]));
         Assert.True(Convert.ToBoolean(saved["HasSeenStats"]));
         Assert.False(Convert.ToBoolean(saved["Bought4xWheel"]));
         Assert.Equal(now, Convert.ToDateTime(Convert.ToString(saved["TimeStamp"])));
@@ -92,9 +98,11 @@ public class StorageTests
         Assert.True(Enum.TryParse(unlockables[1].ToString(), out DayOfWeek day) && day == DayOfWeek.Friday);
         var firstRoom = (Dictionary<string, object>)((Dictionary<string, object>)tutorials["Tutorials"])["FirstRoom"];
         Assert.True(Convert.ToBoolean(firstRoom["Complete"]));
-        var room = (Dictionary<string, object>)((List<object>)((Dictionary<string, object>)saved["CasinoData"])["CasinoObjectsData"])[0];
-        Assert.Equal(7, Convert.ToInt32(room["Count"]));
-        Assert.Equal(0.25, Convert.ToDouble(room["Bonus"]));
+        var casinoData = (Dictionary<string, object>)saved["CasinoData"];
+        var loaded = new GameObject("loaded").AddComponent<CasinoObjectController>();
+        loaded.FromDictionary((Dictionary<string, object>)((Dictionary<string, object>)casinoData["Casinos"])["Casino1"]);
+        Assert.True(loaded.IsPurchased);
+        Assert.Equal(new object[] { 0.25, 2L }, (List<object>)casinoData["Bonus"]);
     }
 
     [Fact]
