@@ -29,7 +29,7 @@ public static class Program
         Host.DataPath = data;
         PlayGamesPlatform.CloudFolder = Path.GetFullPath(cloud ?? Path.Combine(Host.DataPath, "cloud"));
         Directory.CreateDirectory(PlayGamesPlatform.CloudFolder);
-        Type.GetType("MainScene, Game", true).GetMethod("Build").Invoke(null, new object[] { server });
+        MainScene.Build(server);
         HostConsole.Run(Console.In, Console.Out);
         return 0;
     }
