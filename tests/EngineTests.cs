@@ -150,12 +150,12 @@ public class EngineTests
         string dir = Path.Combine(Path.GetTempPath(), "engine-tests-" + System.Guid.NewGuid());
         Host.DataPath = dir;
         PlayerPrefs.SetInt("MusicSetting", 0);
-        PlayerPrefs.SetString("name", "a\tb\nc");
+        PlayerPrefs.SetInt("a\tb\nc", 2);
         Host.Quit();
         Host.Reset();
         Host.DataPath = dir;
         Assert.Equal(0, PlayerPrefs.GetInt("MusicSetting", 1));
-        Assert.Equal("a\tb\nc", PlayerPrefs.GetString("name"));
+        Assert.Equal(2, PlayerPrefs.GetInt("a\tb\nc"));
         Assert.False(PlayerPrefs.HasKey("SoundSetting"));
         Directory.Delete(dir, true);
     }

@@ -1,8 +1,5 @@
 // Stand-in for the Unity engine: Camera (a component with no rendering).
 namespace UnityEngine
 {
-    public sealed class Camera : Behaviour
-    {
-        public static Camera main => FindObjectOfType<Camera>();
-    }
+    public sealed class Camera : Behaviour { }
 }

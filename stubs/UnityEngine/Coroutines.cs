@@ -41,9 +41,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     /// <summary>A running coroutine: a stack of enumerators and what it waits for.</summary>
@@ -156,8 +153,6 @@ namespace UnityEngine
             => s_calls.Add(new Call { target = target, method = method, due = Time.time + time, repeat = repeat });
         internal static void Cancel(MonoBehaviour target, string method)
             => s_calls.RemoveAll(c => c.target == (object)target && (method == null || c.method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-            => s_calls.Exists(c => c.target == (object)target && (method == null || c.method == method));
 
         internal static void Run()
         {

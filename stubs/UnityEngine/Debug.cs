@@ -5,19 +5,14 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild => false;
-        /// <summary>Where the log goes (stderr unless the start points it elsewhere).</summary>
-        public static System.IO.TextWriter Writer { get; set; } = Console.Error;
         static void Write(string level, object message, Object context) =>
-            Writer.WriteLine(level + message + (context is null ? "" : " [" + context.name + "]"));
+            Console.Error.WriteLine(level + message + (context is null ? "" : " [" + context.name + "]"));
         public static void Log(object message) => Write("", message, null);
         public static void Log(object message, Object context) => Write("", message, context);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args), null);
         public static void LogWarning(object message) => Write("Warning: ", message, null);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message, context);
         public static void LogError(object message) => Write("Error: ", message, null);
         public static void LogError(object message, Object context) => Write("Error: ", message, context);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args), null);
         public static void LogException(Exception exception) => Write("Exception: ", exception, null);
         public static void LogException(Exception exception, Object context) => Write("Exception: ", exception, context);
         public static void Assert(bool condition) { if (!condition) Write("Assertion failed", "", null); }

@@ -42,7 +42,7 @@ namespace UnityEngine
         {
             if (typeof(GameObject).IsAssignableFrom(type)) return LiveObjects().Where(g => g.activeInHierarchy);
             return LiveObjects().Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.m_components.Where(c => !c.m_destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)));
+                .SelectMany(g => g.m_components.Where(c => !c.m_destroyed && type.IsInstanceOfType(c)));
         }
 
         // ---- messages ----

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319 }
+    public enum KeyCode { None = 0, Escape = 27 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -24,14 +21,10 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition => s_current.mouse;
         public static Touch[] touches => new Touch[0];
-        public static int touchCount => 0;
         public static Touch GetTouch(int index) => touches[index];
         public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && s_current.key == key;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetKey(KeyCode key) => GetKeyDown(key);
         public static bool GetMouseButtonDown(int button) => button == 0 && s_current.mouseDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && s_current.mouseUp;
-        public static bool GetMouseButton(int button) => button == 0 && s_current.mouseDown;
 
         /// <summary>The key is down for the next frame.</summary>
         public static void PressKey(KeyCode key) => s_queue.Enqueue(new Frame { key = key, mouse = s_current.mouse });

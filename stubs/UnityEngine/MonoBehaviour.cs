@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
@@ -22,12 +20,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, 0f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invoker.Cancel(this, null);
         public void CancelInvoke(string methodName) => Invoker.Cancel(this, methodName);
-        public bool IsInvoking() => Invoker.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Invoker.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

@@ -53,20 +53,12 @@ namespace UnityEngine
         internal virtual void OnDestroyed() { m_destroyed = true; }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, true, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, true, (position, rotation));
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Clone(original, parent, true, (position, rotation));
+        public static Object Instantiate(Object original) => Cloner.Clone(original, null, true);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Host.FindObjects(type).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => Host.FindObjects(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Host.FindObjects(type).ToArray();
     }
 
     /// <summary>
@@ -75,7 +67,7 @@ namespace UnityEngine
     /// </summary>
     static class Cloner
     {
-        public static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? place)
+        public static Object Clone(Object original, Transform parent, bool worldStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject rootGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -100,7 +92,6 @@ namespace UnityEngine
                     (pair.Value as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 }
             if (parent != null) cloneRoot.transform.SetParent(parent, worldStays);
-            if (place.HasValue) { cloneRoot.transform.position = place.Value.pos; cloneRoot.transform.rotation = place.Value.rot; }
             foreach (var go in created) go.m_built = true;
             Host.Activate(cloneRoot);
             return map[original];
@@ -111,7 +102,7 @@ namespace UnityEngine
             var go = new GameObject(src.name, src.transform is RectTransform, false);
             created.Add(go);
             go.m_activeSelf = src.m_activeSelf;
-            go.tag = src.tag; go.layer = src.layer; go.hideFlags = src.hideFlags;
+            go.hideFlags = src.hideFlags;
             map[src] = go;
             map[src.transform] = go.transform;
             if (parent != null) go.transform.AttachTo(parent);

@@ -11,11 +11,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] m_bytes;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; m_bytes = bytes; }
         public string text => Encoding.UTF8.GetString(m_bytes);
-        public byte[] bytes => m_bytes;
         public override string ToString() => text;
     }
 
@@ -55,25 +52,9 @@ namespace UnityEngine
             return s_loaded[path] = new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static Object[] LoadAll(string path, Type type)
-        {
-            string prefix = path.TrimEnd('/');
-            var found = s_registered.Where(p => p.Key.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase) || p.Key.Equals(prefix, StringComparison.OrdinalIgnoreCase))
-                .Select(p => p.Value).Where(o => o && type.IsInstanceOfType(o)).ToList();
-            string dir = Path.Combine(Folder, path);
-            if (type.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
-                foreach (var f in Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).OrderBy(f => f))
-                    found.Add(LoadText(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/')));
-            return found.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest { asset = Load(path, type), isDone = true };
 
-        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
     }
 }

@@ -9,9 +9,7 @@ namespace UnityEngine
         public static float time => s_inFixed ? s_fixedTime : s_time;
         public static float deltaTime => s_inFixed ? fixedDeltaTime : s_deltaTime;
         public static float unscaledDeltaTime => s_unscaledDelta;
-        public static float unscaledTime => s_unscaledTime;
         public static float realtimeSinceStartup => s_unscaledTime;
-        public static float timeSinceLevelLoad => s_time;
         public static float fixedTime => s_fixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;

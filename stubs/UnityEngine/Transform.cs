@@ -48,7 +48,6 @@ namespace UnityEngine
         internal void AttachTo(Transform p) { m_parent = p; p.m_children.Add(this); }
         static float Div(float a, float b) => b == 0 ? a : a / b;
 
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
         public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
@@ -57,7 +56,6 @@ namespace UnityEngine
             m_parent.m_children.Insert(Math.Clamp(index, 0, m_parent.m_children.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         /// <summary>A child by name, or a path of names joined by '/'.</summary>
         public Transform Find(string n)
@@ -77,14 +75,13 @@ namespace UnityEngine
         public Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
         public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
         public Vector3 localScale { get => m_localScale; set { m_localScale = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
         public Quaternion rotation
         {
             get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition);
@@ -96,10 +93,6 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
-        public void Translate(Vector3 delta) => position += delta;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
     }
 
     public sealed class RectTransform : Transform
@@ -108,11 +101,6 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 anchoredPosition
-        {
-            get => new Vector2(localPosition.x, localPosition.y);
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
         Vector2 ParentSize => parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
         public Rect rect
         {

@@ -60,9 +60,7 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => m_done;
         public override bool keepWaiting => !m_done;
-        public float progress => m_done ? 1f : 0f;
         public string error => m_done ? m_error : null;
-        public byte[] bytes => m_done ? m_bytes : new byte[0];
         public string text => m_done ? Encoding.UTF8.GetString(m_bytes) : "";
         public Dictionary<string, string> responseHeaders => m_done ? m_headers : new Dictionary<string, string>();
         public AssetBundle assetBundle
@@ -100,16 +98,12 @@ namespace UnityEngine
             return bundle;
         }
 
-        public Object mainAsset => LoadAllAssets().FirstOrDefault();
-        public bool Contains(string name) => m_assets.ContainsKey(Path.GetFileNameWithoutExtension(name));
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             string key = Path.GetFileNameWithoutExtension(name);
             return m_assets.TryGetValue(key, out var b) && type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(key, b) : null;
         }
-        public Object[] LoadAllAssets() => m_assets.Select(p => (Object)new TextAsset(p.Key, p.Value)).ToArray();
         public void Unload(bool unloadAllLoadedObjects) => DestroyImmediate(this);
     }
 }
