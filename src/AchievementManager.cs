@@ -68,7 +68,8 @@ namespace Achievements
 		{
 			float percent = (float)Math.Min(100, Math.Floor(100 * progress / goal));
 			float reported;
-			if (m_reported.TryGetValue(id, out reported) && reported >= percent)
+			m_reported.TryGetValue(id, out reported);
+			if (percent <= reported)
 			{
 				return;
 			}
