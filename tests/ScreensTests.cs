@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using MelriLor.Core;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,7 +24,6 @@ public class ScreensTests
         hudButton = new GameObject("UpgradesButton");
         game = Add<CanvasGroup>("Game").gameObject.AddComponent<ClickerGameController>();
         game.enabled = false;
-        typeof(ClickerGameController).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, game);
 
         ui = Add<ClickerUIController>("HUD");
         game._clickerUIController = ui;
