@@ -157,6 +157,5 @@ public class EngineTests
         Assert.Equal(0, PlayerPrefs.GetInt("MusicSetting", 1));
         Assert.Equal(2, PlayerPrefs.GetInt("a\tb\nc"));
         Assert.False(PlayerPrefs.HasKey("SoundSetting"));
-        Directory.Delete(dir, true);
     }
 }

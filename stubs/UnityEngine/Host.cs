@@ -163,14 +163,15 @@ namespace UnityEngine
             LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components.OfType<Behaviour>().ToList())
                 .Where(b => b.isActiveAndEnabled).ToList();
 
-        static void Send(string message)
+        /// <summary>Start to those that have not had it (when 'start'), then the message to every started one.</summary>
+        static void Send(string message, bool start)
         {
             foreach (var b in ActiveBehaviours())
             {
                 if (!b.isActiveAndEnabled) continue;
                 var s = StateOf(b);
-                if (!s.started) { s.started = true; SendTo(b, "Start", null); if (!b.isActiveAndEnabled) continue; }
-                if (message != null) SendTo(b, message, null);
+                if (!s.started && start) { s.started = true; SendTo(b, "Start", null); if (!b.isActiveAndEnabled) continue; }
+                if (message != null && s.started) SendTo(b, message, null);
             }
         }
 
@@ -179,17 +180,17 @@ namespace UnityEngine
         {
             Time.Advance(dt);
             Input.BeginFrame();
-            Send(null);
+            Send(null, true);
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
                 Time.BeginFixed();
-                Send("FixedUpdate");
+                Send("FixedUpdate", false);
                 Time.EndFixed();
             }
-            Send("Update");
+            Send("Update", true);
             Invoker.Run();
             Coroutines.Resume(false);
-            Send("LateUpdate");
+            Send("LateUpdate", false);
             Coroutines.Resume(true);
             foreach (var p in s_pendingDestroy.ToList())
                 if (p.due <= Time.time) { s_pendingDestroy.Remove(p); DestroyNow(p.obj); }
