@@ -38,7 +38,7 @@ public sealed partial class MainScene
 		var perks = Node(c, "Perks");
 		screen.NonTutorialNodes = new[] { perks };
 		screen.TutorialNodes = new GameObject[0];
-		m_investorList = CellList<DCInvestorObjectController>(perks.transform, "List", 4);
+		m_investorList = CellList<DCInvestorObjectController>(perks.transform, "List", 15);
 		m_investorClaim = Btn(perks.transform, "Claim");
 		screen.ApocalypseWarning = Label(perks.transform, "Warning");
 		m_doomsdayClose = Btn(perks.transform, "Close");

@@ -61,7 +61,9 @@ public sealed partial class MainScene
 		var settings = Launcher<PopupLauncher>("Settings", "Settings", m_settingsClose);
 		m_ui.Buttons = new List<PopupLauncher> { upgrades, wheel, mutants, store, settings };
 		m_ui.StoreLauncher = store;
-		m_ui.DoomsdayLauncher = mutants;
+		// The new player's doomsday opens while the HUD button is still locked: through a launcher of its own.
+		m_ui.DoomsdayLauncher = m_popups.gameObject.AddComponent<PopupLauncher>();
+		m_ui.DoomsdayLauncher.PopupName = "Investors";
 		m_investorClaim.onClick.AddPersistentListener(() => InvestorManager.Instance.OnSellShares());
 
 		upgrades.gameObject.AddComponent<HUDButtonReadyState>().ReadyType = HUDButtonReadyState.ReadyTypes.RoomUpgrades;

@@ -173,7 +173,19 @@ public sealed partial class MainScene
 		{
 			gauge.ZoneLabels[i] = Label(gauge.NormalWheel.transform, "Zone" + i);
 		}
-		gauge.Lights = Add<AdBoostLightController>(gauge.transform, "Lights");
+		var lights = Add<AdBoostLightController>(gauge.transform, "Lights");
+		lights.glowGlobe = Node(lights.transform, "Globe", false);
+		lights.glowArrow = Node(lights.transform, "Arrow", false);
+		lights.lights = new List<GameObject>();
+		for (int i = 0; i < 20; i++)
+		{
+			lights.lights.Add(Node(lights.transform, "Light" + i, false));
+		}
+		lights.upperLeftLights = new List<GameObject> { Node(lights.transform, "UpperLeft", false) };
+		lights.lowerLeftLights = new List<GameObject> { Node(lights.transform, "LowerLeft", false) };
+		lights.upperRightLights = new List<GameObject> { Node(lights.transform, "UpperRight", false) };
+		lights.lowerRightLights = new List<GameObject> { Node(lights.transform, "LowerRight", false) };
+		gauge.Lights = lights;
 		m_wheel.PressureGauge = gauge;
 
 		var watch = Btn<DCButton>(w, "Watch", m_wheel.OnWatchAdClicked);
@@ -285,7 +297,7 @@ public sealed partial class MainScene
 
 	void BuildUpgrades(Popup popup)
 	{
-		m_upgradeList = CellList<DCListObjectController>(popup.transform, "List", 4);
+		m_upgradeList = CellList<DCListObjectController>(popup.transform, "List", 15);
 		Btn(popup.transform, "BuyAll", () => UpgradesManager.Instance.PurchaseAllAvailableUpgrades());
 		m_upgradesClose = Btn(popup.transform, "Close");
 		m_upgradesClose.gameObject.AddComponent<BackButtonController>();

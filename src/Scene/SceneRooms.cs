@@ -64,7 +64,7 @@ public sealed partial class MainScene
 
 		casino.Names = new[] { Label(go.transform, "Name") };
 		var rooms = Node(go.transform, "Rooms");
-		rooms.AddComponent<SproingyScrollRect>();
+		rooms.AddComponent<SproingyScrollRect>().content = (RectTransform)rooms.transform;
 		casino.PurchasedContainer = rooms;
 
 		var forSale = Node(go.transform, "ForSale", false);
@@ -127,6 +127,10 @@ public sealed partial class MainScene
 			new RoomProps.Prop { Object = Label(props.transform, "Gold", "Gold").gameObject, ActiveOnGold = true },
 			new RoomProps.Prop { Object = Label(props.transform, "Platinum", "Platinum").gameObject, ActiveOnPlatinum = true },
 		};
+		for (int i = 1; i < props.Props.Length; i++)
+		{
+			props.Props[i].Object.SetActive(false);
+		}
 
 		loc.unpurchasedBuyItems = Btn(go.transform, "Buy", loc.OnPurchaseCell);
 		loc.unpurchasedView = loc.unpurchasedBuyItems.gameObject;
