@@ -14,8 +14,6 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: ", message, null);
         public static void LogError(object message, Object context) => Write("Error: ", message, context);
         public static void LogException(Exception exception) => Write("Exception: ", exception, null);
-        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception, context);
         public static void Assert(bool condition) { if (!condition) Write("Assertion failed", "", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: ", message, null); }
     }
 }

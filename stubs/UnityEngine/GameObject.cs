@@ -12,7 +12,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_built;
         [NonSerialized] Transform m_transform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, true) { }
         public GameObject(string name, params Type[] components) : this(name, components.Any(t => typeof(RectTransform).IsAssignableFrom(t)), true)
         {
@@ -96,19 +95,6 @@ namespace UnityEngine
             if (!wasActive && activeInHierarchy) Host.Activate(this);
             else if (wasActive && !activeInHierarchy) Host.Deactivate(this);
         }
-
-        /// <summary>The first active GameObject whose name (or path, names joined by '/') matches.</summary>
-        public static GameObject Find(string name)
-        {
-            string path = name.TrimStart('/');
-            foreach (var go in Host.LiveObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                string p = Host.PathOf(go);
-                if (p == path || (!name.StartsWith("/") && p.EndsWith("/" + path))) return go;
-            }
-            return null;
-        }
     }
 
     public class Component : Object
@@ -118,7 +104,6 @@ namespace UnityEngine
         public Transform transform => m_gameObject?.transform;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);

@@ -15,7 +15,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Transform parent { get => m_parent; set => SetParent(value, true); }
+        public Transform parent => m_parent;
         public Transform root => m_parent == null ? this : m_parent.root;
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
