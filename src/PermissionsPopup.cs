@@ -1,4 +1,3 @@
-using System.Collections;
 using MelriLor.Core;
 using UnityEngine;
 
@@ -25,14 +24,10 @@ public class PermissionsPopup : MonoBehaviour
 
 	public Popup Popup;
 
-	IEnumerator Start()
+	void Start()
 	{
-		PermissionsManager permissions = Singleton<PermissionsManager>.Instance;
-		// The manager is usable once its own Start has run.
-		yield return null;
-
 		if (PlayerPrefs.GetInt(AskedKey, 0) == 0
-		    && !permissions.IsPermissionAllowed(PermissionsManager.Permission.WRITE_EXTERNAL_STORAGE))
+		    && !RequestAndroidPermissions.CheckPermissions(new[] { "android.permission.WRITE_EXTERNAL_STORAGE" }))
 		{
 			PlayerPrefs.SetInt(AskedKey, 1);
 			Popup.OpenPopup();

@@ -20,7 +20,6 @@ public class ScreensTests
     {
         Host.Reset();
         Host.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "screens-tests-" + Guid.NewGuid().ToString("N"));
-        PlayerPrefs.SetInt("PermissionsPopupShown", 1);
         hudButton = new GameObject("UpgradesButton");
         game = Add<CanvasGroup>("Game").gameObject.AddComponent<ClickerGameController>();
         game.enabled = false;
