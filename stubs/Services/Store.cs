@@ -82,12 +82,12 @@ namespace MelriLor.Store
 
 	public class StoreManager : Singleton<StoreManager>
 	{
+#pragma warning disable CS0067 // never raised: the catalogue and its sales are there from the start, and no purchase is ever paid
 		public static event Action StoreUpdated;
 		public static event Action<SaleInformation> SaleEnabled;
-		public static event Action<SaleInformation> SaleDisabled;
-#pragma warning disable CS0067 // never raised: no purchase is ever paid
 		public static event Action<Transaction> PurchaseSucceeded;
 #pragma warning restore CS0067
+		public static event Action<SaleInformation> SaleDisabled;
 		public static event Action<string> PurchaseFailed;
 
 		ProductCatalogue m_catalogue;
@@ -215,30 +215,16 @@ namespace MelriLor.Store
 					}
 					if (sale.Expires > DateTime.UtcNow)
 					{
-						EnableSale(sale);
+						m_activeSales.Add(sale);
+						foreach (StoreProduct product in products)
+						{
+							if (sale.ProductsIdentifiers.Contains(product.Identifier) && (product.Sale == null || product.Sale.Priority < sale.Priority))
+							{
+								product.Sale = sale;
+							}
+						}
 					}
 				}
-			}
-
-			if (StoreUpdated != null)
-			{
-				StoreUpdated();
-			}
-		}
-
-		void EnableSale(SaleInformation sale)
-		{
-			m_activeSales.Add(sale);
-			foreach (StoreProduct product in m_catalogue.Products)
-			{
-				if (sale.ProductsIdentifiers.Contains(product.Identifier) && (product.Sale == null || product.Sale.Priority < sale.Priority))
-				{
-					product.Sale = sale;
-				}
-			}
-			if (SaleEnabled != null)
-			{
-				SaleEnabled(sale);
 			}
 		}
 	}
