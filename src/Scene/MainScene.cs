@@ -98,7 +98,12 @@ public sealed partial class MainScene
 		sectors.Sectors = m_sectors;
 		var levels = Add<LevelUpObjectManager>(root, "Rooms");
 		levels.listControllers = m_casinos;
-		levels.upgradeEffectTemplates = new GameObject[0];
+		levels.unlockEffect = RoomEffect("UnlockEffect", true);
+		levels.upgradeEffectTemplates = new[]
+		{
+			RoomEffect("BronzeEffect", false), RoomEffect("SilverEffect", false),
+			RoomEffect("GoldEffect", false), RoomEffect("PlatinumEffect", false),
+		};
 		var casinos = Add<CasinoManager>(root, "Locations");
 		casinos.casinoControllers = m_casinos;
 		casinos.casinoImages = new List<Sprite> { Sprite("Location1"), Sprite("Location2"), Sprite("Location3") };
@@ -119,6 +124,7 @@ public sealed partial class MainScene
 		var oddballs = Add<OddballManager>(root, "Oddballs");
 		var library = oddballs.GetComponent<OddballResourceLibrary>();
 		library.OddballDefinitions = BuildOddballDefinitions();
+		BuildOddballRig();
 		library.OddballSprites = new Sprite[0];
 
 		BuildApocalypses(Add<ApocalypseDataManager>(root, "Apocalypses"));

@@ -161,21 +161,50 @@ public sealed partial class MainScene
 		};
 	}
 
+	static readonly string[] s_parts = { "Body", "GasMask", "Glow", "GreenSkin", "Antenna", "Nose", "Arms" };
+
+	/// <summary>A character whose parts are the rig's, each shown in its own evolution state.</summary>
+	static Character OddballCharacter(string name)
+	{
+		var c = Asset<Character>(name);
+		c.Definitions = new[] { new CharacterDefinition { Name = name } };
+		c.EvolutionData = new List<Character.EvoNode>();
+		foreach (string part in s_parts)
+		{
+			c.EvolutionData.Add(new Character.EvoNode
+			{
+				Context = part, ActiveOnNormal = part == "Body", ActiveOnGasMask = part == "GasMask", ActiveOnGlow = part == "Glow",
+				ActiveOnGreenSkin = part == "GreenSkin", ActiveOnAntenna = part == "Antenna", ActiveOnNose = part == "Nose", ActiveOnArms = part == "Arms",
+			});
+		}
+		c.Animation = new AnimationClip(name + "_idle", 1f, true);
+		c.RandomVoiceClips = new[] { Clip(name + "Voice1"), Clip(name + "Voice2") };
+		c.SetVoiceClips = new[] { Clip(name + "Line") };
+		return c;
+	}
+
 	static Character[] BuildOddballDefinitions()
 	{
 		var names = new[] { "Oddball_Alien", "Oddball_Robot", "Oddball_Yeti", "Oddball_Ghost", "Oddball_Lizard", "Oddball_Cyborg" };
-		var result = new Character[names.Length];
-		for (int i = 0; i < names.Length; i++)
+		return System.Array.ConvertAll(names, OddballCharacter);
+	}
+
+	/// <summary>The rig the oddball wizard instantiates: every part, animation, and a voice button.</summary>
+	void BuildOddballRig()
+	{
+		var rig = Node(m_prefabs, "OddballRig");
+		var builder = rig.AddComponent<CharacterBuilder>();
+		builder.PartsRoot = Node(rig.transform, "Parts").transform;
+		foreach (string part in s_parts)
 		{
-			var c = Asset<Character>(names[i]);
-			c.Definitions = new[] { new CharacterDefinition { Name = names[i] } };
-			c.EvolutionData = new List<Character.EvoNode>();
-			c.Animation = new AnimationClip("idle", 1f, true);
-			c.RandomVoiceClips = new[] { Clip(names[i] + "Voice") };
-			c.SetVoiceClips = new AudioClip[0];
-			result[i] = c;
+			Label(builder.PartsRoot, part, part);
 		}
-		return result;
+		var animation = rig.AddComponent<CharacterAnimation>();
+		animation.Animation = rig.AddComponent<Animation>();
+		var audio = rig.AddComponent<CharacterAudio>();
+		audio.MaxNumRandomClips = 2;
+		audio.Button = Btn(rig.transform, "Voice", audio.OnClick).gameObject;
+		Resources.Register(CharacterBuilder.OddballRigAsset, rig);
 	}
 
 	void BuildShare(SocialShareManager share)

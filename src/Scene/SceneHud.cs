@@ -50,6 +50,9 @@ public sealed partial class MainScene
 			launcher.PopupName = popup;
 			launcher.Button = toggle;
 			toggle.onValueChanged.AddPersistentListener(launcher.ShowPopup);
+			var sound = toggle.gameObject.AddComponent<ClickerButtonSound>();
+			sound.sound = ClickerSound.selection;
+			toggle.onValueChanged.AddPersistentListener(sound.PlaySoundWhenToggled);
 			toggle.group = group;
 			close.onClick.AddPersistentListener(() => toggle.isOn = false);
 			return launcher;

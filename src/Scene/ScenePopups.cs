@@ -194,6 +194,10 @@ public sealed partial class MainScene
 		m_wheel.NoVideoText = Label(w, "Status");
 		m_wheel.LoadingBar = Add<Image>(w, "Loading").gameObject;
 		m_wheel.SpinButton = Btn(w, "Spin", m_wheel.OnSpinClicked);
+		var wheelPost = m_wheel.SpinButton.gameObject.AddComponent<MusicTrigger>();
+		wheelPost.Track = MusicTrackType.WheelPost;
+		wheelPost.TriggerEvent = MusicTrigger.Trigger.OnButtonPressed;
+		m_wheel.SpinButton.onClick.AddPersistentListener(wheelPost.ButtonPress);
 		m_wheel.UpgradeButtonContainer = Node(w, "Upgrade");
 		m_wheel.UpgradeButton = Btn<DCButton>(m_wheel.UpgradeButtonContainer.transform, "Buy4x", m_wheel.OnUpgradeClicked);
 		m_wheelClose = Btn(w, "Close", m_wheel.OnCloseClicked);
@@ -323,6 +327,9 @@ public sealed partial class MainScene
 		Btn(s, "SavedGames", about.OnGooglePlaySavedGamesClicked);
 		Btn(s, "GameCenter", about.OnGameCenterClicked);
 		Btn(s, "Reset", about.OnResetClicked);
+		var debug = Node(m_gameRoot, "Debug", false);
+		debug.AddComponent<TIRPCubedDemo>();
+		Add<Toggle>(s, "Debug").onValueChanged.AddPersistentListener(debug.SetActive);
 		m_settingsClose = Btn(s, "Close", about.OnCloseClicked);
 		m_settingsClose.gameObject.AddComponent<BackButtonController>();
 	}

@@ -15,6 +15,8 @@ public sealed partial class MainScene
 	readonly List<Sector> m_sectors = new List<Sector>();
 	readonly List<CasinoController> m_casinos = new List<CasinoController>();
 	CasinoUISelector m_selector;
+	EnvironmentSelector.EnvironmentLayers[] m_environments;
+	Character m_roomCharacter;
 	ItemScrollAnimation m_screens;
 
 	void BuildMain(Transform game)
@@ -36,11 +38,22 @@ public sealed partial class MainScene
 		slide.AddClip(AnimClip("screen_left_to_right", 0.2f, (0.1f, "SwapScreens")), "screen_left_to_right");
 		slide.AddClip(AnimClip("screen_right_to_left", 0.2f, (0.1f, "SwapScreens")), "screen_right_to_left");
 		m_screens.ScreenAnimation = slide;
+		m_screens.transform.localPosition = new Vector3(-m_screens.GetComponent<StaticLinearLayout>().Spacing, 0f, 0f);
 
 		var space = Node(m_screens.transform, "SpaceBase", false);
 		Label(space.transform, "Title", "Space Base");
 
-		Room roomTemplate = BuildRoomTemplate();
+		m_environments = new EnvironmentSelector.EnvironmentLayers[LocationCount];
+		for (int i = 0; i < LocationCount; i++)
+		{
+			m_environments[i] = new EnvironmentSelector.EnvironmentLayers
+			{
+				Background = Add<Image>(m_prefabs, "Backdrop" + (i + 1)).gameObject,
+				Foreground = Add<Image>(m_prefabs, "Front" + (i + 1)).gameObject,
+			};
+		}
+		m_roomCharacter = OddballCharacter("Human");
+				Room roomTemplate = BuildRoomTemplate();
 		for (int i = 0; i < LocationCount; i++)
 		{
 			BuildLocation(m_screens.transform, "Location" + (i + 1), roomTemplate, i == 0);
@@ -77,6 +90,13 @@ public sealed partial class MainScene
 		sector.PresentLocator = Node(go.transform, "Presents").transform;
 		sector.PresentParticlesContainer = Node(go.transform, "PresentFx").transform;
 		sector.IviLocator = Node(go.transform, "DroneSpot").transform;
+
+		var environment = go.AddComponent<EnvironmentSelector>();
+		environment.RootNode = sector;
+		environment.BackgroundLocator = Node(go.transform, "Background").transform;
+		environment.ForegroundLocators = new[] { Node(go.transform, "Foreground").transform };
+		environment.Templates = m_environments;
+		go.AddComponent<EvolutionManager>().Character = m_roomCharacter;
 
 		builder.RoomTemplate = roomTemplate;
 		builder.RoomContainer = rooms.transform;
@@ -156,7 +176,61 @@ public sealed partial class MainScene
 		loc.purchasedBuyMoreItems = Btn(owned.transform, "More", loc.OnPurchaseMore);
 		loc.purchasedPriceLabel = new[] { Label(loc.purchasedBuyMoreItems.transform, "Price") };
 		loc.effectLocator = Node(go.transform, "Fx");
+		room.EnvironmentOverlay = Node(go.transform, "Overlay").transform;
+		go.AddComponent<RoomCullIfOffscreen>().Nodes = new[] { room.Locator.gameObject };
+
+		var info = Add<RoomInfoPopupLocator>(go.transform, "Info");
+		info.Controller = loc;
+		info.PopupTemplate = RoomInfoTemplate();
+		info.gameObject.AddComponent<Button>().onClick.AddPersistentListener(info.ShowPopup);
+		Btn(go.transform, "InfoHide", info.HidePopup);
 		return room;
+	}
+
+	GameObject RoomInfoTemplate()
+	{
+		var popup = Add<RoomInfoPopup>(m_prefabs, "RoomInfo");
+		popup.Animation = popup.gameObject.AddComponent<Animation>();
+		popup.Animation.AddClip(AnimClip("forcetouch_box_exit", 0.2f), "forcetouch_box_exit");
+		popup.SpeedModifier = Label(popup.transform, "Speed");
+		popup.ProfitMultiplier = Label(popup.transform, "Profit");
+		return popup.gameObject;
+	}
+
+	/// <summary>
+	/// A room effect: the RoomPurchaseEffect and its animator on a child of the template's root.
+	/// The first purchase's effect unlocks the room and is destroyed; a level-up effect levels the
+	/// room up (through a second layer when the rarity changes) and goes back to the pool.
+	/// </summary>
+	GameObject RoomEffect(string name, bool unlock)
+	{
+		var root = Node(m_prefabs, name);
+		var fx = Node(root.transform, "Effect");
+		fx.AddComponent<RoomPurchaseEffect>();
+		Label(fx.transform, "Text", unlock ? "Unlocked!" : "+1");
+		var c = new RuntimeAnimatorController { name = name };
+		var setup = c.AddState("setup", 1f, loop: true);
+		var play = c.AddState(unlock ? "unlock" : "upgrade", 0.6f);
+		if (unlock)
+		{
+			play.clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OnUnlockEvent" });
+			play.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnDestroyEvent" });
+		}
+		else
+		{
+			play.clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OnUpgradeEvent" });
+			play.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnFinishEvent" });
+		}
+		c.AddTransition(setup, play, "tap");
+		c.AddTransition(play, setup);
+		var raritySetup = c.AddState("setup", 1f, loop: true, layer: 1);
+		var rarity = c.AddState("rarity", 0.6f, layer: 1);
+		rarity.clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OnRarityChangeEvent" });
+		rarity.clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnFinishEvent" });
+		c.AddTransition(raritySetup, rarity, "upgrade_rarity");
+		c.AddTransition(rarity, raritySetup);
+		fx.AddComponent<Animator>().runtimeAnimatorController = c;
+		return root;
 	}
 
 	static RuntimeAnimatorController RoomController()
