@@ -256,4 +256,45 @@ public class OnlineTests : IDisposable
         Send("/messages/list");
         Assert.Equal(new[] { "status 200" }, seen);
     }
+
+    bool SignInWithFacebook()
+    {
+        bool? result = null;
+        m_tir.LoginToPCubedWithFacebook(success => result = success);
+        Assert.True(RunUntil(() => result.HasValue));
+        return result.Value;
+    }
+
+    [Fact]
+    public void FacebookSignInUpgradesTheAnonymousAccount()
+    {
+        BootOnline();
+        Assert.True(Login());
+        long id = m_tir.PCubedID;
+        Assert.True(SignInWithFacebook());
+        Assert.Equal(id, m_tir.PCubedID);
+        Assert.Equal("facebook", (string)KeyValueStorage.GetValue("PCUB_user_auth_type", ""));
+        Assert.Equal(new[] { "guid", "facebook" }, ServerUsers.Single()["services"].AsArray().Select(s => (string)s["type"]));
+        Assert.True(Login());                                   // the next start logs in with the Facebook credentials
+        Assert.Equal(id, m_tir.PCubedID);
+    }
+
+    [Fact]
+    public void FacebookSignInOnAFreshInstallReachesTheSameAccount()
+    {
+        BootOnline();
+        Assert.True(Login());
+        Assert.True(SignInWithFacebook());
+        long id = m_tir.PCubedID;
+
+        Host.Reset();                                           // the game's storage cleared
+        File.Delete(Path.Combine(m_dir, "KeyValueStorage.json"));
+        typeof(KeyValueStorage).GetField("s_values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Boot();
+        Assert.True(RunUntil(() => m_pcm.IsReady));
+        Assert.True(Login());
+        Assert.NotEqual(id, m_tir.PCubedID);
+        Assert.True(SignInWithFacebook());
+        Assert.Equal(id, m_tir.PCubedID);
+    }
 }

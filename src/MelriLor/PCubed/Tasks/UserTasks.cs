@@ -1,3 +1,4 @@
+using Facebook.Unity;
 using MelriLor.PCubed.Services;
 
 namespace MelriLor.PCubed.Tasks
@@ -60,7 +61,7 @@ namespace MelriLor.PCubed.Tasks
 
     /// <summary>
     /// Gets credentials of args "service" confirmed by the server (a new anonymous account for
-    /// "guid") and makes them args "user".
+    /// "guid"; for "facebook" without args "id" the current Facebook user's) and makes them args "user".
     /// </summary>
     public class UserAuthTask : ServerTask
     {
@@ -68,8 +69,9 @@ namespace MelriLor.PCubed.Tasks
         {
             string service, id, token;
             runner.Args.TryGetTypedValue("service", "guid", out service);
-            runner.Args.TryGetTypedValue("id", out id);
-            runner.Args.TryGetTypedValue("token", out token);
+            AccessToken facebook = service == "facebook" && !runner.Args.ContainsKey("id") ? AccessToken.CurrentAccessToken : null;
+            runner.Args.TryGetTypedValue("id", facebook != null ? facebook.UserId : null, out id);
+            runner.Args.TryGetTypedValue("token", facebook != null ? facebook.TokenString : null, out token);
             Users.Authenticate(service, id, token, (r, auth) =>
             {
                 if (auth != null)
