@@ -45,7 +45,7 @@ public sealed partial class MainScene
 		group.allowSwitchOff = true;
 		PopupLauncher Launcher<L>(string name, string popup, Button close) where L : PopupLauncher
 		{
-			var toggle = Toggle(hud, name, null);
+			var toggle = Add<DCToggle>(hud, name);
 			var launcher = toggle.gameObject.AddComponent<L>();
 			launcher.PopupName = popup;
 			launcher.Button = toggle;
