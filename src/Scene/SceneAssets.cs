@@ -83,7 +83,7 @@ public sealed partial class MainScene
 		}
 		music.MusicList = new MusicList
 		{
-			Main0 = Track("Main0"), Main1 = Track("Main1"), Main2 = Track("Main2"),
+			Main0 = Track("Main0", false), Main1 = Track("Main1", false), Main2 = Track("Main2", false),
 			Button = Track("Button"), ButtonPost = Track("ButtonPost", false),
 			Wheel = Track("Wheel"), WheelPost = Track("WheelPost", false),
 			SpaceBaseNoFriends = Track("SpaceBaseNoFriends"),
