@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The friend capsule tanks: one per FriendCapsuleManager capsule, shown while a friend holds
 /// it, filled as it recharges and lit when full. Pressing a tank that is still filling shows
-/// the time to its next gold.
+/// the time to its next gold and the friend's comparison.
 /// </summary>
 public class TanksController : MonoBehaviour
 {
@@ -78,6 +78,8 @@ public class TanksController : MonoBehaviour
 			double seconds = Math.Max(capsule.NextRecharge.Subtract(DateTime.Now).TotalSeconds, 0);
 			Tanks[index].Timer.text = ClickerHelpers.DoubleToTime(seconds);
 			Tanks[index].Timer.gameObject.SetActive(true);
+			OddballSocialManager social = OddballSocialManager.Instance;
+			FriendComparePopup.Instance.ShowPopup(social.GetFriend(capsule.PCubedID), social.Player, capsule.NextRecharge);
 		}
 	}
 }

@@ -26,7 +26,16 @@ public class OnlineTests : IDisposable
     TIRPCubedManager m_tir;
 
     public OnlineTests() { Host.Reset(); Host.DataPath = m_dir; }
-    public void Dispose() { m_server?.Dispose(); Host.Reset(); }
+    public void Dispose() { m_server?.Dispose(); Host.Reset(); ResetStatics(); }
+
+    // The game's stores and configs empty, as in a new process (the main scene's connection config among them).
+    static void ResetStatics()
+    {
+        foreach (var (type, field) in new[] { (typeof(KeyValueStorage), "s_values"), (typeof(KeyValueStorage), "OnBeforeFlushed"),
+                                              (typeof(ProjectConfig), "s_instance"), (typeof(LocalizationManager), "s_instance") })
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        CoreObjectManager.ServiceManager = null;
+    }
 
     string StateFile => Path.Combine(m_dir, "state.json");
     JsonArray ServerUsers => JsonNode.Parse(File.ReadAllText(StateFile))["users"].AsArray();
@@ -296,5 +305,42 @@ public class OnlineTests : IDisposable
         Assert.NotEqual(id, m_tir.PCubedID);
         Assert.True(SignInWithFacebook());
         Assert.Equal(id, m_tir.PCubedID);
+    }
+
+    [Fact]
+    public void FullFriendCapsuleGivesGoldOnceAndAFillingOneShowsItsTank()
+    {
+        BootOnline();                                           // a first device signs in with Facebook
+        Assert.True(Login());
+        Assert.True(SignInWithFacebook());
+        long friend = m_tir.PCubedID;
+
+        Host.Reset();                                           // a second device on the same server boots the game
+        Host.DataPath = Path.Combine(m_dir, "second");
+        ResetStatics();
+        MainScene.Build("http://127.0.0.1:" + m_port);
+        ClickerGameController game = null;
+        Assert.True(RunUntil(() => (game = ClickerGameController.Instance) != null && game.GoodToGo));
+        Assert.False(OddballSocialManager.Instance.FacebookLoggedIn);
+        bool? signedIn = null;
+        TIRPCubedManager.Instance.LoginToPCubedWithFacebook(ok => signedIn = ok);
+        FriendCapsuleManager capsules = FriendCapsuleManager.Instance;
+        Assert.True(RunUntil(() => capsules.GetFriendCapsule(0).PCubedID == friend) && signedIn.Value);
+        Assert.Equal(-1, capsules.GetFriendCapsule(1).PCubedID);
+
+        double gold = game.CurrentGoldTotal;
+        Assert.True(HostConsole.Tap("Game/HUD/Tanks/Tank0/Tap", out string why), why);     // filling: its tank and the friend
+        Assert.Equal(gold, game.CurrentGoldTotal);
+        GameObject At(string path) => Host.LiveObjects().Single(g => Host.PathOf(g) == path);
+        Assert.True(At("Game/HUD/Tanks/Tank0/Timer").activeInHierarchy);
+        Assert.True(At("Game/Popups/Compare").activeSelf);
+        Assert.Equal("Player " + friend, At("Game/Popups/Compare/Friend/Name").GetComponent<UnityEngine.UI.Text>().text);
+
+        capsules.DebugSetAllTankFull();                         // the fill time has passed
+        Assert.True(HostConsole.Tap("Game/HUD/Tanks/Tank0/Tap", out why), why);
+        Assert.Equal(gold + 1, game.CurrentGoldTotal);
+        Assert.True(HostConsole.Tap("Game/HUD/Tanks/Tank0/Tap", out why), why);
+        Assert.Equal(gold + 1, game.CurrentGoldTotal);
+        Assert.Equal(FriendCapsuleManager.CapsuleStatus.Filling, capsules.GetFriendCapsule(0).state);
     }
 }

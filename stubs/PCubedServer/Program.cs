@@ -73,7 +73,7 @@ public static class Program
 sealed class GameServer
 {
     private const int OldAppVersion = 100, InvalidSession = 101, InvalidToken = 102;
-    private static readonly string[] s_sessionPaths = { "/user/upgrade", "/user/state/public", "/messages/list", "/messages/read", "/device/register", "/aws/login" };
+    private static readonly string[] s_sessionPaths = { "/user/upgrade", "/user/state/public", "/messages/list", "/messages/read", "/device/register", "/aws/login", "/social/friends" };
 
     private readonly string m_stateFile;
     private readonly string m_gameDataPath;
@@ -178,7 +178,7 @@ sealed class GameServer
         if (user == null)
             return Error(InvalidSession, "Not logged in");
 
-        m_dirty |= path != "/messages/list";
+        m_dirty |= path != "/messages/list" && path != "/social/friends";
         switch (path)
         {
             case "/user/upgrade":
@@ -193,6 +193,12 @@ sealed class GameServer
             case "/user/state/public":
                 user["public_state"] = Str(msg, "state");
                 return new JsonObject();
+            case "/social/friends":
+                JsonArray friends = new JsonArray();
+                foreach (JsonObject other in Arr(m_state, "users").OfType<JsonObject>())
+                    if (other != user && Arr(other, "services").OfType<JsonObject>().Any(s => Str(s, "type") == "facebook"))
+                        friends.Add(new JsonObject { ["id"] = (long)other["id"], ["name"] = Str(other, "name"), ["public_state"] = Str(other, "public_state") });
+                return new JsonObject { ["friends"] = friends };
             case "/device/register":
                 JsonArray devices = Arr(user, "devices");
                 if (!devices.Any(d => Str(d.AsObject(), "push_token") == Str(msg, "push_token")))
