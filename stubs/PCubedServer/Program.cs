@@ -31,10 +31,10 @@ public static class Program
             else if (args[i] == "--state") state = args[i + 1];
             else if (args[i] == "--game-data") gameData = args[i + 1];
         }
-        using (Start(port, state, gameData))
+        using (Running running = (Running)Start(port, state, gameData))
         {
             Console.WriteLine("PCubed stand-in listening on http://127.0.0.1:" + port + ", state in " + Path.GetFullPath(state));
-            Thread.Sleep(Timeout.Infinite);
+            running.WaitForShutdown();
         }
     }
 
@@ -58,6 +58,7 @@ public static class Program
     {
         private readonly WebApplication m_app;
         public Running(WebApplication app) { m_app = app; }
+        public void WaitForShutdown() { m_app.Lifetime.ApplicationStopping.WaitHandle.WaitOne(); }
         public void Dispose()
         {
             m_app.StopAsync().GetAwaiter().GetResult();
