@@ -101,10 +101,10 @@ public class JobTestsB : IDisposable
         return server;
     }
 
-    // Frames of 20 ms with a little real time each, so the server's answers arrive.
+    // Frames of 20 ms, each as long in real time, so the server's answers arrive within the game's timeouts.
     static bool RunUntil(Func<bool> done, float seconds = 30)
     {
-        for (float t = 0; t < seconds && !done(); t += 0.02f) { Thread.Sleep(4); Host.Step(0.02f); }
+        for (float t = 0; t < seconds && !done(); t += 0.02f) { Thread.Sleep(20); Host.Step(0.02f); }
         return done();
     }
 

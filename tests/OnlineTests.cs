@@ -52,10 +52,10 @@ public class OnlineTests : IDisposable
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
-    // Frames of 20 ms with a little real time each, so loopback HTTP answers within the simulated time-outs.
+    // Frames of 20 ms, each as long in real time, so loopback HTTP answers within the simulated time-outs.
     static bool RunUntil(Func<bool> done, float seconds = 30)
     {
-        for (float t = 0; t < seconds && !done(); t += 0.02f) { Thread.Sleep(4); Host.Step(0.02f); }
+        for (float t = 0; t < seconds && !done(); t += 0.02f) { Thread.Sleep(20); Host.Step(0.02f); }
         return done();
     }
 
