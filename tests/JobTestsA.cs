@@ -29,9 +29,7 @@ public class JobTestsA : IDisposable
     {
         Host.Reset();
         Host.DataPath = dataPath;
-        foreach (var (type, field) in new[] { (typeof(KeyValueStorage), "s_values"), (typeof(KeyValueStorage), "OnBeforeFlushed"),
-                                              (typeof(ProjectConfig), "s_instance"), (typeof(LocalizationManager), "s_instance") })
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        NewProcess.ClearStatics();
     }
 
     void Start(bool intro = true)

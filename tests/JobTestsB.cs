@@ -35,9 +35,7 @@ public class JobTestsB : IDisposable
     {
         Host.Reset();
         Host.DataPath = Directory.CreateTempSubdirectory("jobsB").FullName;
-        foreach (var (type, field) in new[] { (typeof(KeyValueStorage), "s_values"), (typeof(KeyValueStorage), "OnBeforeFlushed"),
-                                              (typeof(ProjectConfig), "s_instance"), (typeof(LocalizationManager), "s_instance") })
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        NewProcess.ClearStatics();
         PlayGamesPlatform.CloudFolder = null;
         AudioPlayingEvent.AudioClipFinished = AudioPlayingEvent.AudioClipFadingOut = null;   // music managers of scenes gone stay subscribed
     }

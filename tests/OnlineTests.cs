@@ -31,9 +31,7 @@ public class OnlineTests : IDisposable
     // The game's stores and configs empty, as in a new process (the main scene's connection config among them).
     static void ResetStatics()
     {
-        foreach (var (type, field) in new[] { (typeof(KeyValueStorage), "s_values"), (typeof(KeyValueStorage), "OnBeforeFlushed"),
-                                              (typeof(ProjectConfig), "s_instance"), (typeof(LocalizationManager), "s_instance") })
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        NewProcess.ClearStatics();
         CoreObjectManager.ServiceManager = null;
     }
 

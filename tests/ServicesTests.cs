@@ -26,9 +26,7 @@ public class ServicesTests : IDisposable
     {
         Host.Reset();
         Host.DataPath = Path.Combine(m_root, name);
-        foreach (var (type, field) in new[] { (typeof(KeyValueStorage), "s_values"), (typeof(KeyValueStorage), "OnBeforeFlushed"),
-                                              (typeof(ProjectConfig), "s_instance"), (typeof(LocalizationManager), "s_instance") })
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        NewProcess.ClearStatics();
         PlayGamesPlatform.CloudFolder = cloud ? Path.Combine(m_root, "cloud") : null;
     }
 
