@@ -771,6 +771,8 @@ public sealed class ClickerGameController : MonoBehaviour {
 
 	public void HardResetGame() {
 		CurrentGoldTotal = 0;
+		if (GoldChangedEvent != null)
+			GoldChangedEvent (CurrentGoldTotal);
 		HasBoughtGold = false;
 		HasBought4xWheel = false;
 		HasFreeFairyGold = false;

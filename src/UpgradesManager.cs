@@ -126,8 +126,8 @@ public sealed class UpgradesManager : MonoBehaviour
                 if (ClickerGameController.Instance.RemoveCash(m_investments[i].Price))
                 {
                     anyPurchased = true;
-                    Instance.UpgradePurchased(m_investments[i]);
                     m_investments[i].IsPurchased = true;
+                    Instance.UpgradePurchased(m_investments[i]);
                 }
             }
         }

@@ -32,16 +32,22 @@ public class JobTestsA : IDisposable
         NewProcess.ClearStatics();
     }
 
-    void Start(bool intro = true)
+    // A new install: the permission popup allowed, then the new player's intro.
+    void Start()
+    {
+        Restart();
+        Tap("Game/Popups/Permission/Allow");
+        Tap(T); Tap(T); Tap(Red); Tap(Red);
+        Host.RunFor(5f);
+        Tap(T); Tap(T);
+    }
+
+    void Restart()
     {
         Stop(m_dir);
         PlayGamesPlatform.CloudFolder = null;
         MainScene.Build("http://127.0.0.1:9");
         Host.RunFor(5f);
-        if (!intro) return;
-        Tap(T); Tap(T); Tap(Red); Tap(Red);
-        Host.RunFor(5f);
-        Tap(T); Tap(T);
     }
 
     static void Tap(string path, float wait = 0.5f)
@@ -80,8 +86,11 @@ public class JobTestsA : IDisposable
     [Fact]
     public void NewGameRunsTheDoomsdayIntroToTheMainScreen()
     {
-        Start(intro: false);
+        Restart();
         Assert.True(Game.GoodToGo);
+        Shows("Game/Popups/Permission/Text: Allow storage access to share your doomsday.");
+        Hides("Tutorial/Text");
+        Tap("Game/Popups/Permission/Allow");
         Shows("Tutorial/Text: Hello Boss!");
         Shows("Game/Popups/Investors/Earth: Earth");
         Tap(T); Tap(T); Tap(Red); Tap(Red);
@@ -187,6 +196,7 @@ public class JobTestsA : IDisposable
         Tap("Game/Popups/Upgrades/BuyAll");
         Assert.Equal(195004, Game.CurrentCashTotal);
         Hides("Bigger Turbines");
+        Hides("Upgrades/List/Cell2/");
         Hides("button Game/Popups/Upgrades/List/");
         Shows("Cell3/Name: Grow Lamps");
     }
@@ -264,6 +274,7 @@ public class JobTestsA : IDisposable
         Tap("Game/HUD/Store", 1f);
         Tap(Store + "Boosts/Multiplier3x/Buy");
         Shows("Game/HUD/Cloner: x2");
+        Shows(Store + "Boosts/Multiplier3x/BoostPurchaseEffect(Clone): Bought!");
         Tap(Store + "Boosts/InvestorClaim/Buy");
         Assert.True(InvestorManager.Instance.CurrentInvestorTotal > 0);
         double cash = Game.CurrentCashTotal;
@@ -271,6 +282,7 @@ public class JobTestsA : IDisposable
         Assert.True(Game.CurrentCashTotal > cash + 7 * 24 * 3600, "cash " + Game.CurrentCashTotal);
         Tap(Store + "Boosts/Booster/Wheel4x/Buy");
         Assert.True(Game.HasBought4xWheel);
+        Shows("text Game/BoostPurchaseEffect(Clone): Bought!");
         Assert.Equal(20, Game.CurrentGoldTotal);
         Shows("toggle " + Store + "Tabs/BoostTab on");
         Tap(Store + "Boosts/TimeWarp7/Buy");
@@ -291,7 +303,7 @@ public class JobTestsA : IDisposable
         KeyValueStorage.SetValue("SavedState", Json.Serialize(profile));
         KeyValueStorage.Flush();
 
-        Start(intro: false);
+        Restart();
         Shows("Game/Popups/Welcome/Offline: You were offline for 3 minutes and earned");
         string earned = Screen.Split('\n').Single(l => l.Contains("Welcome/Earned: ")).Split(": ")[1];
         Assert.InRange(double.Parse(earned), 190, 200);
@@ -314,7 +326,7 @@ public class JobTestsA : IDisposable
         double cash = Game.CurrentCashTotal;
         Host.Quit();
 
-        Start(intro: false);
+        Restart();
         Assert.True(Game.GoodToGo);
         Hides("Tutorial/Text: Hello Boss!");
         Shows(L + "Room0/Owned/Count: 2");
@@ -327,6 +339,7 @@ public class JobTestsA : IDisposable
         Tap("Game/Popups/Settings/Reset", 1f);
         Tap("Game/Popups/Settings/Close", 1f);
         Shows("Game/HUD/Cash: $4.00");
+        Shows("Game/HUD/Gold/Amount: 0");
         Assert.Equal(0, Game.CurrentGoldTotal);
         Shows(L + "Room0/Buy/Cost: 4.00");
         Hides(L + "Room0/Owned/Count");

@@ -40,19 +40,22 @@ public class JobTestsB : IDisposable
         AudioPlayingEvent.AudioClipFinished = AudioPlayingEvent.AudioClipFadingOut = null;   // music managers of scenes gone stay subscribed
     }
 
-    static ClickerGameController Boot()
+    // A new install opens the permission popup first; the answer is tapped (Allow or Deny).
+    static ClickerGameController Boot(string permission = "Allow")
     {
         Device();
         MainScene.Build("http://127.0.0.1:9");
         Host.RunFor(8f);
+        Tap("Game/Popups/Permission/" + permission);
+        Host.RunFor(0.5f);
         Assert.True(ClickerGameController.Instance.GoodToGo);
         return ClickerGameController.Instance;
     }
 
     // Boots and plays the new player's doomsday intro to the main screen, as the walk-through's session 1.
-    static ClickerGameController Start()
+    static ClickerGameController Start(string permission = "Allow")
     {
-        var game = Boot();
+        var game = Boot(permission);
         foreach (var (path, wait) in new[] { (T, 0.5f), (T, 0.5f), (D + "RedButton", 0.5f), (D + "RedButton", 5f), (T, 0.5f), (T, 1f) })
         {
             Tap(path);
@@ -62,9 +65,9 @@ public class JobTestsB : IDisposable
     }
 
     // Past the intro with a fortune and 280 rooms' worth of purchases: the doomsday unlocks; its screen opened a second time (the first plays its tutorial).
-    static ClickerGameController Doomsday()
+    static ClickerGameController Doomsday(string permission = "Allow")
     {
-        var game = Start();
+        var game = Start(permission);
         game.AddCash(1e9);
         game.LifeTimeUpgrades = 280;
         Continue();
@@ -346,19 +349,33 @@ public class JobTestsB : IDisposable
     }
 
     [Fact]
-    public void Job28PermissionsRequestIsAnsweredByMessage()
+    public void Job28PermissionPopupAllowAsksTheDeviceAndDenyLeavesSharingToTheMessage()
     {
         Boot();
         var permissions = Singleton<PermissionsManager>.Instance;
+        Assert.True(permissions.IsPermissionAllowed(PermissionsManager.Permission.WRITE_EXTERNAL_STORAGE));
+        Assert.Contains(File.ReadAllLines(Path.Combine(Host.DataPath, "analytics.jsonl")),
+            l => l.Contains("IVI_Permission") && l.Contains("\"InternalPopupAllowed\":1,\"SystemPopupAllowed\":1"));
         var answers = new List<bool>();
         Action<bool> listen = answers.Add;
         PermissionsManager.PermissionsRequestReturned += listen;
-        permissions.RequestPermissions(PermissionsManager.Permission.READ_EXTERNAL_STORAGE);
         permissions.OnPermissionsRequestReturned("maybe");
         PermissionsManager.PermissionsRequestReturned -= listen;
-        Assert.Equal(new[] { true, false }, answers);
-        Assert.True(permissions.IsPermissionAllowed(PermissionsManager.Permission.READ_EXTERNAL_STORAGE));
-        Assert.False(permissions.ShouldShowRequestPermissionRationale(PermissionsManager.Permission.READ_EXTERNAL_STORAGE));
+        Assert.Equal(new[] { false }, answers);
+
+        Doomsday("Deny");
+        Assert.False(Singleton<PermissionsManager>.Instance.IsPermissionAllowed(PermissionsManager.Permission.WRITE_EXTERNAL_STORAGE));
+        Assert.Contains(File.ReadAllLines(Path.Combine(Host.DataPath, "analytics.jsonl")),
+            l => l.Contains("IVI_Permission") && l.Contains("\"InternalPopupAllowed\":0,\"SystemPopupAllowed\":0"));
+        Tap(D + "RedButton");
+        Host.RunFor(0.5f);
+        Tap(D + "RedButton");
+        Host.RunFor(6f);
+        Tap("Game/Popups/Investors/Share/Post");
+        Host.RunFor(1f);
+        Shows("Game/Popups/Message/Text: Allow storage access to share your doomsday.");
+        Shows("button Game/Popups/Investors/Share/Post");
+        Assert.DoesNotContain("SocialShare_UI", Events);
     }
 
     [Fact]

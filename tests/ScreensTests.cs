@@ -37,6 +37,7 @@ public class ScreensTests
                                      typeof(LevelUpObjectManager), typeof(InvestorManager), typeof(SettingsManager), typeof(AdBoostManager),
                                      typeof(AdvertisingManager), typeof(OddballManager), typeof(FairieManager) })
             new GameObject(type.Name).AddComponent(type);
+        new DevicePermissions().RequestPermissions(new[] { "android.permission.WRITE_EXTERNAL_STORAGE" });   // granted before: no permission popup
         Add<PermissionsPopup>("Permissions").Popup = MakePopup("PermissionsPopup");
 
         tutorials = Add<TutorialManager>("Tutorials");

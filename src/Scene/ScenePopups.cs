@@ -79,7 +79,8 @@ public sealed partial class MainScene
 
 		var permissions = root.gameObject.AddComponent<PermissionsPopup>();
 		permissions.Popup = NewPopup("Permission", false);
-		Label(permissions.Popup.transform, "Text").SetText("ExternalWriteStorage_Permissions_Popup_Text");
+		var permissionsText = Label(permissions.Popup.transform, "Text");
+		LocalizationManager.Instance.onLocalizationLoaded += () => permissionsText.SetText("ExternalWriteStorage_Permissions_Popup_Text");
 		Btn(permissions.Popup.transform, "Allow", permissions.OnAllowClicked);
 		Btn(permissions.Popup.transform, "Deny", permissions.OnDenyClicked);
 
@@ -249,6 +250,8 @@ public sealed partial class MainScene
 		store.BoosterBoosterContainer = Node(boosts.transform, "Booster");
 		store.BoostItems.Add(BoostItem(store.BoosterBoosterContainer.transform, "Wheel4x", BoostShopItem.ItemType.BoosterBooster));
 		store.CoinClonerDescriptionText = store.BoostItems[0].DescriptionLabel;
+		var purchaseEffect = Label(m_prefabs, "BoostPurchaseEffect", "Bought!").gameObject;
+		store.BoostItems.ForEach(item => item.PurchaseEffectTemplate = purchaseEffect);
 
 		var close = Btn(s, "Close", m_iapStore.OnCloseClicked);
 		close.gameObject.AddComponent<BackButtonController>();

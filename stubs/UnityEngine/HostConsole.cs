@@ -142,7 +142,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Every active Text (path: text), the buttons and toggles a player can press, and the OnGUI labels and buttons.</summary>
+        /// <summary>Every active Text (path: text), the AudioSources playing, the buttons and toggles a player can press, and the OnGUI labels and buttons.</summary>
         public static string Screen()
         {
             var sb = new StringBuilder();
@@ -158,6 +158,9 @@ namespace UnityEngine
             foreach (var text in go.GetComponents<Text>())
                 if (text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text))
                     sb.AppendLine("text " + path + ": " + text.text.Replace("\n", "\\n"));
+            foreach (var audio in go.GetComponents<AudioSource>())
+                if (audio.isPlaying)
+                    sb.AppendLine("audio " + path + ": " + audio.clip.name + (audio.mute ? " (muted)" : audio.volume == 0f ? " (volume 0)" : ""));
             if (Receivers<IPointerClickHandler>(go).Any() && CanvasGroup.Allow(go.transform, g => g.blocksRaycasts && g.interactable))
             {
                 var selectable = go.GetComponents<Selectable>().FirstOrDefault(s => s.isActiveAndEnabled);

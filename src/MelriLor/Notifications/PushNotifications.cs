@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
@@ -15,7 +14,6 @@ namespace MelriLor.Notifications
     public class PushNotifications : Singleton<PushNotifications>
     {
         private const string c_deviceRegisteredKey = "DEV_push_registered";
-        private const string c_pushTokenKey = "DEV_push_token";
 
         private bool m_registering;
 
@@ -33,7 +31,7 @@ namespace MelriLor.Notifications
             yield return new WaitUntil(() => CoreObjectManager.ServiceManager != null && CoreObjectManager.ServiceManager.GetService<UserService>().IsCurrentUserAuthenticated);
 
             bool? registered = null;
-            CoreObjectManager.ServiceManager.GetService<DeviceService>().RegisterDevice(PushToken, success => registered = success);
+            CoreObjectManager.ServiceManager.GetService<DeviceService>().RegisterDevice(PushService.Token, success => registered = success);
             yield return new WaitUntil(() => registered.HasValue);
 
             if (registered.Value)
@@ -42,23 +40,6 @@ namespace MelriLor.Notifications
                 KeyValueStorage.Flush();
             }
             m_registering = false;
-        }
-
-        /// <summary>
-        /// No push plugin is built in, so the device keeps a token of its own.
-        /// </summary>
-        private static string PushToken
-        {
-            get
-            {
-                string token = (string)KeyValueStorage.GetValue(c_pushTokenKey, string.Empty);
-                if (string.IsNullOrEmpty(token))
-                {
-                    token = Guid.NewGuid().ToString("N");
-                    KeyValueStorage.SetValue(c_pushTokenKey, token);
-                }
-                return token;
-            }
         }
     }
 }
