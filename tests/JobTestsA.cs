@@ -51,6 +51,7 @@ public class JobTestsA : IDisposable
     }
 
     static void Shows(string text) => Assert.Contains(text, Screen);
+    static GameObject At(string path) => Host.LiveObjects().Single(g => Host.PathOf(g) == path);
     static void Hides(string text) => Assert.DoesNotContain(text, Screen);
 
     static void ContinueTutorials()
@@ -120,7 +121,7 @@ public class JobTestsA : IDisposable
         Host.RunFor(3.5f);
         Assert.InRange(Game.CurrentCashTotal - cash, 59, 81);
         Tap(L + "Room0/Owned/More", 2f);
-        Assert.Equal(1f / 15, Host.LiveObjects().Single(g => Host.PathOf(g) == L + "Room0/Owned/XP").GetComponent<Image>().fillAmount, 3);
+        Assert.Equal(1f / 15, At(L + "Room0/Owned/XP").GetComponent<Image>().fillAmount, 3);
         Tap(L + "Room1/Buy");
         Shows(L + "Room1/Owned/Count: 1");
     }
@@ -157,6 +158,7 @@ public class JobTestsA : IDisposable
         double cash = Game.CurrentCashTotal;
         Tap("Game/Main/Screens/Location2/ForSale/Buy", 3f);
         Assert.Equal(cash - 60000, Game.CurrentCashTotal);
+        Assert.Contains("\"Environment_1\": 100", File.ReadAllText(Path.Combine(m_dir, "achievements.json")));   // reported to the platform
         Shows("Location2/Rooms/Room0/Buy/Cost: 25,000");
         Tap("Game/Popups/Rate/Later");
         HostConsole.Swipe(true);
@@ -191,12 +193,14 @@ public class JobTestsA : IDisposable
         Shows("Cell3/Name: Grow Lamps");
     }
 
-    // Job 6: doomsday through cover and button: cash reset, mutants gained, share panel; a perk costs mutants.
+    // Job 6: doomsday through cover and button: cash reset, mutants gained, each adding 2% to a room's payout; a perk costs mutants.
     [Fact]
     public void DoomsdayResetsWithMutantsAndBuysAPerk()
     {
         Start();
         Reach(1e11, 280);
+        Tap(L + "Room0/Buy");
+        Shows(L + "Room0/Owned/Profit: 2.00");
         Tap("Game/HUD/Mutants", 1f);
         ContinueTutorials();
         Tap("Game/Popups/Investors/Controls/Perks/Close", 1f);
@@ -206,14 +210,15 @@ public class JobTestsA : IDisposable
         Tap(Red);
         Tap(Red, 6f);
         Shows("Game/HUD/Cash: $4.00");
-        double mutants = InvestorManager.Instance.CurrentInvestorTotal;
-        Assert.True(mutants >= 10, "mutants " + mutants);
-        Shows("Controls/Mutants: Current Mutants: " + mutants);
-        Shows("Game/Popups/Investors/Share/Doomsdays: Doomsday #2");
-        Tap("Game/Popups/Investors/Share/Post", 1f);
-        Hides("Investors/Share/");
+        Assert.Equal(150 * Math.Sqrt(1e11 / 1e13) + 1, InvestorManager.Instance.CurrentInvestorTotal, 6);   // 150·√(earnings/1e13), a human a room
+        Shows("Controls/Mutants: Current Mutants: 16");
+        Tap("Game/Popups/Investors/Share/Close");
+        Tap("Game/Popups/Investors/Controls/Perks/Close", 1f);
+        Tap(L + "Room0/Buy");
+        Shows(L + "Room0/Owned/Profit: 2.64");              // 16 mutants at the starting bonus of 2%: x1.32
+        Tap("Game/HUD/Mutants", 1f);
         Tap("Game/Popups/Investors/Controls/Perks/List/Cell0/Buy");
-        Assert.Equal(mutants - 5, InvestorManager.Instance.CurrentInvestorTotal);
+        Assert.Equal(11, InvestorManager.Instance.CurrentInvestorTotal, 6);
     }
 
     // Job 7: the free spin sets a timed multiplier on the HUD; the next spin needs a video.
@@ -222,13 +227,16 @@ public class JobTestsA : IDisposable
     {
         Start();
         BuyThreeRooms();
+        Shows(L + "Room0/Owned/Profit: 2.00");
         Tap("Game/HUD/Wheel", 1f);
         Shows(Wheel + "Gauge/Normal/Zone3: 4x");
         ContinueTutorials();
         Tap(Wheel + "Spin", 7f);
-        Assert.Matches(@"Game/HUD/Boost/Active/Multiplier: [234]<size=40>x", Screen);
+        int zone = At(Wheel + "Gauge").GetComponent<PressureGauge>().ChosenZone.Multiplier;
+        Shows("Game/HUD/Boost/Active/Multiplier: " + zone + "<size=40>x");
         Shows("Game/HUD/Boost/Time/Left: 59:5");
         ContinueTutorials();
+        Shows(L + "Room0/Owned/Profit: " + 2 * zone + ".00");   // the chosen zone's multiple of the payout
         AdBoostManager.Instance.EndingStamp = AdBoostManager.Instance.EndingStamp.AddSeconds(-60);
         Host.RunFor(1f);
         Shows("Game/HUD/Boost/Time/Left: 58:5");
@@ -245,10 +253,12 @@ public class JobTestsA : IDisposable
     {
         Start();
         BuyThreeRooms();
+        Shows(L + "Room0/Owned/Profit: 2.00");
         Tap("Game/Main/Screens/Location1/DroneSpot/Drone(Clone)", 1f);
         Shows("Game/Popups/Drone/Text: Human! I will boost your Supercharger to 8x for 180s");
         Tap("Game/Popups/Drone/Watch", 4f);
         Shows("Game/HUD/Boost/Drone/Multiplier: 8<size=40>x");
+        Shows(L + "Room0/Owned/Profit: 16.00");              // 8 times the payout
         Shows("Game/HUD/Boost/Time/Left: 2:5");
         Hides("Game/Popups/Drone/");
     }
@@ -258,17 +268,18 @@ public class JobTestsA : IDisposable
     public void GoldBoostStoreSpendsGold()
     {
         Start();
-        Reach(300000);
+        Reach(1e9);
         Tap(L + "Room0/Buy");
         Game.AddGold(400);
         Tap("Game/HUD/Store", 1f);
-        Tap(Store + "Boosts/Multiplier3x/Buy");
+        Tap(Store + "Boosts/Multiplier3x/Buy", 0.05f);
+        Assert.True(At("Game/HUD/Gold").GetComponent<Animation>().isPlaying);   // the gold flash
         Shows("Game/HUD/Cloner: x2");
-        Tap(Store + "Boosts/InvestorClaim/Buy");
-        Assert.True(InvestorManager.Instance.CurrentInvestorTotal > 0);
-        double cash = Game.CurrentCashTotal;
-        Tap(Store + "Boosts/TimeWarp7/Buy");
-        Assert.True(Game.CurrentCashTotal > cash + 7 * 24 * 3600, "cash " + Game.CurrentCashTotal);
+        Tap(Store + "Boosts/InvestorClaim/Buy", 0);
+        Assert.Equal(150 * Math.Sqrt(1e9 / 1e13) + 1, InvestorManager.Instance.CurrentInvestorTotal, 6);   // 1.5, and one for the room
+        double cash = Game.CurrentCashLerpTotal;
+        Tap(Store + "Boosts/TimeWarp7/Buy", 0);
+        Assert.Equal(604800 / 2 * 2 * 2 * 1.05, Game.CurrentCashLerpTotal - cash, 2);   // a week of the room's 2 s payouts of 2, x2 cloner, x1.05 mutants
         Tap(Store + "Boosts/Booster/Wheel4x/Buy");
         Assert.True(Game.HasBought4xWheel);
         Assert.Equal(20, Game.CurrentGoldTotal);

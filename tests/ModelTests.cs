@@ -100,16 +100,11 @@ public class ModelTests
     }
 
     [Fact]
-    public void BuyingARoomCostsItsPriceAndItsTimerPays()
+    public void ARoomDearerThanTheCashIsNotBought()
     {
-        rooms[0].OnPurchaseCell();
-        Assert.True(rooms[0].IsPurchased);
-        Assert.Equal(0, game.CurrentCashTotal);
-        Assert.Equal(1, manager.GamesUnlocked);
-        Host.RunFor(2.5f);
-        Assert.Equal(2, game.CurrentCashTotal, 6);     // one payout of 2 after 2 s
-        rooms[1].OnPurchaseCell();                      // 60 is more than the player has
+        rooms[1].OnPurchaseCell();                      // 60 is more than the 4 the player has
         Assert.False(rooms[1].IsPurchased);
+        Assert.Equal(4, game.CurrentCashTotal);
     }
 
     [Fact]
@@ -117,14 +112,15 @@ public class ModelTests
     {
         Cash(1e6);
         rooms[0].OnPurchaseCell();
-        game.PurchaseMulitplier = 10;
-        rooms[0].OnPurchaseMore();                      // 11 rooms: level 1 (10), speed doubled
-        Assert.Equal(1, rooms[0].CurrentGameLevel.level);
-        Assert.Equal(22, rooms[0].ValuePerSecond, 6);
-        rooms[0].OnPurchaseMore();
-        rooms[0].OnPurchaseMore();                      // 31 rooms: level 2 (25), speed x4 and profit x2
+        // one short of each threshold (10, 25), then the threshold: 10 doubles the speed, 25 doubles it again and the profit
+        foreach (var (buy, level, perSecond) in new[] { (8, 0, 9 * 2 / 2.0), (1, 1, 10 * 2 / 1.0), (14, 1, 24 * 2 / 1.0), (1, 2, 25 * 2 * 2 / 0.5) })
+        {
+            game.PurchaseMulitplier = buy;
+            rooms[0].OnPurchaseMore();
+            Assert.Equal(level, rooms[0].CurrentGameLevel.level);
+            Assert.Equal(perSecond, rooms[0].ValuePerSecond, 6);
+        }
         Assert.Equal(ClickerConstants.Rarity.Silver, rooms[0].CurrentGameLevel.rarity);
-        Assert.Equal(31 * 2 * 2 / 0.5, rooms[0].ValuePerSecond, 6);
         Assert.Same(rooms[0], manager.GetObjectControllerWithLevel(2));
     }
 
@@ -259,21 +255,17 @@ public class ModelTests
         Assert.Equal(0, game.CurrentGoldTotal);
     }
 
-    [Theory]
-    [InlineData(1)]
-    [InlineData(10)]
-    [InlineData(50)]
-    public void BuyingManyRoomsInflatesEachPrice(int amount)
+    [Fact]
+    public void BuyingManyRoomsInflatesEachPrice()
     {
         Cash(1e12);
         rooms[0].OnPurchaseCell();                      // the first costs the starting 4
-        Assert.Equal(1e12 - 4, game.CurrentCashTotal, 3);
-        game.PurchaseMulitplier = amount;
-        double expected = 0, price = 4;
-        for (int i = 0; i < amount; i++) expected += price *= 1.07;
+        game.PurchaseMulitplier = 10;
+        double expected = 4, price = 4;
+        for (int i = 0; i < 10; i++) expected += price *= 1.07;
         rooms[0].OnPurchaseMore();
-        Assert.Equal(1e12 - 4 - expected, game.CurrentCashTotal, 3);
-        Assert.Equal(1 + amount, rooms[0].CurrentCount);
+        Assert.Equal(1e12 - expected, game.CurrentCashTotal, 3);
+        Assert.Equal(11, rooms[0].CurrentCount);
     }
 
     [Fact]

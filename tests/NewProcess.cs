@@ -2,6 +2,9 @@ using System.Reflection;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 
+// The engine stand-in is one static world: tests that run frames must not run in parallel.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>The game's static stores and configs emptied, as in a new process.</summary>
 static class NewProcess
 {

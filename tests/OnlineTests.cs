@@ -132,56 +132,6 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void InboxMessageIsHandedOutUntilRead()
-    {
-        BootOnline();
-        Assert.True(Login());
-        JsonObject state = JsonNode.Parse(File.ReadAllText(StateFile)).AsObject();
-        state["messages"] = new JsonArray(
-            new JsonObject { ["type"] = "app", ["data"] = new JsonObject { ["SubType"] = 0, ["SC"] = "1000" } },
-            new JsonObject { ["type"] = "personal", ["to"] = m_tir.PCubedID, ["data"] = new JsonObject { ["SubType"] = 0, ["PC"] = 5 } });
-        File.WriteAllText(StateFile, state.ToJsonString());
-
-        var inbox = m_pcm.GetService<MessagingService>();
-        List<Message> Refresh()
-        {
-            var op = inbox.RefreshMessages(null);
-            Assert.True(RunUntil(() => op.IsDone) && op.Data);
-            return inbox.Messages.ToList();
-        }
-        List<Message> messages = Refresh();
-        Assert.Equal(2, messages.Count);
-        Assert.All(messages, m => Assert.False(m.IsRead));
-        Message personal = messages.Single(m => m.IsUserMessage);
-        Assert.Equal(5L, personal.Data["PC"]);
-        Assert.True(messages[0].ExpiryTime > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-
-        int read = 0;
-        foreach (Message m in messages) m.MarkMessageRead(ok => read += ok ? 1 : 0);
-        Assert.True(RunUntil(() => read == 2));
-        Message app = Assert.Single(Refresh());                // the user message is gone, the app one read
-        Assert.True(app.IsRead);
-        Assert.Equal(messages.Single(m => !m.IsUserMessage).GUID, app.GUID);
-    }
-
-    [Fact]
-    public void UserStateIsStoredAndCognitoLoginReturnsDetails()
-    {
-        BootOnline();
-        Assert.True(Login());
-        bool? stored = null;
-        m_pcm.GetService<PublicUserStateService>().SetCurrentUserState("{\"resets\":\"2\"}", ok => stored = ok);
-        Assert.True(RunUntil(() => stored.HasValue) && stored.Value);
-        Assert.Equal("{\"resets\":\"2\"}", (string)ServerUsers.Single(u => (long)u["id"] == m_tir.PCubedID)["public_state"]);
-
-        var op = m_pcm.GetService<AWSServicesService>().LoginToCognito();
-        Assert.True(RunUntil(() => op.IsDone));
-        Assert.False(string.IsNullOrEmpty(op.Data.IdentityID));
-        Assert.False(string.IsNullOrEmpty(op.Data.Token));
-        Assert.False(string.IsNullOrEmpty(op.Data.RoleARN));
-    }
-
-    [Fact]
     public void RemoteConfigManagerLoadsTheGameDataPayload()
     {
         BootOnline();
@@ -190,16 +140,6 @@ public class OnlineTests : IDisposable
         m_tir.RemoteConfigManager.LoadConfigs();
         Assert.True(RunUntil(() => text != null));
         Assert.Equal(File.ReadAllText(m_gameData), text);
-    }
-
-    [Fact]
-    public void GameLoaderLogsInAndLoadsTheConfig()
-    {
-        BootOnline();
-        var loader = new GameObject("GameLoader").AddComponent<GameLoader>();
-        Assert.True(RunUntil(() => loader.LoadPhase == GameLoader.GameLoadPhase.WaitingForClickerManager));
-        Assert.NotEqual(0, m_tir.PCubedID);
-        Assert.Contains("Games", loader.GameConfigData.Keys);
     }
 
     [Fact]

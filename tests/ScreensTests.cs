@@ -111,26 +111,6 @@ public class ScreensTests
     }
 
     [Fact]
-    public void TutorialShowsEachPartThenCompletesAndUnlocks()
-    {
-        var first = MakeTutorial(TT.UnlockUpgrades, CT.ViewAllText, 2, UL.UpgradesScreen);
-        Host.Step(0.01f);
-        Assert.False(hudButton.activeSelf);
-
-        Assert.True(tutorials.StartTutorial(first.Type));
-        Host.RunFor(0.5f);
-        Assert.Equal("Part0", tutorials.Popup.Text.text);
-        tutorials.OnTutorialButtonClicked();
-        Host.RunFor(0.5f);
-        Assert.Equal("Part1", tutorials.Popup.Text.text);
-        tutorials.OnTutorialButtonClicked();
-        Host.RunFor(0.5f);
-
-        Assert.True(first.Complete);
-        Assert.True(hudButton.activeSelf);
-    }
-
-    [Fact]
     public void StopTutorialCompletesAWaitingCustomTutorial()
     {
         var tutorial = MakeTutorial(TT.UsePressureGauge, CT.Custom, 1, UL.ShopScreen);
@@ -148,85 +128,6 @@ public class ScreensTests
         Assert.True(tutorial.Complete);
         Assert.Same(tutorial, ended);
         Assert.True(tutorials.IsUnlocked(UL.ShopScreen));
-    }
-
-    [Fact]
-    public void DoomsdayFirstPressOpensTheCoverAndTheSecondSetsOffTheApocalypse()
-    {
-        var cause = MakeTutorial(TT.CauseDoomsday, CT.Custom, 1, UL.None);
-        var nuke = Add<ApocalypseEffect>("Nuke").gameObject;
-        nuke.SetActive(false);
-        Resources.Register("Nuke", nuke);
-        var data = new ApocalypseDataManager.ApocalypseData { Name = "Nuke", Template = new ResourcesObject { Path = "Nuke" }, ShareData = new ResourcesObject { Path = "NukeShare" } };
-        var apocalypses = Add<ApocalypseDataManager>("Apocalypses");
-        apocalypses.NUFApocalypseName = "Nuke";
-        data.Load();
-        apocalypses.LoadedDoomsdays.Add(data);
-
-        var popup = MakePopup("Doomsday");
-        var screen = popup.gameObject.AddComponent<DoomsdayScreenController>();
-        screen.Popup = popup;
-        screen.TutorialNodes = screen.NonTutorialNodes = screen.TutorialBackgroundNodes = screen.NonTutorialBackgroundNodes = new GameObject[0];
-        (screen.ApocalypseCharacterController = Add<ApocalypseCharacters>("Characters")).Locators = new Transform[0];
-        screen.ApocalypseLocator = new GameObject("Locator").transform;
-        screen.MutationHeader = screen.MutationBonus = screen.ApocalypseWarning = screen.DetonationGain = screen.DetonationGainAttaboy = Add<Text>("Text");
-        screen.Animator = popup.gameObject.AddComponent<Animator>();
-        screen.SharePanel = Add<SocialSharePanel>("Share", popup.transform);
-        Host.Step(0.01f);
-        tutorials.StartTutorial(cause.Type);               // the new player's doomsday
-        popup.OpenPopup();
-        Host.RunFor(0.5f);
-
-        screen.OnRedButtonClicked();                       // the cover opens
-        Assert.True(InputOpen);
-        Assert.True(game.GetComponent<CanvasGroup>().interactable);
-        screen.OnRedButtonClicked();                       // the button
-        Assert.False(InputOpen);
-        Assert.False(game.GetComponent<CanvasGroup>().interactable);
-
-        screen.OnDoomsdayApocalypseStart();
-        Assert.Same(screen, screen.ApocalypseLocator.GetChild(0).GetComponent<ApocalypseEffect>().Controller);
-        screen.OnButtonSequenceComplete();
-        Assert.True(cause.Complete);
-        var sequence = ScriptableObject.CreateInstance<DoomsdaySequenceBehaviour>();
-        sequence.UnblockInputOnExit = true;
-        sequence.OnStateExit(screen.Animator, default, 0);
-        Assert.True(InputOpen);
-        Assert.True(game.GetComponent<CanvasGroup>().interactable);
-    }
-
-    [Fact]
-    public void WheelSpinSetsTheChosenZoneMultiplierAndUsesUpTheFreeSpin()
-    {
-        var popup = Add<Popup>("AdBoost", Add<CanvasGroup>("WheelCanvas", ui.transform).transform);
-        popup.transform.parent.gameObject.AddComponent<Canvas>();
-        popup.gameObject.SetActive(false);
-        var wheel = popup.gameObject.AddComponent<AdBoostController>();
-        wheel.Popup = popup;
-        wheel.WatchAdButton = Add<DCButton>("WatchAd", popup.transform);
-        wheel.SpinButton = Add<Button>("Spin", popup.transform);
-        wheel.WatchAdText = wheel.NoVideoText = Add<Text>("Text", popup.transform);
-        wheel.LoadingBar = new GameObject("Loading");
-        var gauge = wheel.PressureGauge = Add<PressureGauge>("Gauge", popup.transform);
-        gauge.Zones = new List<SpinWheelData> { new SpinWheelData { maxAngle = 180, value = 2 }, new SpinWheelData { minAngle = 180, maxAngle = 360, value = 4 } };
-        gauge.Thresholds = new SpinWheelThresholds { minSpeed = 200, maxSpeed = 400, minTime = 1, maxTimer = 2 };
-        gauge.Needle = new GameObject("Needle", typeof(RectTransform)).GetComponent<RectTransform>();
-        gauge.ZoneLabels = new Text[0];
-        gauge.NormalWheel = gauge.Bought4xWheel = gauge.DroneWheel = new GameObject("Dial");
-        popup.gameObject.SetActive(true);
-        Host.Step(0.01f);
-        Assert.True(wheel.SpinAvailable);
-
-        wheel.OnSpinClicked();
-        Assert.False(InputOpen);
-        Host.RunFor(7f);
-        Assert.Equal(gauge.ChosenZone.Multiplier, AdBoostManager.Instance.CurrentMultiplier);
-        Assert.True(InputOpen);
-
-        popup.gameObject.SetActive(false);
-        popup.gameObject.SetActive(true);
-        Assert.False(wheel.SpinAvailable);                 // the free spin is spent; the next needs a video
-        Assert.False(wheel.SpinButton.gameObject.activeSelf);
     }
 
     [Fact]

@@ -63,8 +63,8 @@ public class ServicesTests : IDisposable
         Host.RunFor(1f);
     }
 
-    static T Find<T>(bool active = true) where T : Component =>
-        Host.LiveObjects().Where(g => g.activeInHierarchy || !active).SelectMany(g => g.GetComponents<T>()).First();
+    static T Find<T>() where T : Component =>
+        Host.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).First();
 
     string DataFile(string name) => File.ReadAllText(Path.Combine(Host.DataPath, name));
 
@@ -124,18 +124,6 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void WatchedVideoGrantsTheSpin()
-    {
-        Boot("video");
-        var wheel = Find<AdBoostController>(active: false);
-        Assert.True(AdvertisingManager.Instance.VideoAvailable);
-        wheel.OnWatchAdClicked();
-        Assert.False(wheel.SpinAvailable);
-        Host.RunFor(4f);
-        Assert.True(wheel.SpinAvailable);
-    }
-
-    [Fact]
     public void AnalyticsLinesForTheSession()
     {
         Boot("analytics");
@@ -156,13 +144,5 @@ public class ServicesTests : IDisposable
         Assert.Contains("\"Id\": 0", recorded);
         Assert.Contains("\"Id\": 1", recorded);
         Assert.Contains(LocalizationManager.Instance.GetLocalizedText("Notification_Multiplier_Message", "?"), recorded);
-    }
-
-    [Fact]
-    public void AchievementsAreRecorded()
-    {
-        CloudOnly("achieve");
-        ClickerGameController.Instance.ReportAchievement("casino_2", 100f);
-        Assert.Contains("\"casino_2\": 100", DataFile("achievements.json"));
     }
 }

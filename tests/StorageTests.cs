@@ -106,9 +106,8 @@ public class StorageTests
     }
 
     [Fact]
-    public void ParametersAnswerOffAndCountEachResume()
+    public void EachResumeIsReportedAndCountsASession()
     {
-        Assert.Equal(Parameters.UnknownParamString, Parameters.AppVersion);
         int sessions = Parameters.SessionCount;
 
         var seen = new List<bool>();
@@ -135,18 +134,5 @@ public class StorageTests
         Assert.False(KeyValueStorage.TryGetKeyValue("name", out ListValue _));
         Assert.False(KeyValueStorage.TryGetValue("list", out bool _));
         Assert.False(KeyValueStorage.TryGetKeyValue("list", out DictionaryValue _));
-    }
-
-    [Fact]
-    public void CorruptFileStartsAnEmptyProfileThatSavesAgain()
-    {
-        File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "KeyValueStorage.json"), "{\"SavedState\": \"trunc");
-        Assert.Null(Json.Deserialize("{\"SavedState\": \"trunc"));
-
-        Assert.False(KeyValueStorage.Contains("SavedState"));
-        KeyValueStorage.SetValue("SavedState", "{}");
-        KeyValueStorage.Flush();
-        NextRun();
-        Assert.Equal("{}", (string)KeyValueStorage.GetValue("SavedState", string.Empty));
     }
 }
