@@ -52,24 +52,12 @@ namespace GooglePlayGames
 		sealed class LocalUser : ILocalUser
 		{
 			public PlayGamesPlatform Platform;
-			public string id { get { return "local"; } }
-			public string userName { get { return "Local Player"; } }
 			public bool authenticated { get { return Platform.m_authenticated; } }
-			public void Authenticate(Action<bool> callback) { Platform.Authenticate(callback, false); }
 		}
 
 		public ILocalUser localUser
 		{
 			get { return new LocalUser { Platform = this }; }
-		}
-
-		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
-		{
-			if (m_authenticated)
-			{
-				GKAchievementReporter.ReportAchievement(achievementID, (float)progress, false);
-			}
-			callback(m_authenticated);
 		}
 
 		public void ShowAchievementsUI()

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once = 1, Loop = 2, ClampForever = 8 }
 
     public sealed class AnimationEvent
     {
@@ -68,8 +68,6 @@ namespace UnityEngine
     public sealed class AnimationClip : Object
     {
         readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-
-        public AnimationClip() { }
 
         // Built in code by the scene builder: a name, a length in seconds, looping or not.
         public AnimationClip(string name, float length, bool loop = false)
@@ -186,7 +184,6 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;

@@ -5,22 +5,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public struct AnimatorStateInfo
-    {
-        readonly string m_Name;
-        internal AnimatorStateInfo(string name, float normalizedTime, float length)
-        {
-            m_Name = name; this.normalizedTime = normalizedTime; this.length = length;
-        }
-        public float normalizedTime { get; }
-        public float length { get; }
-        public bool IsName(string name) => m_Name != null && (name == m_Name || name.EndsWith("." + m_Name));
-    }
+    public struct AnimatorStateInfo { }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
@@ -52,8 +41,6 @@ namespace UnityEngine
 
         internal readonly List<State> states = new List<State>();
         internal readonly List<Transition> transitions = new List<Transition>();
-
-        public AnimationClip[] animationClips => states.ConvertAll(s => s.clip).ToArray();
 
         public State AddState(string name, float length, bool loop = false, int layer = 0)
         {
@@ -125,15 +112,6 @@ namespace UnityEngine
             Layers[state.layer].pending = state;
         }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            var l = Layers?[layerIndex];
-            return l?.current == null ? default : Info(l);
-        }
-
-        static AnimatorStateInfo Info(Layer l) =>
-            new AnimatorStateInfo(l.current.name, l.current.clip.length > 0 ? l.time / l.current.clip.length : 1f, l.current.clip.length);
-
         void OnDisable()
         {
             m_Layers = null;
@@ -156,7 +134,6 @@ namespace UnityEngine
                 l.time = to;
                 AnimationEvent.FireBetween(gameObject, l.current.clip, from, to, l.current.clip.isLooping);
                 if (l.pending != null || l.current == null) continue;
-                foreach (var b in l.current.behaviours) b.OnStateUpdate(this, Info(l), i);
                 var t = NextTransition(l);
                 if (t != null) Enter(l, i, t.to);
             }
@@ -165,12 +142,11 @@ namespace UnityEngine
         void Enter(Layer l, int index, RuntimeAnimatorController.State state)
         {
             var old = l.current;
-            var oldInfo = old == null ? default : Info(l);
             l.pending = null;
             l.current = state;
             l.time = 0f;
-            foreach (var b in state.behaviours) b.OnStateEnter(this, Info(l), index);
-            if (old != null) foreach (var b in old.behaviours) b.OnStateExit(this, oldInfo, index);
+            foreach (var b in state.behaviours) b.OnStateEnter(this, default, index);
+            if (old != null) foreach (var b in old.behaviours) b.OnStateExit(this, default, index);
         }
 
         RuntimeAnimatorController.Transition NextTransition(Layer l)

@@ -47,7 +47,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
-        internal IEnumerator m_root;
         internal string m_methodName;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
@@ -71,7 +70,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { m_owner = owner, m_root = routine, m_methodName = methodName };
+            var co = new Coroutine { m_owner = owner, m_methodName = methodName };
             co.m_stack.Push(routine);
             s_running.Add(co);
             Run(co);

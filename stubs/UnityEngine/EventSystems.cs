@@ -31,8 +31,6 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-        public InputButton button { get; set; }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 

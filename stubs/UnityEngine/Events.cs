@@ -9,7 +9,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
+    public enum UnityEventCallState { Off, RuntimeOnly }
 
     public abstract class UnityEventBase
     {
@@ -28,7 +28,6 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount() => m_Persistent.Count;
         public void SetPersistentListenerState(int index, UnityEventCallState state) => m_Persistent[index].state = state;
-        public void RemoveAllListeners() => m_Runtime.Clear();
 
         // What the editor wires in a scene; the scene builder adds these in code.
         protected void AddPersistent(Delegate call) => m_Persistent.Add(call.Target is Object o
@@ -61,7 +60,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddRuntime(call);
-        public void RemoveListener(UnityAction call) => RemoveRuntime(call);
         public void AddPersistentListener(UnityAction call) => AddPersistent(call);
         public void Invoke() => InvokeAll(null);
     }

@@ -14,13 +14,10 @@ namespace UnityEngine
             return Coroutines.Start(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), methodName);
         }
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.m_root == routine);
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.m_methodName == methodName);
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
         public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, 0f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke(string methodName) => Invoker.Cancel(this, methodName);
     }
 
     public class ScriptableObject : Object

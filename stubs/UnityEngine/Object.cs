@@ -5,14 +5,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { DontSave = 52 }
 
     public class Object
     {
         static int s_nextId;
         [NonSerialized] readonly int m_id = ++s_nextId;
         [NonSerialized] internal bool m_destroyed;
-        [NonSerialized] internal bool m_destroyQueued;
         [NonSerialized] string m_name = "";
 
         public string name
@@ -21,7 +20,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is GameObject go) go.name = value; else m_name = value ?? ""; }
         }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override int GetHashCode() => m_id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && m_destroyed;
@@ -49,8 +47,6 @@ namespace UnityEngine
             Host.DestroyNow(obj);
         }
         public static void DontDestroyOnLoad(Object target) { }
-
-        internal virtual void OnDestroyed() { m_destroyed = true; }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);

@@ -1,43 +1,24 @@
-// Stand-in for the Unity engine: Social and its platform interfaces; by default a local player who signs in at once.
-using System;
-using System.Collections.Generic;
+// Stand-in for the Unity engine: Social and its platform interfaces; by default a local player who is not signed in.
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
-    {
-        string id { get; }
-        string userName { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         bool authenticated { get; }
-        void Authenticate(Action<bool> callback);
     }
 
     public interface ISocialPlatform
     {
         ILocalUser localUser { get; }
-        void ReportProgress(string achievementID, double progress, Action<bool> callback);
         void ShowAchievementsUI();
     }
 
     sealed class LocalPlatform : ISocialPlatform, ILocalUser
     {
-        internal readonly Dictionary<string, double> progress = new Dictionary<string, double>();
         public ILocalUser localUser => this;
-        public string id => "local";
-        public string userName => "Local Player";
-        public bool authenticated { get; private set; }
-        public void Authenticate(Action<bool> callback) { authenticated = true; callback?.Invoke(true); }
-        public void ReportProgress(string achievementID, double value, Action<bool> callback)
-        {
-            progress[achievementID] = Math.Max(value, progress.TryGetValue(achievementID, out var old) ? old : 0);
-            callback?.Invoke(true);
-        }
-        public void ShowAchievementsUI() => Debug.Log("Achievements: " + string.Join(", ", progress));
+        public bool authenticated => false;
+        public void ShowAchievementsUI() => Debug.Log("Achievements");
     }
 }
 

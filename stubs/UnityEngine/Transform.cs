@@ -22,7 +22,6 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => new List<Transform>(m_children).GetEnumerator();
         public bool hasChanged { get; set; } = true;
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_parent) return;

@@ -94,7 +94,6 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             if (!IsActive() || !IsInteractable()) return;
             onClick.Invoke();
         }
@@ -152,7 +151,6 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             if (!IsActive() || !IsInteractable()) return;
             isOn = !isOn;
         }
