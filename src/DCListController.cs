@@ -24,18 +24,13 @@ public class DCListController : ItemListController
 	}
 
 	/// <summary>
-	/// Gives row i to cell i, making cells of the type for rows beyond the cells there are.
+	/// Gives row i to cell i; the scene builds a cell of the type for each row.
 	/// </summary>
 	public void SetupListCells(List<object> data, CellType cellType)
 	{
 		for (int i = 0; i < data.Count; i++)
 		{
-			IListItem cell = i < Items.Count ? Items[i] : CreateCell(cellType);
-			if (cell == null)
-			{
-				break;
-			}
-			cell.SetData(data[i] as Dictionary<string, object>);
+			Items[i].SetData(data[i] as Dictionary<string, object>);
 		}
 	}
 

@@ -13,14 +13,9 @@ public class EvolutionManager : MonoBehaviour
 
 	public void RefreshEvolutions()
 	{
-		if (Character == null)
-		{
-			return;
-		}
-
 		ClickerGameController game = ClickerGameController.Instance;
 		Sector sector = GetComponent<Sector>();
-		System.Random random = new System.Random(game.EvolutionManagerSeed + (sector != null ? sector.SectorIndex : 0));
+		System.Random random = new System.Random(game.EvolutionManagerSeed + sector.SectorIndex);
 		int states = Math.Min(Enum.GetValues(typeof(CharacterEvolutionMappings.EvoState)).Length, game.LifeTimeResets + 1);
 
 		foreach (CharacterBuilder builder in GetComponentsInChildren<CharacterBuilder>(true))

@@ -129,11 +129,6 @@ public class FairieManager : MonoBehaviour
 	private int CurrentSector()
 	{
 		CasinoUISelector selector = ClickerGameController.Instance.arrowSelector;
-		if (selector == null)
-		{
-			return 0;
-		}
-
 		int index = selector.ScrollingContent.CurrentIndex - selector.ScrollingContent.DefaultIndex;
 		return index < SingletonInstance<SectorManager>.Instance.Sectors.Count ? index : -1;
 	}

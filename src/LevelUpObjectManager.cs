@@ -93,10 +93,6 @@ public class LevelUpObjectManager : MonoBehaviour
 		int row = 0;
 		foreach (LevelupObjectController room in Rooms())
 		{
-			if (gameData == null || row >= gameData.Count)
-			{
-				break;
-			}
 			room.SetData(gameData[row++] as Dictionary<string, object>);
 		}
 		m_isSetup = true;
@@ -109,16 +105,9 @@ public class LevelUpObjectManager : MonoBehaviour
 	public void SetupGameLevels(List<object> levelData)
 	{
 		m_gameLevels.Clear();
-		if (levelData != null)
+		foreach (object row in levelData)
 		{
-			foreach (object row in levelData)
-			{
-				Dictionary<string, object> data = row as Dictionary<string, object>;
-				if (data != null)
-				{
-					m_gameLevels.Add(ReadGameLevel(data));
-				}
-			}
+			m_gameLevels.Add(ReadGameLevel(row as Dictionary<string, object>));
 		}
 
 		m_gameLevels.Sort((GameLevel a, GameLevel b) => a.level.CompareTo(b.level));
@@ -310,20 +299,17 @@ public class LevelUpObjectManager : MonoBehaviour
 	public Dictionary<string, object> ToDictionary()
 	{
 		List<object> casinos = new List<object>();
-		if (listControllers != null)
+		foreach (CasinoController casino in listControllers)
 		{
-			foreach (CasinoController casino in listControllers)
+			Dictionary<string, object> rooms = new Dictionary<string, object>();
+			foreach (IListItem item in casino.Items)
 			{
-				Dictionary<string, object> rooms = new Dictionary<string, object>();
-				foreach (IListItem item in casino.Items)
-				{
-					((LevelupObjectController)item).ToDictionary(rooms);
-				}
-
-				Dictionary<string, object> casinoData = new Dictionary<string, object>();
-				casinoData.Add("LevelUpObjects", rooms);
-				casinos.Add(casinoData);
+				((LevelupObjectController)item).ToDictionary(rooms);
 			}
+
+			Dictionary<string, object> casinoData = new Dictionary<string, object>();
+			casinoData.Add("LevelUpObjects", rooms);
+			casinos.Add(casinoData);
 		}
 
 		Dictionary<string, object> data = new Dictionary<string, object>();
@@ -340,25 +326,17 @@ public class LevelUpObjectManager : MonoBehaviour
 		ResetMultipliers();
 
 		object value;
-		List<object> casinos = data.TryGetValue("CasinoObjectsData", out value) ? value as List<object> : null;
-		if (casinos != null && listControllers != null)
+		List<object> casinos = data["CasinoObjectsData"] as List<object>;
+		for (int i = 0; i < casinos.Count; i++)
 		{
-			for (int i = 0; i < casinos.Count && i < listControllers.Count; i++)
+			Dictionary<string, object> casinoData = casinos[i] as Dictionary<string, object>;
+			Dictionary<string, object> rooms = casinoData["LevelUpObjects"] as Dictionary<string, object>;
+			foreach (IListItem item in listControllers[i].Items)
 			{
-				Dictionary<string, object> casinoData = casinos[i] as Dictionary<string, object>;
-				Dictionary<string, object> rooms = casinoData != null && casinoData.TryGetValue("LevelUpObjects", out value) ? value as Dictionary<string, object> : null;
-				if (rooms == null)
+				LevelupObjectController room = (LevelupObjectController)item;
+				if (rooms.TryGetValue(room.ObjectId, out value))
 				{
-					continue;
-				}
-
-				foreach (IListItem item in listControllers[i].Items)
-				{
-					LevelupObjectController room = (LevelupObjectController)item;
-					if (room.ObjectId != null && rooms.TryGetValue(room.ObjectId, out value))
-					{
-						room.FromDictionary(value as Dictionary<string, object>);
-					}
+					room.FromDictionary(value as Dictionary<string, object>);
 				}
 			}
 		}

@@ -40,17 +40,10 @@ public class LocalizationManager
 	public void Setup(List<object> rows)
 	{
 		m_texts.Clear();
-		if (rows != null)
+		foreach (object row in rows)
 		{
-			foreach (object row in rows)
-			{
-				Dictionary<string, object> entry = row as Dictionary<string, object>;
-				object key, value;
-				if (entry != null && entry.TryGetValue("Key", out key) && entry.TryGetValue("Value", out value) && key != null && value != null)
-				{
-					m_texts[key.ToString()] = value.ToString();
-				}
-			}
+			Dictionary<string, object> entry = row as Dictionary<string, object>;
+			m_texts[entry["Key"].ToString()] = entry["Value"].ToString();
 		}
 
 		if (onLocalizationLoaded != null)

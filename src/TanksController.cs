@@ -53,27 +53,21 @@ public class TanksController : MonoBehaviour
 
 	private void OnCapsuleStatusChanged(int index, FriendCapsuleManager.CapsuleStatus status)
 	{
-		if (index < Tanks.Length)
-		{
-			Tanks[index].Root.SetActive(status != FriendCapsuleManager.CapsuleStatus.Empty);
-			Tanks[index].FullState.SetActive(status == FriendCapsuleManager.CapsuleStatus.Full);
-			Tanks[index].Timer.gameObject.SetActive(false);
-		}
+		Tanks[index].Root.SetActive(status != FriendCapsuleManager.CapsuleStatus.Empty);
+		Tanks[index].FullState.SetActive(status == FriendCapsuleManager.CapsuleStatus.Full);
+		Tanks[index].Timer.gameObject.SetActive(false);
 	}
 
 	private void OnGoopFillerStatusChanged(int index, float filled)
 	{
-		if (index < Tanks.Length)
-		{
-			Tanks[index].Fill.fillAmount = filled;
-		}
+		Tanks[index].Fill.fillAmount = filled;
 	}
 
 	public void OnTankPressed(string id)
 	{
 		int index = int.Parse(id);
 		FriendCapsuleManager.FriendCapsule capsule = FriendCapsuleManager.Instance.GetFriendCapsule(index);
-		if (capsule != null && index < Tanks.Length)
+		if (capsule != null)
 		{
 			double seconds = Math.Max(capsule.NextRecharge.Subtract(DateTime.Now).TotalSeconds, 0);
 			Tanks[index].Timer.text = ClickerHelpers.DoubleToTime(seconds);

@@ -8,13 +8,11 @@ namespace MelriLor.PCubed
     /// </summary>
     public class AsyncPCubedOperation<T>
     {
-        public Request Request { get; private set; }
         public bool IsDone { get; private set; }
         public T Data { get; private set; }
 
         public AsyncPCubedOperation(Request request)
         {
-            Request = request;
         }
 
         public void Complete(T data)

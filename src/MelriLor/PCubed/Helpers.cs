@@ -22,14 +22,8 @@ namespace MelriLor.PCubed
                 }
                 if ((raw is long || raw is double || raw is int) && (typeof(T) == typeof(int) || typeof(T) == typeof(long) || typeof(T) == typeof(double) || typeof(T) == typeof(float)))
                 {
-                    try
-                    {
-                        value = (T)Convert.ChangeType(raw, typeof(T), CultureInfo.InvariantCulture);
-                        return true;
-                    }
-                    catch (OverflowException)
-                    {
-                    }
+                    value = (T)Convert.ChangeType(raw, typeof(T), CultureInfo.InvariantCulture);
+                    return true;
                 }
             }
 

@@ -18,7 +18,6 @@ namespace MelriLor.PCubed
     public enum NetworkLogLevel
     {
         Off,
-        Basic,
         Full,
     }
 

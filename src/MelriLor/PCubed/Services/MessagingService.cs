@@ -13,7 +13,6 @@ namespace MelriLor.PCubed.Services
         {
             App,
             Personal,
-            Store,
         }
 
         public string GUID { get; private set; }
