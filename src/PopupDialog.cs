@@ -16,7 +16,9 @@ public class PopupDialog : MonoBehaviour
     public GameObject OKButton;
     public GameObject girlImage;
     public ClickerButtonSound yesButtonSound;
-    public UnityEngine.UI.Text titleText, messageText, message2Text;
+    public UnityEngine.UI.Text titleText;
+    public UnityEngine.UI.Text messageText;
+    public UnityEngine.UI.Text message2Text;
 
     /// <summary>
     /// Holds the callback for the dialog now showing. Showing another dialog replaces it, and

@@ -49,7 +49,9 @@ public class ShopManager : MonoBehaviour {
 		}
 		private set {
 			m_coinClonerMultiplier = Mathd.Max(value, 1f); // if it goes below one bad things happen
-			if (onMultiplierChanged != null) onMultiplierChanged();
+			if (onMultiplierChanged != null) {
+				onMultiplierChanged();
+			}
 		}
 	}
 	public int NumCoinCloners {

@@ -146,7 +146,10 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
                 string val = data["Game"].ToString();
                 _itemTopic = (ClickerConstants.TopicType)System.Enum.Parse(typeof(ClickerConstants.TopicType), val);
             }
-            if (data.ContainsKey("Type")) _upgradeType = (ClickerConstants.UpgradeType)System.Enum.Parse(typeof(ClickerConstants.UpgradeType), data["Type"].ToString());
+            if (data.ContainsKey("Type"))
+            {
+                _upgradeType = (ClickerConstants.UpgradeType)System.Enum.Parse(typeof(ClickerConstants.UpgradeType), data["Type"].ToString());
+            }
             if (data.ContainsKey("Amount"))
             {
                 _reward = JSONTools.ReadDouble(data["Amount"]);

@@ -44,65 +44,73 @@ namespace MiniJsonEL
 
         private static void WriteValue(StringBuilder builder, object value)
         {
-            switch (value)
+            if (value == null)
             {
-                case null:
-                    builder.Append("null");
-                    break;
-                case string text:
-                    WriteString(builder, text);
-                    break;
-                case bool flag:
-                    builder.Append(flag ? "true" : "false");
-                    break;
-                case IDictionary dictionary:
-                    builder.Append('{');
-                    bool firstPair = true;
-                    foreach (DictionaryEntry entry in dictionary)
+                builder.Append("null");
+            }
+            else if (value is string)
+            {
+                WriteString(builder, (string)value);
+            }
+            else if (value is bool)
+            {
+                builder.Append((bool)value ? "true" : "false");
+            }
+            else if (value is IDictionary)
+            {
+                builder.Append('{');
+                bool firstPair = true;
+                foreach (DictionaryEntry entry in (IDictionary)value)
+                {
+                    if (!firstPair)
                     {
-                        if (!firstPair)
-                        {
-                            builder.Append(',');
-                        }
-                        firstPair = false;
-                        WriteString(builder, entry.Key.ToString());
-                        builder.Append(':');
-                        WriteValue(builder, entry.Value);
+                        builder.Append(',');
                     }
-                    builder.Append('}');
-                    break;
-                case IEnumerable list:
-                    builder.Append('[');
-                    bool firstItem = true;
-                    foreach (object item in list)
+                    firstPair = false;
+                    WriteString(builder, entry.Key.ToString());
+                    builder.Append(':');
+                    WriteValue(builder, entry.Value);
+                }
+                builder.Append('}');
+            }
+            else if (value is IEnumerable)
+            {
+                builder.Append('[');
+                bool firstItem = true;
+                foreach (object item in (IEnumerable)value)
+                {
+                    if (!firstItem)
                     {
-                        if (!firstItem)
-                        {
-                            builder.Append(',');
-                        }
-                        firstItem = false;
-                        WriteValue(builder, item);
+                        builder.Append(',');
                     }
-                    builder.Append(']');
-                    break;
-                case DateTime time:
-                    WriteString(builder, time.ToString("o", CultureInfo.InvariantCulture));
-                    break;
-                case Enum or char:
-                    WriteString(builder, value.ToString());
-                    break;
-                case float single:
-                    builder.Append(single.ToString("R", CultureInfo.InvariantCulture));
-                    break;
-                case double real:
-                    builder.Append(real.ToString("R", CultureInfo.InvariantCulture));
-                    break;
-                case sbyte or byte or short or ushort or int or uint or long or ulong or decimal:
-                    builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
-                    break;
-                default:
-                    WriteString(builder, value.ToString());
-                    break;
+                    firstItem = false;
+                    WriteValue(builder, item);
+                }
+                builder.Append(']');
+            }
+            else if (value is DateTime)
+            {
+                WriteString(builder, ((DateTime)value).ToString("o", CultureInfo.InvariantCulture));
+            }
+            else if (value is Enum || value is char)
+            {
+                WriteString(builder, value.ToString());
+            }
+            else if (value is float)
+            {
+                builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
+            }
+            else if (value is double)
+            {
+                builder.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
+            }
+            else if (value is sbyte || value is byte || value is short || value is ushort || value is int || value is uint || value is long || value is ulong || value is decimal)
+            {
+                builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
+            }
+            else
+            {
+                WriteString(builder, value.ToString());
             }
         }
 

@@ -7,8 +7,9 @@ namespace MelriLor.Core.Storage
 {
     /// <summary>
     /// The device's profile of keyed values, kept as JSON in one file in the data folder. It is
-    /// read on first use (a file that cannot be read starts an empty profile) and changes stay in
-    /// memory until Flush or TempForceSave writes the whole profile, or the app is paused or quits.
+    /// read on first use (a file that is not JSON is logged as an error and starts an empty
+    /// profile) and changes stay in memory until Flush or TempForceSave writes the whole profile,
+    /// or the app is paused or quits.
     /// </summary>
     public static class KeyValueStorage
     {
@@ -37,11 +38,19 @@ namespace MelriLor.Core.Storage
                     Application.ApplicationQuitting -= Flush;
                     Application.ApplicationQuitting += Flush;
                     s_values = new Dictionary<string, Value>();
-                    if (File.Exists(FilePath) && Json.Deserialize(File.ReadAllText(FilePath)) is Dictionary<string, object> stored)
+                    if (File.Exists(FilePath))
                     {
-                        foreach (KeyValuePair<string, object> pair in stored)
+                        Dictionary<string, object> stored = Json.Deserialize(File.ReadAllText(FilePath)) as Dictionary<string, object>;
+                        if (stored == null)
                         {
-                            s_values[pair.Key] = FromJson(pair.Value);
+                            Log.Error("KeyValueStorage: " + FilePath + " is not a JSON profile");
+                        }
+                        else
+                        {
+                            foreach (KeyValuePair<string, object> pair in stored)
+                            {
+                                s_values[pair.Key] = FromJson(pair.Value);
+                            }
                         }
                     }
                 }
@@ -128,14 +137,14 @@ namespace MelriLor.Core.Storage
 
         private static object ToJson(Value value)
         {
-            if (value.m_data is ListValue list)
+            if (value.m_data is ListValue)
             {
-                return list.ConvertAll<object>(ToJson);
+                return ((ListValue)value.m_data).ConvertAll<object>(ToJson);
             }
-            if (value.m_data is DictionaryValue dictionary)
+            if (value.m_data is DictionaryValue)
             {
                 Dictionary<string, object> result = new Dictionary<string, object>();
-                foreach (KeyValuePair<string, Value> pair in dictionary)
+                foreach (KeyValuePair<string, Value> pair in (DictionaryValue)value.m_data)
                 {
                     result[pair.Key] = ToJson(pair.Value);
                 }
@@ -146,14 +155,14 @@ namespace MelriLor.Core.Storage
 
         private static Value FromJson(object data)
         {
-            if (data is List<object> list)
+            if (data is List<object>)
             {
-                return new Value(new ListValue(list.ConvertAll(FromJson)));
+                return new Value(new ListValue(((List<object>)data).ConvertAll(FromJson)));
             }
-            if (data is Dictionary<string, object> dictionary)
+            if (data is Dictionary<string, object>)
             {
                 Dictionary<string, Value> values = new Dictionary<string, Value>();
-                foreach (KeyValuePair<string, object> pair in dictionary)
+                foreach (KeyValuePair<string, object> pair in (Dictionary<string, object>)data)
                 {
                     values[pair.Key] = FromJson(pair.Value);
                 }

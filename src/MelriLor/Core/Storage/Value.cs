@@ -20,9 +20,9 @@ namespace MelriLor.Core.Storage
 
         internal bool TryConvert<T>(out T result)
         {
-            if (m_data is T same)
+            if (m_data is T)
             {
-                result = same;
+                result = (T)m_data;
                 return true;
             }
 
@@ -36,7 +36,15 @@ namespace MelriLor.Core.Storage
                 result = (T)Convert.ChangeType(m_data, typeof(T), CultureInfo.InvariantCulture);
                 return true;
             }
-            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (InvalidCastException)
+            {
+                return false;
+            }
+            catch (OverflowException)
             {
                 return false;
             }
@@ -57,7 +65,6 @@ namespace MelriLor.Core.Storage
         public static implicit operator int(Value value) { return Convert.ToInt32(value.m_data, CultureInfo.InvariantCulture); }
         public static implicit operator long(Value value) { return Convert.ToInt64(value.m_data, CultureInfo.InvariantCulture); }
         public static implicit operator double(Value value) { return Convert.ToDouble(value.m_data, CultureInfo.InvariantCulture); }
-        public static implicit operator bool(Value value) { return Convert.ToBoolean(value.m_data, CultureInfo.InvariantCulture); }
         public static implicit operator string(Value value) { return value.ToString(); }
         public static implicit operator DateTime(Value value) { return Convert.ToDateTime(value.m_data, CultureInfo.InvariantCulture); }
     }
