@@ -108,6 +108,7 @@ public class StorageTests
     [Fact]
     public void EachResumeIsReportedAndCountsASession()
     {
+        _ = Parameters.AppVersion;                      // the first read of a device property starts the counting
         int sessions = Parameters.SessionCount;
 
         var seen = new List<bool>();

@@ -19,7 +19,6 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
 
         // As the engine walks the groups from the object up: a disabled group counts for nothing.
         internal static bool Allow(Transform t, Func<CanvasGroup, bool> flag)

@@ -108,7 +108,6 @@ namespace UnityEngine
             if (target == null) { message = "refused: nothing to tap at " + path; return false; }
             var selectable = target.GetComponents<Selectable>().FirstOrDefault(s => s.isActiveAndEnabled);
             string why =
-                !CanvasGroup.Allow(target.transform, g => g.blocksRaycasts) ? "a CanvasGroup above it blocks input (blocksRaycasts off)" :
                 !CanvasGroup.Allow(target.transform, g => g.interactable) ? "a CanvasGroup above it is not interactable" :
                 selectable != null && !selectable.IsInteractable() ? "it is not interactable" : null;
             if (why != null) { message = "refused: " + path + ": " + why; return false; }
@@ -161,7 +160,7 @@ namespace UnityEngine
             foreach (var audio in go.GetComponents<AudioSource>())
                 if (audio.isPlaying)
                     sb.AppendLine("audio " + path + ": " + audio.clip.name + (audio.mute ? " (muted)" : audio.volume == 0f ? " (volume 0)" : ""));
-            if (Receivers<IPointerClickHandler>(go).Any() && CanvasGroup.Allow(go.transform, g => g.blocksRaycasts && g.interactable))
+            if (Receivers<IPointerClickHandler>(go).Any() && CanvasGroup.Allow(go.transform, g => g.interactable))
             {
                 var selectable = go.GetComponents<Selectable>().FirstOrDefault(s => s.isActiveAndEnabled);
                 if (selectable is Toggle toggle) { if (toggle.IsInteractable()) sb.AppendLine("toggle " + path + (toggle.isOn ? " on" : " off")); }
