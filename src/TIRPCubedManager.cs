@@ -172,6 +172,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
         {
             WriteUserCredentials(CoreObjectManager.ServiceManager.GetService<UserService>().CurrentUser);
         }
+        OnPCubedLoggedInEvent(loginMachine.TaskResult == ServerTaskMachine.Result.Success, null);
     }
 
     /// <summary>

@@ -103,7 +103,10 @@ public class OnlineTests : IDisposable
     {
         BootOnline();
         Assert.Equal("http://127.0.0.1:" + m_port, m_config.ServerURL);   // the handshake's address
+        bool? loggedIn = null;
+        m_tir.OnPCubedLoggedIn += success => loggedIn = success;
         Assert.True(Login());
+        Assert.True(loggedIn);
         long id = m_tir.PCubedID;
         Assert.NotEqual(0, id);
         Assert.Equal(id, (long)KeyValueStorage.GetValue("PCUB_user_id", 0L));
@@ -202,6 +205,12 @@ public class OnlineTests : IDisposable
         handlers.RemoveErrorHandler(Error.InvalidSession, byError);
         Send("/messages/list");
         Assert.Equal(new[] { "status 200" }, seen);
+
+        var pending = new Request("/time");
+        m_pcm.SendRequest(pending);
+        m_pcm.enabled = false;                                  // disabled and enabled again while the request is out
+        m_pcm.enabled = true;
+        Assert.True(RunUntil(() => pending.IsComplete));
     }
 
     bool SignInWithFacebook()

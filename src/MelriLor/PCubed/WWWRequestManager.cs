@@ -134,7 +134,7 @@ namespace MelriLor.PCubed
         private string CreateHash(Dictionary<string, object> message)
         {
             string messageString = MiniJsonEL.Json.Serialize(message);
-            byte[] messageBytes = System.Text.Encoding.Default.GetBytes(messageString);
+            byte[] messageBytes = System.Text.Encoding.UTF8.GetBytes(messageString);
 
             //Hash!
             byte[] hash = m_hasher.ComputeHash(messageBytes);

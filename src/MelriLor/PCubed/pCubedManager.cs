@@ -34,6 +34,7 @@ namespace MelriLor.PCubed
         private WWWRequestManager m_requestManager = null;
         private List<OnlineService> m_services = new List<OnlineService>();
         private bool m_isReady = false;
+        private bool m_isInitialised = false;
         private NetworkState.Status m_networkReachability = NetworkState.Status.Offline;
         private Request m_handshakeRequest = null;
 
@@ -180,7 +181,11 @@ namespace MelriLor.PCubed
 
         private void OnEnable()
         {
-            Initialise ();
+            // Only the first enable initialises: enabling again keeps the services, handlers and request manager.
+            if (!m_isInitialised)
+            {
+                Initialise ();
+            }
         }
         #endregion
 
@@ -302,9 +307,9 @@ namespace MelriLor.PCubed
 
         public void AddService<T>(T service) where T : OnlineService
         {
-            // An empty list means Initialise has not run. Services added before then are started
-            // by its loop, and those added after are started here.
-            bool serviceManagerStarted = m_services.Count > 0;
+            // Services added before Initialise are started by its loop, and those added after are
+            // started here.
+            bool serviceManagerStarted = m_isInitialised;
 
             m_services.Add (service);
 
@@ -373,6 +378,7 @@ namespace MelriLor.PCubed
             {
                 service.Start (this, this);
             }
+            m_isInitialised = true;
         }
 
         private void CreateRequestManager()
