@@ -252,8 +252,8 @@ public class AudioPlayingEvent
         }
         
         // check for fading in
-        if (Event.DoFadeIn && State != PlayState.FadingIn &&
-             State != PlayState.FadingOut && PlayTime < m_fadeOutLength)
+        if (Event.DoFadeIn && IsPlaying && State != PlayState.FadingIn &&
+             State != PlayState.FadingOut && PlayTime < m_fadeInLength)
         {
             StartFadeIn();
         }

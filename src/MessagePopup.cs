@@ -76,22 +76,24 @@ public class MessagePopup : SingletonInstance<MessagePopup>
     public void OnYesPressed()
     {
         Popup.ClosePopup();
-        if (m_onYesAction != null)
-        {
-            m_onYesAction();
-        }
+        Action onYes = m_onYesAction;
         m_onYesAction = null;
         m_onNoAction = null;
+        if (onYes != null)
+        {
+            onYes();
+        }
     }
 
     public void OnNoPressed()
     {
         Popup.ClosePopup();
-        if (m_onNoAction != null)
-        {
-            m_onNoAction();
-        }
+        Action onNo = m_onNoAction;
         m_onYesAction = null;
         m_onNoAction = null;
+        if (onNo != null)
+        {
+            onNo();
+        }
     }
 }

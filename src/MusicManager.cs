@@ -151,7 +151,7 @@ public class MusicManager : MonoBehaviour
 			{
 				if (i == m_mainThemeTrack)
 				{
-					m_mainThemeTracks[i].Play();
+					m_mainThemeTracks[i].Play(false, mustPlayUntilFinished);
 				}
 				else
 				{
@@ -182,7 +182,7 @@ public class MusicManager : MonoBehaviour
 		}
 
 		m_currentPlayingEvent = newEvent;
-		m_currentPlayingEvent.Play(continuePrevious);
+		m_currentPlayingEvent.Play(continuePrevious, mustPlayUntilFinished);
 	}
 
 	#endregion
@@ -477,7 +477,7 @@ public class MusicManager : MonoBehaviour
 		
 		foreach(AudioSource source in m_audioSources)
 		{
-			source.mute = !enabled;
+			source.mute = !enabled || PausedForDeviceMusic;
 		}
 	}
 	

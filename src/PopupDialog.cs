@@ -113,16 +113,15 @@ public class PopupDialog : MonoBehaviour
     }
 
     /// <summary>
-    /// The callback runs before HideDialog. A dialog opened from inside the callback is hidden
-    /// again, and its callback cleared, straight away.
+    /// The callback runs after HideDialog, so a dialog opened from inside it stays shown.
     /// </summary>
     public void OnClickYes()
     {
-        if (OnClickOk != null) {
-			OnClickOk();
-		}
-        
+        objectDelegate response = OnClickOk;
         HideDialog();
+        if (response != null) {
+			response();
+		}
     }
 
     /// <summary>

@@ -240,6 +240,22 @@ public class JobTestsB : IDisposable
         Tap("Game/Main/Arrows/Rocket");
         Host.RunFor(1f);
         Assert.True(music.IsCurrentlyPlaying(MusicTrackType.SpaceBaseNoFriends));
+
+        var cue = ScriptableObject.CreateInstance<AudioEvent>();  // a minute long, fading in over 1 s and out over 2 s
+        cue.Sample = AudioClip.Create("Faded", 60 * 8000, 1, 8000, false);
+        cue.DoFadeIn = cue.DoFadeOut = true;
+        cue.FadeIn = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cue.FadeOut = AnimationCurve.Linear(0f, 1f, 2f, 0f);
+        var faded = music.CreatePlayingEvent(MusicTrackType.Button, cue);
+        void Frames(int n) { for (int i = 0; i < n; i++) { Host.Step(0.25f); faded.Update(); } }
+        faded.Play();
+        Frames(1);
+        faded.Stop();                                          // stopped early: its fade-out ends within the fade-in's time
+        Frames(2);
+        Assert.False(faded.IsPlaying);
+        faded.Play();
+        Frames(4);                                             // faded in after 1 s, it plays on
+        Assert.Equal(AudioPlayingEvent.PlayState.Playing, faded.State);
     }
 
     [Fact]
@@ -288,6 +304,15 @@ public class JobTestsB : IDisposable
         Host.RunFor(1f);
         Shows("Dialog/Title", false);
         Assert.Equal(0, InvestorManager.Instance.CurrentInvestorTotal);
+
+        int answered = 0;                                      // a Yes that opens a follow-up leaves the follow-up its own callback
+        MessagePopup.ShowMessage("First", "Title", false, null, null, () => MessagePopup.ShowMessage("Second", "Title", false, null, null, () => answered++));
+        Tap("Game/Popups/Message/Yes");
+        Tap("Game/Popups/Message/Yes");
+        PopupDialog.Instance.ShowYesNoDialog("First", "", null, () => PopupDialog.Instance.ShowInfoDialog("Second", "", null, () => answered++));
+        Tap("Game/Popups/Dialog/YesNo/Yes");
+        Tap("Game/Popups/Dialog/OK");
+        Assert.Equal(2, answered);
     }
 
     [Fact]
