@@ -354,14 +354,13 @@ public class CloudSaveManager_Android : CloudSaveManager
 										  if (status == GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success)
 										  {
 											  UpdateProfileMetadata( game );
+											  CurrentProfile.SetData( binaryData );
 										  }
 
 										  dataWritten = true;
 				                      });
 
 				yield return new WaitUntil ( () => dataWritten );
-
-				CurrentProfile.SetData( binaryData );
 			}
 			else if (CurrentProfile.Stats != null && task.Stats < CurrentProfile.Stats)
 			{
@@ -420,7 +419,7 @@ public class CloudSaveManager_Android : CloudSaveManager
 		else
 		{
 			CloudSaveManager.LogCloudString( "CloudSaveManager.ResolveConflict original and unmerged are null" );
-			Loaded = true;
+			resolver.ChooseMetadata( original );
 		}
 	}
 	 
@@ -507,7 +506,9 @@ public class CloudSaveManager_Android : CloudSaveManager
 		texture.ReadPixels( new Rect( 0, 0, Screen.width, (float)Screen.width / width * height), 0, 0, false );
 
 		// Encode texture into PNG
-		return texture.EncodeToPNG();
+		byte[] png = texture.EncodeToPNG();
+		Destroy( texture );
+		return png;
 	}
 
 	private string GetFilename()

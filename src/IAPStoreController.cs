@@ -119,7 +119,7 @@ public class IAPStoreController : MonoBehaviour
 		if (catalogue.Products.Count >= 1)
 		{
 			int index = 0;
-			if (!ClickerGameController.Instance.HasBoughtGold)
+			if (!ClickerGameController.Instance.HasBoughtGold && catalogue.Products.Count > 1)
 			{
 				index = 1;
 			}

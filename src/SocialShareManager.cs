@@ -87,6 +87,7 @@ public class SocialShareManager : Singleton<SocialShareManager>
                 }
             }
 
+            Destroy(screenShot);
             screenShot = new Texture2D(height, width, TextureFormat.RGB24, false);
             screenShot.SetPixels32(rotatedPixels);
         }

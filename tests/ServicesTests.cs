@@ -108,6 +108,15 @@ public class ServicesTests : IDisposable
         a.StartCoroutine(a.Load());
         Host.RunFor(1f);
         Assert.Equal(Profile(200, "B"), loaded);
+
+        // neither copy in a conflict has stats: one is chosen and the save still goes through
+        var stats = new CloudSaveManager.Stats(300, 0, 0, 300, 0, 0);
+        CloudOnly("c").Save("{}", stats, "");
+        Host.RunFor(1f);
+        CloudOnly("d").Save("{}", stats, "");
+        Host.RunFor(1f);
+        Save(CloudOnly("c"), 400, "C");
+        Assert.Equal(Profile(400, "C"), File.ReadAllText(CloudFile));
     }
 
     [Fact]
