@@ -105,6 +105,23 @@ public class AdBoostController : MonoBehaviour
 			SoundManager.Instance.StopSound(ClickerSound.wheelSpinCrazy);
 		}
 	}
+
+	void OnDestroy()
+	{
+		AdBoostVideoCacher.OnVideoReadyEvent -= OnVideoReady;
+		AdBoostVideoCacher.OnVideoAttemptsMaxxedEvent -= OnVideoCachingFailed;
+
+		if(AdBoostManager.Instance != null)
+		{
+			AdBoostManager.Instance.onMultiplierChanged -= RefreshVideoUI;
+			AdBoostManager.Instance.onExtraMultiplierChanged -= OnExtraMultiplierChanged;
+		}
+
+		if(TutorialManager.Instance != null)
+		{
+			TutorialManager.Instance.OnTutorialEnded -= OnTutorialEnded;
+		}
+	}
 	#endregion
 
 	#region Private Methods

@@ -16,6 +16,11 @@ public class BoostStoreController : MonoBehaviour
 		LocalizationManager.Instance.onLocalizationLoaded += Refresh;
 	}
 
+	void OnDestroy()
+	{
+		LocalizationManager.Instance.onLocalizationLoaded -= Refresh;
+	}
+
 
 	void OnEnable()
 	{

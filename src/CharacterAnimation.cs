@@ -10,6 +10,8 @@ public class CharacterAnimation : MonoBehaviour
 	public AnimationClip DefaultClip;
 	public AnimationClip UpgradeClip;
 
+	private Room m_room;
+
 	private ClickerConstants.Rarity CurrentRarity
 	{
 		get;
@@ -20,6 +22,7 @@ public class CharacterAnimation : MonoBehaviour
 	{
 		if (room != null)
 		{
+			m_room = room;
 			room.RefreshRarity += RefreshRarity;
 			CurrentRarity = room.GetComponent<LevelupObjectController>().CurrentGameLevel.rarity;
 		}
@@ -35,6 +38,14 @@ public class CharacterAnimation : MonoBehaviour
 			{
 				Animation.AddClip(UpgradeClip, UpgradeClip.name);
 			}
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (m_room != null)
+		{
+			m_room.RefreshRarity -= RefreshRarity;
 		}
 	}
 
@@ -54,8 +65,11 @@ public class CharacterAnimation : MonoBehaviour
 			if (UpgradeClip != null)
 			{
 				Animation.Play (UpgradeClip.name);
-				Animation.CrossFadeQueued(DefaultClip.name);
-				RandomiseDefaultClip();
+				if (DefaultClip != null)
+				{
+					Animation.CrossFadeQueued(DefaultClip.name);
+					RandomiseDefaultClip();
+				}
 			}
 			else
 			{
@@ -73,8 +87,11 @@ public class CharacterAnimation : MonoBehaviour
 			if (UpgradeClip != null)
 			{
 				Animation.Play (UpgradeClip.name);
-				Animation.CrossFadeQueued(DefaultClip.name);
-				RandomiseDefaultClip();
+				if (DefaultClip != null)
+				{
+					Animation.CrossFadeQueued(DefaultClip.name);
+					RandomiseDefaultClip();
+				}
 			}
 			else
 			{

@@ -47,8 +47,8 @@ public class FriendComparePopup : SingletonInstance<FriendComparePopup>
 		FriendData.Name.text = friend.username;
 		FriendData.lifeTimeMutants.text = ClickerHelpers.PrettyPrintDoubleStripZeroes(friend.mutants, 0, true);
 
-		// A new sprite with a bottom-left pivot is built on every show. A missing icon leaves the
-		// previous override sprite in place.
+		// A new sprite with a bottom-left pivot is built on every show. A friend without an icon
+		// shows the image's own sprite, not the previous friend's.
 		if (user.icon != null)
 		{
 			var sprite = Sprite.Create(user.icon, new Rect(0f, 0f, user.icon.width, user.icon.height), Vector2.zero);
@@ -60,6 +60,10 @@ public class FriendComparePopup : SingletonInstance<FriendComparePopup>
 			var sprite = Sprite.Create(friend.icon, new Rect(0f, 0f, friend.icon.width, friend.icon.height), Vector2.zero);
 			FriendData.ProfileImage.overrideSprite = sprite;
 			FriendData.ProfileImage.SetAllDirty();
+		}
+		else
+		{
+			FriendData.ProfileImage.overrideSprite = null;
 		}
 	}
 

@@ -10,6 +10,11 @@ public class GoldDisplay : MonoBehaviour
 		ClickerGameController.GoldChangedEvent += OnGoldChanged;
 	}
 
+	void OnDestroy()
+	{
+		ClickerGameController.GoldChangedEvent -= OnGoldChanged;
+	}
+
 	void OnEnable()
 	{
 		OnGoldChanged(ClickerGameController.Instance.CurrentGoldTotal);

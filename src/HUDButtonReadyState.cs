@@ -31,6 +31,11 @@ public class HUDButtonReadyState : MonoBehaviour
     {
         StoreManager.SaleEnabled -= OnSaleStatusChanged;
         StoreManager.SaleDisabled -= OnSaleStatusChanged;
+
+        if (UpgradesManager.Instance != null)
+        {
+            UpgradesManager.Instance.OnUpgradePurchased -= OnUpgradePurchased;
+        }
     }
 
     private void Start()

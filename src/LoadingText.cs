@@ -21,6 +21,11 @@ public class LoadingText : MonoBehaviour
         LocalizationManager.Instance.onLocalizationLoaded += OnLocalizationLoaded;
     }
 
+    void OnDestroy()
+    {
+        LocalizationManager.Instance.onLocalizationLoaded -= OnLocalizationLoaded;
+    }
+
     void OnLocalizationLoaded()
     {
         RandomEnabled = true;

@@ -25,6 +25,7 @@ public class RoomInfoPopupLocator : MonoBehaviour
 		if (Popup != null)
 		{
 			Popup.Hide();
+			Destroy(Popup.gameObject, Popup.Animation["forcetouch_box_exit"].length);
 			Popup = null;
 		}
 	}

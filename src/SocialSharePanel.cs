@@ -26,6 +26,11 @@ public class SocialSharePanel : MonoBehaviour
 		LocalizationManager.Instance.onLocalizationLoaded += RefreshText;
 	}
 
+	private void OnDestroy()
+	{
+		LocalizationManager.Instance.onLocalizationLoaded -= RefreshText;
+	}
+
 	private void RefreshText()
 	{
         m_doomsdayText = string.Format(LocalizationManager.Instance.GetLocalizedText("Social_Doomsdays", "Doomsday #{0}" ),
