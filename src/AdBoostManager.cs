@@ -240,6 +240,11 @@ public class AdBoostManager : MonoBehaviour
 				
 				ExtraPreviousBonus = preEndBonus / offlineTime;
 				
+				if(ExtraPreviousBonus < 0)
+				{
+					ExtraPreviousBonus = 0;
+				}
+				
 				ExtraMultiplier = 1;
 				ExtraEndingStamp = DateTime.MinValue;
 			}

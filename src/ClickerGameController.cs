@@ -804,7 +804,9 @@ public sealed class ClickerGameController : MonoBehaviour {
 		long secondsFromBaseTime = (baseTime * 60 + addTime) * 60;
 		DateTime dailyTime = DateTime.Today.AddSeconds (secondsFromBaseTime);
 
-		seconds = (int)AdBoostManager.Instance.BoostTimeRemaining;
+		if (seconds == 0) {
+			seconds = (int)AdBoostManager.Instance.BoostTimeRemaining;
+		}
 
 		string dailyPushTitle = LocalizationManager.Instance.GetLocalizedText("Notification_Daily_Title", "Doomsday Clicker");
 		string dailyPushMessage = LocalizationManager.Instance.GetLocalizedText("Notification_Daily_Message", "Hey Boss, your profits are piling up! Come see!");

@@ -363,7 +363,9 @@ public class CurrencyGenerator : IListItem
 		ModifiedTime = 0;
 
 		RefreshPrice(ClickerGameController.Instance.PurchaseMulitplier);
+		double waitTimer = m_waitTimer;
 		RefreshGeneratorLevel(true);
+		m_waitTimer = waitTimer;
 		FireOnDataChangedEvent();
 	}
 	
@@ -581,7 +583,7 @@ public class CurrencyGenerator : IListItem
 			}
 			case ClickerConstants.UpgradeType.Speed:
 			{
-				m_modifiedTime++;
+				m_modifiedTime += Math.Log(value, 2);
 				
 				if (IsPurchased)
 				{
@@ -609,7 +611,7 @@ public class CurrencyGenerator : IListItem
 		}
 		else
 		{
-			UpgradeTopic(type, -1 * value);
+			UpgradeTopic(type, 1 / value);
 		}
 	}
 	

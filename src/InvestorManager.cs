@@ -219,6 +219,10 @@ public sealed class InvestorManager : MonoBehaviour
 
 		LifeTimeInvestorsEarned = 0.0;
 
+		LifeTimeEarningsAtLastReset = 0.0;
+
+		LifeTimeInvestorsAtLastReset = 0.0;
+
 		Bonus = SettingsManager.Instance.StartingInvestorBonus;
 
 		if (listController != null)
@@ -255,7 +259,7 @@ public sealed class InvestorManager : MonoBehaviour
 
 		if (!prePurchased)
 		{
-			ClickerAnalytics.Instance.ReportShareShopPurchase(upgrade.Index);
+			ClickerAnalytics.Instance.ReportShareShopPurchase(upgrade.Index + 1);
 
 			if (PurchaseMade != null)
 			{
@@ -266,7 +270,7 @@ public sealed class InvestorManager : MonoBehaviour
 
 	public void OnSellShares()
 	{
-		if (InvestorsGainedOnRestart <= 5d)
+		if (InvestorsGainedOnRestart < 5d)
 		{
 			string titleKey = LocalizationManager.Instance.GetLocalizedText("Dialog_5_Share_Min_Title", "Gain Shares");
 			string descriptionKey = LocalizationManager.Instance.GetLocalizedText(

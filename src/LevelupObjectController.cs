@@ -1082,7 +1082,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
                 Log.Debug("Adding value: " + value +". New valueModifier: " + _valueModifier);
                 break;
             case ClickerConstants.UpgradeType.Speed:
-                _modifiedTime++;
+                _modifiedTime += Math.Log(value, 2);
                 if (IsPurchased)
                 {
                     if (_waitTimer >= CurrentTimer)
@@ -1115,7 +1115,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
         }
         else
         {
-            UpgradeTopic(type, (-1 * value));
+            UpgradeTopic(type, (1 / value));
         }
     }
 

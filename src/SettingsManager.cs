@@ -101,7 +101,7 @@ public class SettingsManager : MonoBehaviour {
 						// Besides being stored, this value is pushed straight into
 						// InvestorManager.Bonus, so an InvestorManager must exist when this
 						// setting arrives.
-						_startingInvestorBonus = JSONTools.ReadInt(currentItem["Value"]);
+						_startingInvestorBonus = JSONTools.ReadFloat(currentItem["Value"]);
 						InvestorManager.Instance.Bonus = _startingInvestorBonus;
 					}
 				}

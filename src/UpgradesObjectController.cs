@@ -14,6 +14,7 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
     double _price = 0;
     bool _isPurchased = false;
     bool _canBeShown = false;
+    bool _isRemoving = false;
     public string ObjectId { get; set; }
     public bool IsPurchaseable
     {
@@ -208,13 +209,14 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
 
     public void OnPurchaseCell()
     {
-        if (ClickerGameController.Instance.RemoveCash(_price))
+        if (!_isRemoving && ClickerGameController.Instance.RemoveCash(_price))
         {
             SoundManager.Instance.PlaySoundType(ClickerSound.buyUpgrade, 0.15f);
             Animator anim = GetComponent<Animator>();
             if (anim != null)
             {
                 anim.SetTrigger("Remove");
+                _isRemoving = true;
             }
         }
     }
@@ -232,6 +234,7 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
 
     public void OnRemoveAnimationComplete()
     {
+        _isRemoving = false;
         IsPurchased = true;
         if(_ilController != null)
         {

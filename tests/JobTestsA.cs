@@ -201,6 +201,11 @@ public class JobTestsA : IDisposable
         Hides("Upgrades/List/Cell2/");
         Hides("button Game/Popups/Upgrades/List/");
         Shows("Cell3/Name: Grow Lamps");
+        var cell = new GameObject("Cell", typeof(Animator)).AddComponent<UpgradesObjectController>();
+        cell.Price = 1000;
+        cell.OnPurchaseCell();
+        cell.OnPurchaseCell();                                  // tapped again while its remove animation plays
+        Assert.Equal(194004, Game.CurrentCashTotal);
     }
 
     // Job 6: doomsday through cover and button: cash reset, mutants gained, each adding 2% to a room's payout; a perk costs mutants.
@@ -321,6 +326,17 @@ public class JobTestsA : IDisposable
         Assert.True(Game.CurrentCashTotal >= double.Parse(earned), "cash " + Game.CurrentCashTotal);
         Tap("Game/Popups/Welcome/Continue");
         Hides("Game/Popups/Welcome/");
+
+        Host.Quit();                                            // the wheel's 2x ended 100 s ago, the drone's 8x before the last save
+        profile = (Dictionary<string, object>)Json.Deserialize((string)KeyValueStorage.GetValue("SavedState", ""));
+        profile["TimeStamp"] = DateTime.Now.AddSeconds(-190);
+        profile["BoostData"] = new Dictionary<string, object> { ["CurrentMultiplier"] = 2, ["EndStamp"] = DateTime.Now.AddSeconds(-100),
+                                                                ["ExtraMultiplier"] = 8, ["ExtraEndStamp"] = DateTime.Now.AddSeconds(-200) };
+        KeyValueStorage.SetValue("SavedState", Json.Serialize(profile));
+        KeyValueStorage.Flush();
+        Restart();
+        earned = Screen.Split('\n').Single(l => l.Contains("Welcome/Earned: ")).Split(": ")[1];
+        Assert.InRange(double.Parse(earned), 280, 290);        // 90 s of the 190 at 2x
     }
 
     // Job 12: quitting and starting again restores the profile; the hard reset in settings starts it over.
@@ -345,7 +361,8 @@ public class JobTestsA : IDisposable
         Assert.Equal(30, Game.CurrentGoldTotal);
         Assert.True(Game.CurrentCashTotal >= cash, cash + " -> " + Game.CurrentCashTotal);
 
-        ContinueTutorials();
+        Reach(1e11);
+        Game.InvestorsClaimed();
         Tap("Game/HUD/Settings", 1f);
         Tap("Game/Popups/Settings/Reset", 1f);
         Tap("Game/Popups/Settings/Close", 1f);
@@ -354,6 +371,8 @@ public class JobTestsA : IDisposable
         Assert.Equal(0, Game.CurrentGoldTotal);
         Shows(L + "Room0/Buy/Cost: 4.00");
         Hides(L + "Room0/Owned/Count");
+        Reach(1e11);
+        Assert.Equal(150 * Math.Sqrt(1e11 / 1e13), InvestorManager.Instance.InvestorsGainedOnRestart, 3);   // counted afresh, not against the claim before the reset
     }
 
     // Job 14: a threshold starts its tutorial, taps continue it, and its end unlocks HUD features.

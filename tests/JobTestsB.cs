@@ -397,6 +397,9 @@ public class JobTestsB : IDisposable
         Assert.Equal(20, generators.TotalValuePerSecond());    // ten rooms, twice as fast
         generators.UpgradePurchased(new CurrencyGenerator(generators) { ItemTopic = ClickerConstants.TopicType.All, UpgradeType = ClickerConstants.UpgradeType.Profit, Reward = 100 });
         Assert.Equal(400, generators.AmountEarned(10, false));
+        workshop.DowngradeTopic(ClickerConstants.UpgradeType.Profit, 2);
+        workshop.DowngradeTopic(ClickerConstants.UpgradeType.Speed, 2);
+        Assert.Equal(10, generators.TotalValuePerSecond());    // each downgrade undoes a doubling
 
         var saved = generators.CurrencyGeneratorsToDictionary();
         var lists = generators.GeneratorListsToDictionary();

@@ -122,6 +122,9 @@ public class ModelTests
         }
         Assert.Equal(ClickerConstants.Rarity.Silver, rooms[0].CurrentGameLevel.rarity);
         Assert.Same(rooms[0], manager.GetObjectControllerWithLevel(2));
+        rooms[0].DowngradeTopic(ClickerConstants.UpgradeType.Profit, 2);
+        rooms[0].DowngradeTopic(ClickerConstants.UpgradeType.Speed, 2);
+        Assert.Equal(25 * 2 / 1.0, rooms[0].ValuePerSecond, 6);   // each downgrade undoes a doubling
     }
 
     [Fact]
