@@ -694,7 +694,9 @@ public class LevelupObjectController : MonoBehaviour, IListItem
         ModifiedTime = 0;
 
         _reloading = true;
+        double waitTimer = _waitTimer;
         LoadGameLevels();
+        _waitTimer = waitTimer;
         UpdateXPBar();
         _reloading = false;
         SetCostBasedOnBuyMulitplier(ClickerGameController.Instance.PurchaseMulitplier);
