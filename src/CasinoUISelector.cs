@@ -75,7 +75,6 @@ public class CasinoUISelector : MonoBehaviour
 
         TutorialManager tutorialManager = TutorialManager.Instance;
         bool unlockSpaceDone = tutorialManager.IsComplete(Tutorial.TutorialType.UnlockSpace);
-        bool purchasedFirstCasino = tutorialManager.IsComplete(Tutorial.TutorialType.GoToSpace);
 
         // Until UnlockSpace is complete, the way left into the space base is hidden and its CTA is
         // off.
