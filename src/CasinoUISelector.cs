@@ -191,9 +191,9 @@ public class CasinoUISelector : MonoBehaviour
         bool unlockSpaceDone = tutorialManager.IsComplete(Tutorial.TutorialType.UnlockSpace);
 
         // We only work with the Space Base when moving pass the default index
-        bool currentlySpaceBase = this.ScrollingContent.CurrentIndex == this.ScrollingContent.DefaultIndex;
+        bool onDefaultIndex = this.ScrollingContent.CurrentIndex == this.ScrollingContent.DefaultIndex;
         // The rocket shows, and is clickable, only on DefaultIndex after UnlockSpace is done.
-        bool isSpaceBaseEnabled = currentlySpaceBase && unlockSpaceDone;
+        bool isSpaceBaseEnabled = onDefaultIndex && unlockSpaceDone;
 
         this.RocketButton.gameObject.SetActive(isSpaceBaseEnabled);
         this.RocketButton.interactable = isSpaceBaseEnabled;
