@@ -149,10 +149,9 @@ public class AdBoostController : MonoBehaviour
 
 		if(!isDrone)
 		{
-			bool spin = SpinAvailable;
-			SpinButton.gameObject.SetActive(spin);
+			SpinButton.gameObject.SetActive(SpinAvailable);
 
-			WatchAdButton.gameObject.SetActive(!spin);
+			WatchAdButton.gameObject.SetActive(!SpinAvailable);
 		}
 
 		RefreshVideoUI();

@@ -36,9 +36,8 @@ public class MainScreenAnimation : MonoBehaviour
             var position = Mathf.Clamp(ElapsedTime / MaxTime, 0f, 1f);
             var curve = Curve.Evaluate(position);
 
-            var value = Mathf.Lerp(StartPosition, EndPosition, curve);
             var localPosition = transform.localPosition;
-            localPosition.x = value;
+            localPosition.x = Mathf.Lerp(StartPosition, EndPosition, curve);
             transform.localPosition = localPosition;
 
             if (ElapsedTime >= MaxTime)
