@@ -20,7 +20,7 @@ public class RoomInfoPopup : MonoBehaviour
 
 		if (controller.CurrentGameLevel.level > 0)
 		{
-			speedMultiplier *= Mathf.Pow(2f, (float)controller.CurrentGameLevel.level);
+			speedMultiplier *= Mathf.Pow(2f, controller.CurrentGameLevel.level);
 		}
 
 		SpeedModifier.text = string.Format(speedFormat, speedMultiplier);
