@@ -36,8 +36,7 @@ public class AudioToggle : MonoBehaviour
 
     private void OnDisable()
     {
-        var temp = this.GetComponent<Toggle>();
-        temp.onValueChanged.RemoveListener(Toggle);
+        this.GetComponent<Toggle>().onValueChanged.RemoveListener(Toggle);
     }
 
 

@@ -493,7 +493,6 @@ public class DoomsdayScreenController : MonoBehaviour
             return "No doomsday queued";
         }
         
-        string name = ApocalypseDataManager.Instance.ApocalypseTemplates[DebugQueudDoomsday].Name;
-        return name;
+        return ApocalypseDataManager.Instance.ApocalypseTemplates[DebugQueudDoomsday].Name;
     }
 }

@@ -41,8 +41,7 @@ public class InverseScaleTransform : MonoBehaviour
                     scaler.matchWidthOrHeight * Screen.height;
                 float scale = scaleFactor / actualFactor;
                 
-                Vector3 newScale = new Vector3(scale, scale, scale);
-                this.transform.localScale = newScale;
+                this.transform.localScale = new Vector3(scale, scale, scale);
             }
             else
             {
