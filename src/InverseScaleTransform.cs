@@ -34,10 +34,10 @@ public class InverseScaleTransform : MonoBehaviour
             var scaler = Canvas.gameObject.GetComponent<CanvasScaler>();
             if (scaler != null)
             {
-                float logWidth = 1 - scaler.matchWidthOrHeight;
-                float scaleFactor = logWidth * scaler.referenceResolution.x +
+                float widthWeight = 1 - scaler.matchWidthOrHeight;
+                float scaleFactor = widthWeight * scaler.referenceResolution.x +
                     scaler.matchWidthOrHeight * scaler.referenceResolution.y;
-                float actualFactor = logWidth * Screen.width + 
+                float actualFactor = widthWeight * Screen.width + 
                     scaler.matchWidthOrHeight * Screen.height;
                 float scale = scaleFactor / actualFactor;
                 
