@@ -17,10 +17,10 @@ public class RoomPurchaseEffect : MonoBehaviour
 		m_manager = manager;
 	}
 
-	public void Trigger(Transform parent, LevelupObjectController level, bool upgrade)
+	public void Trigger(Transform parent, LevelupObjectController levelupObject, bool upgrade)
 	{
 		transform.parent.SetParent(parent, false);
-		LevelupObject = level;
+		LevelupObject = levelupObject;
 		m_upgradeRarity = upgrade;
 
 		m_animator = GetComponent<Animator>();
