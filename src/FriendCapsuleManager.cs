@@ -205,13 +205,13 @@ public class FriendCapsuleManager : MonoBehaviour
 		}
 
 		DetermineCapsuleStatus();
-		var l = new List<long>();
+		var capsuleFriendIDs = new List<long>();
 		for(int i=0;i<MaxNumFriends;i++)
 		{
 			if(m_friendCapsules[i].PCubedID != -1)
-				l.Add(m_friendCapsules[i].PCubedID);
+				capsuleFriendIDs.Add(m_friendCapsules[i].PCubedID);
 		}
-		FriendCapsuleDataReady(l);
+		FriendCapsuleDataReady(capsuleFriendIDs);
 
 	}
 
@@ -250,16 +250,16 @@ public class FriendCapsuleManager : MonoBehaviour
 		if(time != null)
 		{
 			DateTime dayStart = current.Subtract(new System.TimeSpan(current.Hour,current.Minute,current.Second));
-			DateTime x = dayStart.Add(new System.TimeSpan(0,time.Hours,time.Minutes,0));
+			DateTime rechargeToday = dayStart.Add(new System.TimeSpan(0,time.Hours,time.Minutes,0));
 
-			DateTime y = dayStart.Add(new System.TimeSpan(1,time.Hours,time.Minutes,0));
-			if(x > current)
+			DateTime rechargeTomorrow = dayStart.Add(new System.TimeSpan(1,time.Hours,time.Minutes,0));
+			if(rechargeToday > current)
 			{
-				return x;
+				return rechargeToday;
 			}
 			else
 			{
-				return y;
+				return rechargeTomorrow;
 			}
 		}
 		else
