@@ -360,7 +360,7 @@ public class FriendCapsuleManager : MonoBehaviour
 
 	private void CreateFriendCapsuleParticles(int index, int amount)
 	{
-		GameObject obj = Instantiate (FriendCapsuleParticlesTemplate) as GameObject;
+		GameObject obj = Instantiate (FriendCapsuleParticlesTemplate);
 		obj.transform.SetParent(FriendCapsuleParticleLocators [index], false);
 		obj.transform.SetParent(FriendCapsuleParticlesContainer, true);
 		obj.transform.localScale = Vector3.one;
