@@ -373,7 +373,7 @@ public class FriendCapsuleManager : MonoBehaviour
 	{
 		for(int i=0;i<MaxNumFriends;i++)
 		{
-			m_friendCapsules[i].NextRecharge = System.DateTime.Now - new System.TimeSpan(24,0,0);
+			m_friendCapsules[i].NextRecharge = System.DateTime.Now - MaxRechargeTime;
 		}
 		DetermineCapsuleStatus();
 	}
