@@ -231,9 +231,9 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
         if (KeyValueStorage.Contains(c_profileKeyPCubedUserType) && KeyValueStorage.Contains(c_profileKeyPCubedUserToken) && KeyValueStorage.Contains(c_profileKeyPCubedUserAuthID))
         {
             storedUser = new User(
-                (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserType, string.Empty),
-                (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserAuthID, string.Empty),
-                (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserToken, string.Empty));
+                KeyValueStorage.GetValue(c_profileKeyPCubedUserType, string.Empty),
+                KeyValueStorage.GetValue(c_profileKeyPCubedUserAuthID, string.Empty),
+                KeyValueStorage.GetValue(c_profileKeyPCubedUserToken, string.Empty));
 
             if (!storedUser.IsAnonymous)
             {
@@ -241,7 +241,7 @@ public class TIRPCubedManager : MelriLor.Core.Singleton<TIRPCubedManager>
                 UserAuthService firstGuid = storedUser.AllAuthServices.Find(uas => uas.Type == "guid");
                 if (firstGuid == null)
                 {
-                    string anonToken = (string)KeyValueStorage.GetValue(c_profileKeyPCubedAnonToken, string.Empty);
+                    string anonToken = KeyValueStorage.GetValue(c_profileKeyPCubedAnonToken, string.Empty);
                     storedUser.AllAuthServices.Add(new UserAuthService()
                     {
                         ID = anonToken,

@@ -221,12 +221,12 @@ namespace MelriLor.Core
 			{
 				// Reads storage directly, without touching Instance, so this does not create the
 				// instance. A missing key yields 0, so the first launch ends with a count of 1.
-				return (int)KeyValueStorage.GetValue(SessionCountKey, (Value)0);
+				return KeyValueStorage.GetValue(SessionCountKey, 0);
 			}
 			// Only the constructor and the resume handler change the count.
 			private set
 			{
-				KeyValueStorage.SetValue(SessionCountKey, (Value)value);
+				KeyValueStorage.SetValue(SessionCountKey, value);
 			}
 		}
 
