@@ -161,8 +161,7 @@ public class AdBoostManager : MonoBehaviour
 		
 		if ( data.TryGetValue( "EndStamp", out obj ) )
 		{
-			string str = Convert.ToString(obj);
-			EndingStamp = Convert.ToDateTime(str);
+			EndingStamp = Convert.ToDateTime(Convert.ToString(obj));
 		}
 
 		if ( data.TryGetValue( "HasSpunWheelOnce", out obj ) )
@@ -173,8 +172,7 @@ public class AdBoostManager : MonoBehaviour
 		
 		if ( data.TryGetValue( "ExtraEndStamp", out obj ) )
 		{
-			string str = Convert.ToString(obj);
-			ExtraEndingStamp = Convert.ToDateTime(str);
+			ExtraEndingStamp = Convert.ToDateTime(Convert.ToString(obj));
 		}
 
 		ReloadData();

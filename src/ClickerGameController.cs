@@ -219,17 +219,17 @@ public sealed class ClickerGameController : MonoBehaviour {
 		}
 
 		_gameData = new Dictionary<string, object> ();
-		_gameData.Add ("CurrentCashTotal", (double)CurrentCashLerpTotal);
-		_gameData.Add ("CurrentSessionCashTotal", (double)CurrentSessionCashTotal);
-		_gameData.Add ("LifeTimeEarnings", (double)LifeTimeEarnings);
-		_gameData.Add ("LifeTimeResets", (int)LifeTimeResets);
-		_gameData.Add ("CurrentGoldTotal", (double)CurrentGoldTotal);
-		_gameData.Add ("HasSeenStats", (bool)_clickerUIController.HasSeenStats);
+		_gameData.Add ("CurrentCashTotal", CurrentCashLerpTotal);
+		_gameData.Add ("CurrentSessionCashTotal", CurrentSessionCashTotal);
+		_gameData.Add ("LifeTimeEarnings", LifeTimeEarnings);
+		_gameData.Add ("LifeTimeResets", LifeTimeResets);
+		_gameData.Add ("CurrentGoldTotal", CurrentGoldTotal);
+		_gameData.Add ("HasSeenStats", _clickerUIController.HasSeenStats);
 		_gameData.Add ("TimeStamp", DateTime.Now);
-		_gameData.Add ("Bought4xWheel", (bool)HasBought4xWheel);
-		_gameData.Add ("FreeFairyGold", (bool)HasFreeFairyGold);
-		_gameData.Add ("HasBoughtGold", (bool)HasBoughtGold);
-		_gameData.Add ("ConnectedToFacebook", (bool)ConnectedToFacebook);
+		_gameData.Add ("Bought4xWheel", HasBought4xWheel);
+		_gameData.Add ("FreeFairyGold", HasFreeFairyGold);
+		_gameData.Add ("HasBoughtGold", HasBoughtGold);
+		_gameData.Add ("ConnectedToFacebook", ConnectedToFacebook);
 		_gameData.Add ("EvolutionManagerSeed", EvolutionManagerSeed);
 		_gameData.Add ("IVIDroneNextSeen", IVIDroneNextSeen);
 		_gameData.Add ("SaveableActions", SaveableActions);
@@ -470,8 +470,7 @@ public sealed class ClickerGameController : MonoBehaviour {
 			LifeTimeResets = JSONTools.ReadInt(value);
 		}
 		if(savedDict.TryGetValue("TimeStamp", out value)) {
-			string timeStampString = Convert.ToString(value);
-			LastTimeStamp = Convert.ToDateTime(timeStampString);
+			LastTimeStamp = Convert.ToDateTime(Convert.ToString(value));
 		}
 		if (savedDict.TryGetValue("HasSeenStats", out value))
 			_clickerUIController.HasSeenStats = Convert.ToBoolean(value);
@@ -543,8 +542,7 @@ public sealed class ClickerGameController : MonoBehaviour {
 		}
 
 		if(savedDict.TryGetValue("IVIDroneNextSeen", out value)) {
-			string idvDroneString = Convert.ToString(value);
-			IVIDroneNextSeen = Convert.ToDateTime(idvDroneString);
+			IVIDroneNextSeen = Convert.ToDateTime(Convert.ToString(value));
 		}
 
 		if (LevelUpObjectManager.Instance.GetNumGamesUnlocked() == 0 && _clickerUIController.buyMultiplierButton != null)

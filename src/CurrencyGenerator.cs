@@ -236,8 +236,7 @@ public class CurrencyGenerator : IListItem
 		}
 		if (data.ContainsKey("StartingPrice"))
 		{
-			double startingPrice = JSONTools.ReadDouble(data["StartingPrice"]);
-			StartingPrice = startingPrice;
+			StartingPrice = JSONTools.ReadDouble(data["StartingPrice"]);
 			CurrentBasePrice = StartingPrice;
 		}
 		if (data.ContainsKey("StartingTime"))
@@ -247,8 +246,7 @@ public class CurrencyGenerator : IListItem
 		}
 		if (data.ContainsKey("StartingValue"))
 		{
-			double startingValue = JSONTools.ReadDouble(data["StartingValue"]);
-			StartingValue = startingValue;
+			StartingValue = JSONTools.ReadDouble(data["StartingValue"]);
 		}
 		if (data.ContainsKey("Inflation"))
 		{

@@ -105,12 +105,11 @@ public class LevelupObjectController : MonoBehaviour, IListItem
         get { return _isPurchaseable.HasValue ? _isPurchaseable.Value : false; }
         private set
         {
-            bool cachedVal = value;
-            if (!_isPurchaseable.HasValue || cachedVal != _isPurchaseable)
+            if (!_isPurchaseable.HasValue || value != _isPurchaseable)
             {
-                ShowPurchaseableImage(cachedVal);
+                ShowPurchaseableImage(value);
             }
-            _isPurchaseable = cachedVal;
+            _isPurchaseable = value;
         }
     }
 
@@ -392,22 +391,19 @@ public class LevelupObjectController : MonoBehaviour, IListItem
             }
             if (data.ContainsKey("StartingPrice"))
             {
-                var num = JSONTools.ReadDouble(data["StartingPrice"]);
-                StartingPrice = num;
+                StartingPrice = JSONTools.ReadDouble(data["StartingPrice"]);
                 _currentBasePrice = StartingPrice;
             }
 
             if (data.ContainsKey("StartingTime"))
             {
-                var num = JSONTools.ReadDouble(data["StartingTime"]);
-                _startingTimer = num;
+                _startingTimer = JSONTools.ReadDouble(data["StartingTime"]);
                 _currentTimer = _startingTimer;
             }
 
             if (data.ContainsKey("StartingValue"))
             {
-                var num = JSONTools.ReadDouble(data["StartingValue"]);
-                StartingValue = num;
+                StartingValue = JSONTools.ReadDouble(data["StartingValue"]);
             }
 
             if (data.ContainsKey("Inflation"))
@@ -470,8 +466,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
 
         if (purchasedValueLabel != null)
         {
-            var _currentTimer = CurrentTimer;
-            if (_currentTimer < SliderThreshold)
+            if (CurrentTimer < SliderThreshold)
             {
                 //if timer is below progress slider threshhold, define value by time instead
                 double valuePerTimer = ModifiedValue / CurrentTimer;
@@ -743,8 +738,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
 
             if (timerSliders != null)
             {
-                var _currentTimer = CurrentTimer;
-                if (_currentTimer < SliderThreshold)
+                if (CurrentTimer < SliderThreshold)
                 {
                     //All speeds that are below 0.5s are just going to show full progress - Set the progress indicator to full
                     for (int i = 0; i < timerSliders.Length; i++)
@@ -968,8 +962,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
     {
         if (timerSliders != null)
         {
-            var _currentTimer = CurrentTimer;
-            if (_currentTimer < SliderThreshold)
+            if (CurrentTimer < SliderThreshold)
             {
                 //For timers 0.5s and below. Set the progress indicator to full if the timer is completed - no need for update
                 for (int i = 0; i < timerSliders.Length; i++)
@@ -1206,8 +1199,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
             }
         }
 
-        var newGameLevel = gameLevels[gameLevels.Count - 1];
-        CurrentGameLevel = newGameLevel;
+        CurrentGameLevel = gameLevels[gameLevels.Count - 1];
         ChangeGameLevelImage();
     }
 
@@ -1297,8 +1289,7 @@ public class LevelupObjectController : MonoBehaviour, IListItem
     {
         if (expSlider != null && DisplayLevel != null)
         {
-            var value = ((float)(CurrentCount - DisplayLevel.xp) / (DisplayLevel.nextXp - DisplayLevel.xp));
-            expSlider.fillAmount = value;
+            expSlider.fillAmount = ((float)(CurrentCount - DisplayLevel.xp) / (DisplayLevel.nextXp - DisplayLevel.xp));
         }
     }
     #region TESTING_TMP

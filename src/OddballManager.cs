@@ -440,8 +440,7 @@ public class OddballManager : MonoBehaviour
 
             case ClickerConstants.Prize.Shares:
                 {
-                    double invetors = Mathd.Max(InvestorManager.Instance.CurrentInvestorTotal * m_duplicateOddballMutantReward, 1);
-                    this.PendingMutantReward = invetors;
+                    this.PendingMutantReward = Mathd.Max(InvestorManager.Instance.CurrentInvestorTotal * m_duplicateOddballMutantReward, 1);
                 }
                 break;
 

@@ -18,8 +18,6 @@ public class Sector : MonoBehaviour
 	#region Debug
 	public void DebugUnlock()
 	{
-		var saver = ClickerGameController.Instance;
-
 		this.CasinoController.DebugUnlock();
 
 		foreach (var room in this.Builder.Rooms)
@@ -27,7 +25,7 @@ public class Sector : MonoBehaviour
 			room.Controller.DebugUnlock();
 		}
 
-		saver.SaveData();
+		ClickerGameController.Instance.SaveData();
 	}
 	#endregion
 }

@@ -149,8 +149,7 @@ public class ShopObjectController : MonoBehaviour, IListItem
             
             if (data.ContainsKey("Cost"))
             {
-                double price = JSONTools.ReadDouble(data["Cost"]);
-                _price = (double)price;
+                _price = JSONTools.ReadDouble(data["Cost"]);
             }
 
             if (data.ContainsKey("CashType"))

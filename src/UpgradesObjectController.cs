@@ -24,12 +24,11 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
         }
         set
         {
-            bool newValue = value;
-            if (newValue != _isPurchaseable)
+            if (value != _isPurchaseable)
             {
-                ShowPurchaseableImage(newValue);
+                ShowPurchaseableImage(value);
             }
-            _isPurchaseable = newValue;
+            _isPurchaseable = value;
         }
     }
     public string ItemName
@@ -157,8 +156,7 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
             }
             if (data.ContainsKey("Cost"))
             {
-              double cost = JSONTools.ReadDouble(data["Cost"]);
-              _price = cost;
+              _price = JSONTools.ReadDouble(data["Cost"]);
             }
             if (data.ContainsKey("CashType"))
             {
@@ -222,8 +220,7 @@ public class UpgradesObjectController : MonoBehaviour, IListItem
     }
     void SetCellActivity()
     {
-        bool can = CanBeShown == true;
-        bool show = _isPurchased == false && can;
+        bool show = _isPurchased == false && CanBeShown == true;
         gameObject.SetActive(show);
     }
 
