@@ -795,8 +795,8 @@ public sealed class ClickerGameController : MonoBehaviour {
 	public void SetLocalPushNotifs(int seconds=0) {
 		ClickerNotifications.CancelAllNotifications ();
 
-		ClickerNotifications.CancelNotification(0);
-		ClickerNotifications.CancelNotification(1);
+		ClickerNotifications.CancelNotification((int)ClickerConstants.NotificationType.DailyReminder);
+		ClickerNotifications.CancelNotification((int)ClickerConstants.NotificationType.AdBoostReminder);
 		long baseTime = 32 + UnityEngine.Random.Range (0, 3);
 		long addTime = UnityEngine.Random.Range (0, 30);
 		long secondsFromBaseTime = (baseTime * 60 + addTime) * 60;
@@ -824,10 +824,10 @@ public sealed class ClickerGameController : MonoBehaviour {
                 dailyOrder = 1;
             }
             // order of operations beacuse android acts funny
-			ClickerNotifications.ScheduleNotification (feverPushTitle, feverPushMessage, dateTime, 1, multiplierSound, multiplierOrder);
-			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, 0, multiplierSound, dailyOrder);
+			ClickerNotifications.ScheduleNotification (feverPushTitle, feverPushMessage, dateTime, (int)ClickerConstants.NotificationType.AdBoostReminder, multiplierSound, multiplierOrder);
+			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, (int)ClickerConstants.NotificationType.DailyReminder, multiplierSound, dailyOrder);
 		} else {
-			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, 0, -1, 1);
+			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, (int)ClickerConstants.NotificationType.DailyReminder, -1, 1);
 		}
 	}
 

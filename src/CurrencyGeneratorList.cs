@@ -19,7 +19,7 @@ public class CurrencyGeneratorList
 	#endregion
 	
 	// Holds all the CurrencyGenerators for a certain list
-    private CurrencyGenerator[] m_generators = new CurrencyGenerator[10];
+    private CurrencyGenerator[] m_generators = new CurrencyGenerator[ClickerConstants.NumRooms];
 	
     private CurrencyGeneratorManager Manager { get; set; }
 

@@ -8,7 +8,7 @@ public class CurrencyGeneratorManager : MonoBehaviour
 	private static CurrencyGeneratorManager s_instance = null;
 	
 	private GeneratorMultiplier[] m_multipliers = new GeneratorMultiplier[10];
-	private CurrencyGeneratorList[] m_generatorLists = new CurrencyGeneratorList[6];
+	private CurrencyGeneratorList[] m_generatorLists = new CurrencyGeneratorList[ClickerConstants.NumEnvironments];
 	private CurrencyGenerator[] m_generators = new CurrencyGenerator[60];
 	private List<GeneratorLevel> m_levels = new List<GeneratorLevel>();
 	
@@ -292,7 +292,7 @@ public class CurrencyGeneratorManager : MonoBehaviour
 	
 	public CurrencyGenerator GetGenerator(int sectorIndex, int roomIndex)
 	{
-		int generatorIndex = (sectorIndex * 10) + roomIndex;
+		int generatorIndex = (sectorIndex * ClickerConstants.NumRooms) + roomIndex;
 		return m_generators[generatorIndex];
 	}
 	

@@ -338,7 +338,7 @@ public sealed class InvestorManager : MonoBehaviour
 
 	public void CalculateNewInvestors()
 	{
-		if (ClickerGameController.Instance.CurrentCashTotal <= 4d)
+		if (ClickerGameController.Instance.CurrentCashTotal <= ClickerGameController.StartingCashAmount)
 		{
 			InvestorsGainedOnRestart = LevelUpObjectManager.Instance.GamesUnlocked * humansAwardedPerRoom;
 		}

@@ -61,7 +61,7 @@ public class OddballPerksManager : MonoBehaviour
 
         if (this.SectorPerks == null)
         {
-            this.SectorPerks = new SectorPerk[6];
+            this.SectorPerks = new SectorPerk[ClickerConstants.NumEnvironments];
             for (int index = 0; index < this.SectorPerks.Length; index++)
             {
                 this.SectorPerks[index] = new SectorPerk();
@@ -70,10 +70,10 @@ public class OddballPerksManager : MonoBehaviour
 
         if (this.RoomPerks == null)
         {
-            this.RoomPerks = new RoomPerk[6, 10];
-            for (int sector = 0; sector < 6; sector++)
+            this.RoomPerks = new RoomPerk[ClickerConstants.NumEnvironments, ClickerConstants.NumRooms];
+            for (int sector = 0; sector < ClickerConstants.NumEnvironments; sector++)
             {
-                for (int room = 0; room < 10; room++)
+                for (int room = 0; room < ClickerConstants.NumRooms; room++)
                 {
                     this.RoomPerks[sector, room] = new RoomPerk();
                 }
@@ -227,7 +227,7 @@ public class OddballPerksManager : MonoBehaviour
     {
         int env = (int)oddball.Data.Room;
 
-        for (int room = 0; room < 6; room++)
+        for (int room = 0; room < ClickerConstants.NumEnvironments; room++)
         {
             this.RoomPerks[room, env].BonusUpgrade += oddball.Data.PerkData.Parameter * multiplier;
         }
