@@ -138,20 +138,20 @@ public class CasinoManager : MonoBehaviour
         }
     }
 
-    public void OnCasinoPurchase(CasinoController levelupController)
+    public void OnCasinoPurchase(CasinoController casinoController)
     {
         ClickerGameController gameController = ClickerGameController.Instance;
 
         gameController.SaveableActions ++;
         gameController.SaveData(false);
 
-        Casino casino = levelupController.Casino;
-        levelupController.UpdateGrid(false);
+        Casino casino = casinoController.Casino;
+        casinoController.UpdateGrid(false);
         Debug.Log("Purchasing: " + casino.CasinoName);
         gameController.ForceBuyMulitplierUpdate();
         if(casinoControllers != null)
         {
-            int index = casinoControllers.IndexOf(levelupController);
+            int index = casinoControllers.IndexOf(casinoController);
             if(index >= 0)
             {
                 // Reported 1-based, so the first location is 1.

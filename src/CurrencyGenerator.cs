@@ -373,14 +373,14 @@ public class CurrencyGenerator : IListItem
 	{
 		if(IsPurchased)
 		{
-			double num = totalSeconds / CurrentTimer;
+			double runs = totalSeconds / CurrentTimer;
 			if (includeRemainder)
 			{
-				return num * ModifiedValue;
+				return runs * ModifiedValue;
 			}
 			else
 			{
-				return (Math.Floor(num) * ModifiedValue);
+				return (Math.Floor(runs) * ModifiedValue);
 			}
 		}
 		
@@ -418,7 +418,7 @@ public class CurrencyGenerator : IListItem
 	{
 		StoredPrice = CurrentBasePrice;
 		
-		double temp = 0;
+		double totalPrice = 0;
 		for (int i = 0; i < amount; i++)
 		{
 			if(IsPurchased || i > 0)
@@ -426,9 +426,9 @@ public class CurrencyGenerator : IListItem
 				StoredPrice *= Inflation;
 			}
 			
-			temp += StoredPrice; 
+			totalPrice += StoredPrice; 
 		}
-		Price = temp;
+		Price = totalPrice;
 	}
 	
 	private void RefreshGeneratorLevel(bool silent)

@@ -203,8 +203,8 @@ public class LevelupObjectController : MonoBehaviour, IListItem
     {
         get
         {
-            var buildingPerks = GetComponent<Room>();
-            var perk = OddballManager.Instance.PerksManager.GetRoomPerk(buildingPerks);
+            var room = GetComponent<Room>();
+            var perk = OddballManager.Instance.PerksManager.GetRoomPerk(room);
             double multiplier = 1;
 
             //check for shared multipliers
@@ -423,11 +423,11 @@ public class LevelupObjectController : MonoBehaviour, IListItem
             if (data.ContainsKey("UnlockSound"))
             {
                 var value = data["UnlockSound"].ToString();
-                var seconds = Enum.Parse(typeof(ClickerSound), value);
+                var sound = Enum.Parse(typeof(ClickerSound), value);
 
-                if (seconds != null)
+                if (sound != null)
                 {
-                    _roomPurchaseSound = (ClickerSound)seconds;
+                    _roomPurchaseSound = (ClickerSound)sound;
                 }
             }
         }
@@ -500,10 +500,10 @@ public class LevelupObjectController : MonoBehaviour, IListItem
         }
         for (var i = 0; i < purchasedPriceLabel.Length; i++)
         {
-            var checkprice = purchasedPriceLabel[i];
-            if (checkprice != null)
+            var priceLabel = purchasedPriceLabel[i];
+            if (priceLabel != null)
             {
-                ClickerHelpers.PrettyPrintDoubleWithLabel(CurrentPrice, checkprice, 
+                ClickerHelpers.PrettyPrintDoubleWithLabel(CurrentPrice, priceLabel, 
                     2, true);
             }
         }
@@ -517,10 +517,10 @@ public class LevelupObjectController : MonoBehaviour, IListItem
         //must set the data for the unpurchased state
         for (var i = 0; i < unpurchasedCostLabel.Length; i++)
         {
-            var checkprice = unpurchasedCostLabel[i];
-            if (checkprice != null)
+            var costLabel = unpurchasedCostLabel[i];
+            if (costLabel != null)
             {
-                ClickerHelpers.PrettyPrintDoubleWithLabel(CurrentPrice, checkprice, 
+                ClickerHelpers.PrettyPrintDoubleWithLabel(CurrentPrice, costLabel, 
                     2, true);
             }
         }
@@ -647,18 +647,18 @@ public class LevelupObjectController : MonoBehaviour, IListItem
     public void ToDictionary(Dictionary<string, object> data)
     {
 
-        Dictionary<string, object> x = new Dictionary<string, object>();
-        x.Add("IsPurchased", IsPurchased);
-        x.Add("CurrentCount", _currentCount);
-        x.Add("CurrentBasePrice", _currentBasePrice);
-        x.Add("CurrentValue", CurrentValue);
+        Dictionary<string, object> levelUpObject = new Dictionary<string, object>();
+        levelUpObject.Add("IsPurchased", IsPurchased);
+        levelUpObject.Add("CurrentCount", _currentCount);
+        levelUpObject.Add("CurrentBasePrice", _currentBasePrice);
+        levelUpObject.Add("CurrentValue", CurrentValue);
 
         if (_casinoController != null && _casinoController.Casino != null)
         {
-            x.Add("Casino", _casinoController.Casino.CasinoName);
+            levelUpObject.Add("Casino", _casinoController.Casino.CasinoName);
         }
-        x.Add("WaitTimer", _waitTimer);
-        data.Add(ObjectId, x);
+        levelUpObject.Add("WaitTimer", _waitTimer);
+        data.Add(ObjectId, levelUpObject);
     }
 
 
@@ -704,13 +704,13 @@ public class LevelupObjectController : MonoBehaviour, IListItem
     {
         if (IsPurchased)
         {
-            var passShares = totalSeconds / CurrentTimer;
+            var runs = totalSeconds / CurrentTimer;
 
             if (includeRemainder)
             {
-                return passShares * ModifiedValue;  
+                return runs * ModifiedValue;  
             }
-            return System.Math.Floor(passShares) * ModifiedValue;
+            return System.Math.Floor(runs) * ModifiedValue;
         }
         return 0;
     }
@@ -985,40 +985,40 @@ public class LevelupObjectController : MonoBehaviour, IListItem
 
         if (addCash)
         {
-            float _clicks = (float)_waitTimer;
-            float _restartWait = _timerStarted + _clicks; //recored time for new timer start
+            float waitTimer = (float)_waitTimer;
+            float restartWait = _timerStarted + waitTimer; //recored time for new timer start
 
             if (CurrentTimer >= SliderThreshold)
             {
-                if (_clicks > _timerEnded - _timerStarted)
+                if (waitTimer > _timerEnded - _timerStarted)
                 {
                     //add cash without analytics or to the count
                     ClickerGameController.Instance.AddCash((ModifiedValue), false);
 
                     _timerStarted = _timerEnded;
-                    _waitTimer = _restartWait - _timerEnded;
+                    _waitTimer = restartWait - _timerEnded;
                     _timerEnded += (float)(CurrentTimer);
                 }
                 else
                 {
-                    var rawTotalClicks = ModifiedValue / CurrentTimer * _clicks;
+                    var amountAdded = ModifiedValue / CurrentTimer * waitTimer;
 
                     //add cash without analytics or to the count
-                    ClickerGameController.Instance.AddCash(rawTotalClicks, false);
+                    ClickerGameController.Instance.AddCash(amountAdded, false);
 
-                    _timerStarted = _restartWait;
+                    _timerStarted = restartWait;
                     _waitTimer = 0;
                     _timerEnded = _timerStarted + (float)(CurrentTimer);
                 }
             }
             else
             {
-                var rawTotalClicks = ModifiedValue / CurrentTimer * _clicks;
+                var amountAdded = ModifiedValue / CurrentTimer * waitTimer;
 
                 //add cash without analytics or to the count
-                ClickerGameController.Instance.AddCash((rawTotalClicks), false);
+                ClickerGameController.Instance.AddCash((amountAdded), false);
 
-                _timerStarted = _restartWait;
+                _timerStarted = restartWait;
                 _waitTimer = 0;
                 _timerEnded = _timerStarted;
             }

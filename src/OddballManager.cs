@@ -218,9 +218,9 @@ public class OddballManager : MonoBehaviour
 
         Singleton<TIRPCubedManager>.Instance.PCubedManager
             .GetService<PublicUserStateService>()
-            .SetCurrentUserState(Json.Serialize(publicUserState), (bool obj) =>
+            .SetCurrentUserState(Json.Serialize(publicUserState), (bool success) =>
         {
-            if (obj)
+            if (success)
             {
                 Log.Debug("Saved current user state: " + Json.Serialize(publicUserState));
             }

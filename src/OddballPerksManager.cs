@@ -225,11 +225,11 @@ public class OddballPerksManager : MonoBehaviour
 
     private void SetGlobalRoomPerkBoost(Oddball oddball, int multiplier = 1)
     {
-        int env = (int)oddball.Data.Room;
+        int room = (int)oddball.Data.Room;
 
-        for (int room = 0; room < ClickerConstants.NumEnvironments; room++)
+        for (int sector = 0; sector < ClickerConstants.NumEnvironments; sector++)
         {
-            this.RoomPerks[room, env].BonusUpgrade += oddball.Data.PerkData.Parameter * multiplier;
+            this.RoomPerks[sector, room].BonusUpgrade += oddball.Data.PerkData.Parameter * multiplier;
         }
     }
 

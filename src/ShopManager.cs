@@ -79,16 +79,16 @@ public class ShopManager : MonoBehaviour {
 	/// overrides both: 2 old purchases give multiplier 6 and 2 cloners.
 	/// </summary>
 	public void FromDictionary(Dictionary<string, object> data) {
-		object t;
-		if (data.TryGetValue("CoinClonerMultiplier", out t)) {
-			CoinClonerMultiplier = JSONTools.ReadDouble(t);
+		object value;
+		if (data.TryGetValue("CoinClonerMultiplier", out value)) {
+			CoinClonerMultiplier = JSONTools.ReadDouble(value);
 		}
-		if (data.TryGetValue("NumCoinCloners", out t)) {
-			NumCoinCloners = JSONTools.ReadInt(t);
+		if (data.TryGetValue("NumCoinCloners", out value)) {
+			NumCoinCloners = JSONTools.ReadInt(value);
 		}
 		// check for previous format and convert it if needed
-		if (data.TryGetValue("MultipliersPurchased", out t)) {
-			double oldMultipliersPurchased = JSONTools.ReadDouble(t);
+		if (data.TryGetValue("MultipliersPurchased", out value)) {
+			double oldMultipliersPurchased = JSONTools.ReadDouble(value);
 			CoinClonerMultiplier = oldMultipliersPurchased*OldCoinClonerMultiplierBase;
 			NumCoinCloners = (int)oldMultipliersPurchased;
 		}
@@ -130,7 +130,7 @@ public class ShopManager : MonoBehaviour {
 		// Rows without NumMultipliers are skipped, and a missing Cost becomes 0. New rows are
 		// appended to whatever the list already holds.
 		if(gameData != null) {
-			object foo;
+			object value;
 			for (int i = 0; i < gameData.Count; i++) {
 				Dictionary<string, object> currentItem = gameData[i] as Dictionary<string, object>;
 
@@ -138,11 +138,11 @@ public class ShopManager : MonoBehaviour {
 				{
 					int numCoinCloners = -1;
 					int cost = 0;
-					if(currentItem.TryGetValue("NumMultipliers", out foo)) {
-						numCoinCloners = Convert.ToInt32(foo);
+					if(currentItem.TryGetValue("NumMultipliers", out value)) {
+						numCoinCloners = Convert.ToInt32(value);
 					}
-					if(currentItem.TryGetValue("Cost", out foo)) {
-						cost = Convert.ToInt32(foo);
+					if(currentItem.TryGetValue("Cost", out value)) {
+						cost = Convert.ToInt32(value);
 					}
 					if (numCoinCloners != -1) {
 						CoinClonerCost costObj = new CoinClonerCost ();

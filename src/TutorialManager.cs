@@ -63,12 +63,12 @@ public class TutorialManager : MonoBehaviour
 		// With no Tutorials list, nothing is written, including the unlockables.
 		if (Tutorials != null)
 		{
-			var manager = new Dictionary<string, object>();
+			var tutorials = new Dictionary<string, object>();
 			for (var i = 0; i < Tutorials.Count; i++)
 			{
-				Tutorials [i].ToDictionary(manager);
+				Tutorials [i].ToDictionary(tutorials);
 			}
-			data.Add("Tutorials", manager);
+			data.Add("Tutorials", tutorials);
 			data.Add("Unlockables", m_unlockables);
 		}
 		return data;
@@ -79,10 +79,10 @@ public class TutorialManager : MonoBehaviour
 		object temp = null;
 		if (data.TryGetValue("Tutorials", out temp))
 		{
-			var manager = temp as Dictionary<string, object>;
-			if (manager != null)
+			var tutorials = temp as Dictionary<string, object>;
+			if (tutorials != null)
 			{
-				foreach (var kvp in manager)
+				foreach (var kvp in tutorials)
 				{
 					// Saved entries whose key matches no tutorial ObjectID are ignored.
 					var tut = Tutorials.Find(item => kvp.Key == item.ObjectID);
@@ -96,16 +96,16 @@ public class TutorialManager : MonoBehaviour
 
 		if (data.TryGetValue("Unlockables", out temp))
 		{
-			var oldLockables = temp as List<object>;
+			var loadedUnlockables = temp as List<object>;
 			// Loaded unlockables are merged with those already held, not substituted for them. The
 			// set drops duplicates, and entries TryParseEnum rejects are skipped.
 			var newUnlockables = new HashSet<Unlockable>(m_unlockables);
-			if (oldLockables != null)
+			if (loadedUnlockables != null)
 			{
-				for (var i = 0; i < oldLockables.Count; i++)
+				for (var i = 0; i < loadedUnlockables.Count; i++)
 				{
 					Unlockable unlockable;
-					if (ClickerHelpers.TryParseEnum(oldLockables [i].ToString(), out unlockable))
+					if (ClickerHelpers.TryParseEnum(loadedUnlockables [i].ToString(), out unlockable))
 					{
 						newUnlockables.Add(unlockable);
 					}

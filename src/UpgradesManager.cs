@@ -25,12 +25,12 @@ public sealed class UpgradesManager : MonoBehaviour
     {
         get
         {
-            if (m_investments != null && m_investments.Count > 0)
+            if (m_upgrades != null && m_upgrades.Count > 0)
             {
-                int count = m_investments.Count;
+                int count = m_upgrades.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    if (!m_investments[i].IsPurchased)
+                    if (!m_upgrades[i].IsPurchased)
                     {
                         return false;
                     }
@@ -42,7 +42,7 @@ public sealed class UpgradesManager : MonoBehaviour
         }
     }
 
-    private List<DCListItem> m_investments = new List<DCListItem>();
+    private List<DCListItem> m_upgrades = new List<DCListItem>();
 
     public Dictionary<string, object> ToDictionary()
     {
@@ -50,13 +50,13 @@ public sealed class UpgradesManager : MonoBehaviour
         if (listController != null && listController.Items != null)
         {
             List<DCListItem> items = listController.ListItems;
-            Dictionary<string, object> list = new Dictionary<string, object>();
+            Dictionary<string, object> upgradesData = new Dictionary<string, object>();
             for (int i = 0; i < items.Count; i++)
             {
-                items[i].ToDictionary(list);
+                items[i].ToDictionary(upgradesData);
             }
 
-            dic.Add("RegularUpgrades", list);
+            dic.Add("RegularUpgrades", upgradesData);
         }
         return dic;
     }
@@ -65,37 +65,37 @@ public sealed class UpgradesManager : MonoBehaviour
         object temp = null;
         if (data.TryGetValue("RegularUpgrades", out temp))
         {
-            Dictionary<string, object> list = temp as Dictionary<string, object>;
-            List<KeyValuePair<string, object>> k = new List<KeyValuePair<string, object>>(list.Count);
-            foreach (var item in list)
+            Dictionary<string, object> upgradesData = temp as Dictionary<string, object>;
+            List<KeyValuePair<string, object>> itemPairs = new List<KeyValuePair<string, object>>(upgradesData.Count);
+            foreach (var item in upgradesData)
             {
-                k.Add(item);
+                itemPairs.Add(item);
             }
 
-            for (int i = 0; i < k.Count; i++)
+            for (int i = 0; i < itemPairs.Count; i++)
             {
-                m_investments[i].FromDictionary(k[i].Value as Dictionary<string, object>);
-                if (m_investments[i].IsPurchased)
+                m_upgrades[i].FromDictionary(itemPairs[i].Value as Dictionary<string, object>);
+                if (m_upgrades[i].IsPurchased)
                 {
-                    UpgradePurchased(m_investments[i], true);
+                    UpgradePurchased(m_upgrades[i], true);
                 }
             }
 
             // activate the upgrades respectively
-            int page = 0;
+            int itemIndex = 0;
             for (int i = 0; i < listController.Items.Count; i++) {
                 ((DCListObjectController)listController.Items [i]).Hide();
-                for (; page < m_investments.Count; page++) {
-                    if (m_investments [page].IsPurchased)
+                for (; itemIndex < m_upgrades.Count; itemIndex++) {
+                    if (m_upgrades [itemIndex].IsPurchased)
                         continue;
 
-                    ((DCListObjectController)listController.Items [i]).SetData (m_investments [page]);
-                    page++;
+                    ((DCListObjectController)listController.Items [i]).SetData (m_upgrades [itemIndex]);
+                    itemIndex++;
                     break;
                 }
             }
 
-            listController.CurrentIndex = page;
+            listController.CurrentIndex = itemIndex;
             SetCellsToShow();
         }
     }
@@ -109,25 +109,25 @@ public sealed class UpgradesManager : MonoBehaviour
                 DCListItem itemData = new DCListItem();
                 itemData.SetData(item);
                 itemData.Index = i;
-                m_investments.Add(itemData);
+                m_upgrades.Add(itemData);
             }
-            listController.SetupListCells(m_investments);
+            listController.SetupListCells(m_upgrades);
             SetCellsToShow();
         }
     }
     public void PurchaseAllAvailableUpgrades()
     {
         bool anyPurchased = false;
-        if (m_investments != null)
+        if (m_upgrades != null)
         {
-            for (int i = 0; i < m_investments.Count; i++)
+            for (int i = 0; i < m_upgrades.Count; i++)
             {
-                if (m_investments[i].IsPurchased) continue;
-                if (ClickerGameController.Instance.RemoveCash(m_investments[i].Price))
+                if (m_upgrades[i].IsPurchased) continue;
+                if (ClickerGameController.Instance.RemoveCash(m_upgrades[i].Price))
                 {
                     anyPurchased = true;
-                    m_investments[i].IsPurchased = true;
-                    Instance.UpgradePurchased(m_investments[i]);
+                    m_upgrades[i].IsPurchased = true;
+                    Instance.UpgradePurchased(m_upgrades[i]);
                 }
             }
         }
@@ -187,7 +187,7 @@ public sealed class UpgradesManager : MonoBehaviour
     {
         if (listController != null && listController.Items != null)
         {
-            int maxP = cellAmountToShow;
+            int numItemsToShow = cellAmountToShow;
             var items = listController.Items;
             if (items != null)
             {
@@ -196,10 +196,10 @@ public sealed class UpgradesManager : MonoBehaviour
                     if (items[i] is DCListObjectController)
                     {
                         DCListObjectController controller = items[i] as DCListObjectController;
-                        if (!controller.IsPurchased && maxP > 0)
+                        if (!controller.IsPurchased && numItemsToShow > 0)
                         {
                             controller.CanBeShown = true;
-                            maxP--;
+                            numItemsToShow--;
                         }
                         else
                         {
