@@ -332,14 +332,14 @@ public class CurrencyGeneratorManager : MonoBehaviour
 	
 	public double AmountEarned(double totalSeconds, bool includeRemainder)
 	{
-		double max = 0;
+		double total = 0;
 		
 		for (int i = 0; i < m_generators.Length; i++)
 		{
-			max += m_generators[i].AmountEarned(totalSeconds, includeRemainder);
+			total += m_generators[i].AmountEarned(totalSeconds, includeRemainder);
 		}
 		
-		return max;
+		return total;
 	}
 
 	#endregion

@@ -272,31 +272,31 @@ public sealed class InvestorManager : MonoBehaviour
 	{
 		if (InvestorsGainedOnRestart < 5d)
 		{
-			string titleKey = LocalizationManager.Instance.GetLocalizedText("Dialog_5_Share_Min_Title", "Gain Shares");
-			string descriptionKey = LocalizationManager.Instance.GetLocalizedText(
+			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_5_Share_Min_Title", "Gain Shares");
+			string description = LocalizationManager.Instance.GetLocalizedText(
 				"Dialog_5_Share_Min_Description", "You should wait until you gain atleast 5 shares before resetting.  \nReset Anyways?");
 
-			PopupDialog.Instance.ShowYesNoDialog(titleKey, descriptionKey, null, SellShares, false, ClickerSound.critterKillVox);
+			PopupDialog.Instance.ShowYesNoDialog(title, description, null, SellShares, false, ClickerSound.critterKillVox);
 		}
 		else if (InvestorsGainedOnRestart >= CurrentInvestorTotal / 4d)
 		{
-			string titleKey = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Confirm_Title", "Gain Shares");
-			string descriptionKey = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Confirm_Description", "You are about to gain {0} shares.  This will reset your progress, but it's worth it!");
+			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Confirm_Title", "Gain Shares");
+			string description = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Confirm_Description", "You are about to gain {0} shares.  This will reset your progress, but it's worth it!");
 			
-			string optionalKey = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Percent", "Claiming will increase your profits by");
-			optionalKey = optionalKey + " " + ClickerHelpers.PrettyPrintDouble(InvestorRestartPercent, 0, false) + "%";
+			string optional = LocalizationManager.Instance.GetLocalizedText("Dialog_Sell_Shares_Percent", "Claiming will increase your profits by");
+			optional = optional + " " + ClickerHelpers.PrettyPrintDouble(InvestorRestartPercent, 0, false) + "%";
 
-			descriptionKey = string.Format(descriptionKey, ClickerHelpers.PrettyPrintDouble(InvestorsGainedOnRestart, 2, false).ToString());
+			description = string.Format(description, ClickerHelpers.PrettyPrintDouble(InvestorsGainedOnRestart, 2, false).ToString());
 						
-			PopupDialog.Instance.ShowYesNoDialog(titleKey, descriptionKey, optionalKey, SellShares, false, ClickerSound.critterKillVox);
+			PopupDialog.Instance.ShowYesNoDialog(title, description, optional, SellShares, false, ClickerSound.critterKillVox);
 		}
 		else
 		{
-			string titleKey = LocalizationManager.Instance.GetLocalizedText("Dialog_25_Percent_Min_Shares_Title", "Gain Shares");
-			string descriptionKey = LocalizationManager.Instance.GetLocalizedText(
+			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_25_Percent_Min_Shares_Title", "Gain Shares");
+			string description = LocalizationManager.Instance.GetLocalizedText(
 				"Dialog_25_Percent_Min_Shares_Description", "You should wait until you gain at least 25% of your current shares before resetting.  \nReset Anyways?");
 
-			PopupDialog.Instance.ShowYesNoDialog(titleKey, descriptionKey, null, SellShares, false, ClickerSound.critterKillVox);
+			PopupDialog.Instance.ShowYesNoDialog(title, description, null, SellShares, false, ClickerSound.critterKillVox);
 		}
 	}
 
