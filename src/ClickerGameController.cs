@@ -125,11 +125,11 @@ public sealed class ClickerGameController : MonoBehaviour {
 		PlayGamesPlatform.Activate ();
 
 		bool requestedSignIn = PlayerPrefs.GetInt ("GPG_RequestedSignIn", 0) == 1;
-		bool hasSignedIn = PlayerPrefs.GetInt ("GPG_HasSignedIn", 0) == 0;
+		bool hasNotSignedIn = PlayerPrefs.GetInt ("GPG_HasSignedIn", 0) == 0;
 
 		// request sign-in if we haven't requested it before OR if
 		// we didn't get to HasSignedIn == success last time
-		if (!requestedSignIn || (requestedSignIn && hasSignedIn)) {
+		if (!requestedSignIn || (requestedSignIn && hasNotSignedIn)) {
 			DoSocialSignIn (true);
 		}
 
