@@ -125,11 +125,11 @@ public sealed class ClickerGameController : MonoBehaviour {
 		PlayGamesPlatform.Activate ();
 
 		bool requestedSignIn = PlayerPrefs.GetInt ("GPG_RequestedSignIn", 0) == 1;
-		bool hasSignedIn = PlayerPrefs.GetInt ("GPG_HasSignedIn", 0) == 0;
+		bool hasNotSignedIn = PlayerPrefs.GetInt ("GPG_HasSignedIn", 0) == 0;
 
 		// request sign-in if we haven't requested it before OR if
 		// we didn't get to HasSignedIn == success last time
-		if (!requestedSignIn || (requestedSignIn && hasSignedIn)) {
+		if (!requestedSignIn || (requestedSignIn && hasNotSignedIn)) {
 			DoSocialSignIn (true);
 		}
 
@@ -219,17 +219,17 @@ public sealed class ClickerGameController : MonoBehaviour {
 		}
 
 		_gameData = new Dictionary<string, object> ();
-		_gameData.Add ("CurrentCashTotal", (double)CurrentCashLerpTotal);
-		_gameData.Add ("CurrentSessionCashTotal", (double)CurrentSessionCashTotal);
-		_gameData.Add ("LifeTimeEarnings", (double)LifeTimeEarnings);
-		_gameData.Add ("LifeTimeResets", (int)LifeTimeResets);
-		_gameData.Add ("CurrentGoldTotal", (double)CurrentGoldTotal);
-		_gameData.Add ("HasSeenStats", (bool)_clickerUIController.HasSeenStats);
+		_gameData.Add ("CurrentCashTotal", CurrentCashLerpTotal);
+		_gameData.Add ("CurrentSessionCashTotal", CurrentSessionCashTotal);
+		_gameData.Add ("LifeTimeEarnings", LifeTimeEarnings);
+		_gameData.Add ("LifeTimeResets", LifeTimeResets);
+		_gameData.Add ("CurrentGoldTotal", CurrentGoldTotal);
+		_gameData.Add ("HasSeenStats", _clickerUIController.HasSeenStats);
 		_gameData.Add ("TimeStamp", DateTime.Now);
-		_gameData.Add ("Bought4xWheel", (bool)HasBought4xWheel);
-		_gameData.Add ("FreeFairyGold", (bool)HasFreeFairyGold);
-		_gameData.Add ("HasBoughtGold", (bool)HasBoughtGold);
-		_gameData.Add ("ConnectedToFacebook", (bool)ConnectedToFacebook);
+		_gameData.Add ("Bought4xWheel", HasBought4xWheel);
+		_gameData.Add ("FreeFairyGold", HasFreeFairyGold);
+		_gameData.Add ("HasBoughtGold", HasBoughtGold);
+		_gameData.Add ("ConnectedToFacebook", ConnectedToFacebook);
 		_gameData.Add ("EvolutionManagerSeed", EvolutionManagerSeed);
 		_gameData.Add ("IVIDroneNextSeen", IVIDroneNextSeen);
 		_gameData.Add ("SaveableActions", SaveableActions);
@@ -470,8 +470,7 @@ public sealed class ClickerGameController : MonoBehaviour {
 			LifeTimeResets = JSONTools.ReadInt(value);
 		}
 		if(savedDict.TryGetValue("TimeStamp", out value)) {
-			string timeStampString = Convert.ToString(value);
-			LastTimeStamp = Convert.ToDateTime(timeStampString);
+			LastTimeStamp = Convert.ToDateTime(Convert.ToString(value));
 		}
 		if (savedDict.TryGetValue("HasSeenStats", out value))
 			_clickerUIController.HasSeenStats = Convert.ToBoolean(value);
@@ -543,8 +542,7 @@ public sealed class ClickerGameController : MonoBehaviour {
 		}
 
 		if(savedDict.TryGetValue("IVIDroneNextSeen", out value)) {
-			string idvDroneString = Convert.ToString(value);
-			IVIDroneNextSeen = Convert.ToDateTime(idvDroneString);
+			IVIDroneNextSeen = Convert.ToDateTime(Convert.ToString(value));
 		}
 
 		if (LevelUpObjectManager.Instance.GetNumGamesUnlocked() == 0 && _clickerUIController.buyMultiplierButton != null)
@@ -797,8 +795,8 @@ public sealed class ClickerGameController : MonoBehaviour {
 	public void SetLocalPushNotifs(int seconds=0) {
 		ClickerNotifications.CancelAllNotifications ();
 
-		ClickerNotifications.CancelNotification(0);
-		ClickerNotifications.CancelNotification(1);
+		ClickerNotifications.CancelNotification((int)ClickerConstants.NotificationType.DailyReminder);
+		ClickerNotifications.CancelNotification((int)ClickerConstants.NotificationType.AdBoostReminder);
 		long baseTime = 32 + UnityEngine.Random.Range (0, 3);
 		long addTime = UnityEngine.Random.Range (0, 30);
 		long secondsFromBaseTime = (baseTime * 60 + addTime) * 60;
@@ -826,10 +824,10 @@ public sealed class ClickerGameController : MonoBehaviour {
                 dailyOrder = 1;
             }
             // order of operations beacuse android acts funny
-			ClickerNotifications.ScheduleNotification (feverPushTitle, feverPushMessage, dateTime, 1, multiplierSound, multiplierOrder);
-			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, 0, multiplierSound, dailyOrder);
+			ClickerNotifications.ScheduleNotification (feverPushTitle, feverPushMessage, dateTime, (int)ClickerConstants.NotificationType.AdBoostReminder, multiplierSound, multiplierOrder);
+			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, (int)ClickerConstants.NotificationType.DailyReminder, multiplierSound, dailyOrder);
 		} else {
-			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, 0, -1, 1);
+			ClickerNotifications.ScheduleNotification (dailyPushTitle, dailyPushMessage, dailyTime, (int)ClickerConstants.NotificationType.DailyReminder, -1, 1);
 		}
 	}
 

@@ -236,8 +236,7 @@ public class CurrencyGenerator : IListItem
 		}
 		if (data.ContainsKey("StartingPrice"))
 		{
-			double startingPrice = JSONTools.ReadDouble(data["StartingPrice"]);
-			StartingPrice = startingPrice;
+			StartingPrice = JSONTools.ReadDouble(data["StartingPrice"]);
 			CurrentBasePrice = StartingPrice;
 		}
 		if (data.ContainsKey("StartingTime"))
@@ -247,8 +246,7 @@ public class CurrencyGenerator : IListItem
 		}
 		if (data.ContainsKey("StartingValue"))
 		{
-			double startingValue = JSONTools.ReadDouble(data["StartingValue"]);
-			StartingValue = startingValue;
+			StartingValue = JSONTools.ReadDouble(data["StartingValue"]);
 		}
 		if (data.ContainsKey("Inflation"))
 		{
@@ -375,14 +373,14 @@ public class CurrencyGenerator : IListItem
 	{
 		if(IsPurchased)
 		{
-			double num = totalSeconds / CurrentTimer;
+			double runs = totalSeconds / CurrentTimer;
 			if (includeRemainder)
 			{
-				return num * ModifiedValue;
+				return runs * ModifiedValue;
 			}
 			else
 			{
-				return (Math.Floor(num) * ModifiedValue);
+				return (Math.Floor(runs) * ModifiedValue);
 			}
 		}
 		
@@ -420,7 +418,7 @@ public class CurrencyGenerator : IListItem
 	{
 		StoredPrice = CurrentBasePrice;
 		
-		double temp = 0;
+		double totalPrice = 0;
 		for (int i = 0; i < amount; i++)
 		{
 			if(IsPurchased || i > 0)
@@ -428,9 +426,9 @@ public class CurrencyGenerator : IListItem
 				StoredPrice *= Inflation;
 			}
 			
-			temp += StoredPrice; 
+			totalPrice += StoredPrice; 
 		}
-		Price = temp;
+		Price = totalPrice;
 	}
 	
 	private void RefreshGeneratorLevel(bool silent)

@@ -218,9 +218,9 @@ public class OddballManager : MonoBehaviour
 
         Singleton<TIRPCubedManager>.Instance.PCubedManager
             .GetService<PublicUserStateService>()
-            .SetCurrentUserState(Json.Serialize(publicUserState), (bool obj) =>
+            .SetCurrentUserState(Json.Serialize(publicUserState), (bool success) =>
         {
-            if (obj)
+            if (success)
             {
                 Log.Debug("Saved current user state: " + Json.Serialize(publicUserState));
             }
@@ -440,8 +440,7 @@ public class OddballManager : MonoBehaviour
 
             case ClickerConstants.Prize.Shares:
                 {
-                    double invetors = Mathd.Max(InvestorManager.Instance.CurrentInvestorTotal * m_duplicateOddballMutantReward, 1);
-                    this.PendingMutantReward = invetors;
+                    this.PendingMutantReward = Mathd.Max(InvestorManager.Instance.CurrentInvestorTotal * m_duplicateOddballMutantReward, 1);
                 }
                 break;
 
