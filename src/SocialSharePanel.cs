@@ -83,8 +83,7 @@ public class SocialSharePanel : MonoBehaviour
 
 		SocialShareManager.Instance.SetSharedApocalypseIndex(m_apocalypseIndex);
 		SocialShareManager.Instance.DoSocialScreenshot(m_apocalypseData,m_environmentData, m_doomsdayText,m_mutantText);
-		bool p = RequestAndroidPermissions.CheckPermissions( new []{"android.permission.WRITE_EXTERNAL_STORAGE"});
-		if(!p)
+		if(!RequestAndroidPermissions.CheckPermissions( new []{"android.permission.WRITE_EXTERNAL_STORAGE"}))
 		{
 			MessagePopup.ShowErrorMessage("ExternalWriteStorage_Permissions_Popup_Text", "Button_Share");
 		}
