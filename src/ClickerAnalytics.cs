@@ -445,7 +445,7 @@ public class ClickerAnalytics : MonoBehaviour
 		// impression. The value is stored as DateTime ticks.
 		if (CTASessionValues.ContainsKey (lastSeenTimeStamp))
 		{
-			Int64 data = (Int64)CTASessionValues[lastSeenTimeStamp];
+			Int64 data = CTASessionValues[lastSeenTimeStamp];
 			
 			DateTime dataTime = new DateTime(data);
 			
@@ -462,7 +462,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		if (CTASessionValues.ContainsKey (impressionForThisSession))
 		{
-			impressionsThisSession = (int)CTASessionValues[impressionForThisSession];
+			impressionsThisSession = CTASessionValues[impressionForThisSession];
 		}
 		
 		ae.AddInt("ImpressionsThisSession", impressionsThisSession);
@@ -474,7 +474,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		if (trackedValues.ContainsKey (impressionCountOV))
 		{
-			impressionCount = (int)trackedValues[impressionCountOV];
+			impressionCount = trackedValues[impressionCountOV];
 		}
 		
 		ae.AddInt("ov:ImpressionCount", impressionCount);
@@ -486,7 +486,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		if (trackedValues.ContainsKey (conversionCountOV))
 		{
-			conversionCount = (int)trackedValues[conversionCountOV];
+			conversionCount = trackedValues[conversionCountOV];
 		}
 		
 		ae.AddInt("ov:ConversionCount", conversionCount);
