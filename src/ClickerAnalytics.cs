@@ -988,7 +988,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		double balanceShown = ClickerGameController.Instance.CurrentGoldTotal;
 
-		double eventsShown = ClickerGameController.Instance.LifeTimeEarnings;
+		double gainedShown = ClickerGameController.Instance.LifeTimeEarnings;
 
 		// Case-sensitive match against the enum name "Gold". Any other string, including "gold",
 		// reports investor balances.
@@ -996,7 +996,7 @@ public class ClickerAnalytics : MonoBehaviour
 		{
 			balanceShown = InvestorManager.Instance.CurrentInvestorTotal;
 			
-			eventsShown = InvestorManager.Instance.LifeTimeInvestorsEarned;
+			gainedShown = InvestorManager.Instance.LifeTimeInvestorsEarned;
 		}
 
 		analyticsEvent.AddInt ("PayingUser", ClickerGameController.Instance.HasBoughtGold ? 1 : 0);		
@@ -1005,7 +1005,7 @@ public class ClickerAnalytics : MonoBehaviour
 		
 		analyticsEvent.AddDouble ("PlayerLevel", InvestorManager.Instance.LifeTimeInvestorsEarned);
 		
-		analyticsEvent.AddDouble ("ov:Gained:", eventsShown);
+		analyticsEvent.AddDouble ("ov:Gained:", gainedShown);
 		
 		analyticsEvent.AddDouble ("ov:PlayTime", OverAllGameTimeActive);
 		
