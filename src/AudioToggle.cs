@@ -28,10 +28,10 @@ public class AudioToggle : MonoBehaviour
             toggle = MusicManager.Instance.IsMusicEnabled();
         }
 
-        var temp = this.GetComponent<Toggle>();
-        temp.isOn = toggle;
-        temp.onValueChanged.AddListener(Toggle);
-        temp.OnDeselect(new BaseEventData(EventSystem.current));
+        var uiToggle = this.GetComponent<Toggle>();
+        uiToggle.isOn = toggle;
+        uiToggle.onValueChanged.AddListener(Toggle);
+        uiToggle.OnDeselect(new BaseEventData(EventSystem.current));
     }
 
     private void OnDisable()
@@ -45,10 +45,10 @@ public class AudioToggle : MonoBehaviour
     {
         if (Audio == AudioSelection.Music)
         {
-            var temp = this.GetComponent<Toggle>();
-            if (temp != null)
+            var uiToggle = this.GetComponent<Toggle>();
+            if (uiToggle != null)
             {
-                temp.interactable = !MusicManager.Instance.PausedForDeviceMusic;
+                uiToggle.interactable = !MusicManager.Instance.PausedForDeviceMusic;
             }
         }
     }

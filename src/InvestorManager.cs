@@ -354,10 +354,10 @@ public sealed class InvestorManager : MonoBehaviour
 				// 10% more shares gives about a 21% profit increase.
 				double expectedValue = InvestorsScalar * Mathd.Square((1.1 * reference) / InvestorsMultiplier);
 
-				double l = (ClickerGameController.Instance.LifeTimeEarnings - LifeTimeEarningsAtLastReset) /
+				double progress = (ClickerGameController.Instance.LifeTimeEarnings - LifeTimeEarningsAtLastReset) /
 				(expectedValue - LifeTimeEarningsAtLastReset);
 
-				double polyValue = Mathd.Lerp(0.0, linearValue, l);
+				double polyValue = Mathd.Lerp(0.0, linearValue, progress);
 
 				realtimeValue = Math.Max(realtimeValue, polyValue);
 			}
